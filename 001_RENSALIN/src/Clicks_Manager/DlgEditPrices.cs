@@ -522,8 +522,8 @@ namespace Clicks_Manager {
                 }
             }
             dlg.Names = namen.ToArray();
-            // Only a changed name is applied; DlgRename receives the other names, presumably to
-            // refuse duplicates.
+            // Only a changed name is applied; DlgRename receives the other names and refuses
+            // them.
             if (dlg.ShowDialog() == DialogResult.OK && !(dlg.tbName.Text.Equals(comPricelists.Text))) {
                 // Keeps the index change caused by swapping the entry from saving under a stale
                 // name.
