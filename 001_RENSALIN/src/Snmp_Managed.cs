@@ -178,9 +178,9 @@ namespace RENSALIN
 namespace RENSALIN
 {
     /// <summary>
-    /// Summary description for ipBox.
+    /// Summary description for ipControl.
     /// </summary>
-    public class ipBox : System.Windows.Forms.UserControl
+    public class ipControl : System.Windows.Forms.UserControl
     {
         /// <summary>
         /// Win32 caret calls: the control paints its own text, so it places its own caret.
@@ -286,7 +286,7 @@ namespace RENSALIN
         /// <summary>
         /// A constructor which initializes the IP box
         /// </summary>
-        public ipBox()
+        public ipControl()
         {
             SelStart = 0;
             SelLen = 0;

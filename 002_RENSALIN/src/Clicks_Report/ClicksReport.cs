@@ -262,9 +262,9 @@ namespace Clicks_Report
                 }
                 else
                 {
-                    foreach (DataRow row in transactDB.GetTransactions(dateTimePicker1.Value, dateTimePicker2.Value).Rows)
+                    foreach (DataRow r in transactDB.GetTransactions(dateTimePicker1.Value, dateTimePicker2.Value).Rows)
                     {
-                        dt.ImportRow(row);
+                        dt.ImportRow(r);
                     }
 
                 }
@@ -381,7 +381,7 @@ namespace Clicks_Report
                 day = DateTime.Now;
                 // This is a probe read to test database access. On failure a message is shown and
                 // the report still tries to load.
-                uint currCnt = db.GetCounter(1, DB_Counters.CounterTypes.Day, ref day);
+                Counters currCnt = db.GetCounter(1, DB_Counters.CounterTypes.Day, ref day);
             }
             catch 
             {

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Data;
 using System.Data.SQLite;
 using System.Data.SqlClient;
-using RALRAREX;
 using RENSALIN;
 
 namespace RENSALIN
