@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Threading;
-using Networking;
+using NetworkAdapterInfo = RENSALIN.Networking.NetworkAdapterInfo;
 
 namespace RENSALIN
 {

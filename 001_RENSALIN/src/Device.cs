@@ -365,27 +365,27 @@ namespace RENSALIN
 
 				if (_uiSC == defaultSiteCode)
 				{
-                    _s.SendPacket(new udpBuffer(IP, udpCommand.READ, (byte)(udpCommand.READ_SITE_CODE >> 8), (byte)(udpCommand.READ_SITE_CODE & 0xff)));
+                    _s.SendPacket(new udpBuffer(IP, udpCommand.READ, (byte)((int)udpCommand.READ_SITE_CODE >> 8), (byte)((int)udpCommand.READ_SITE_CODE & 0xff)));
 					return true;
 				}
                 if (_uiDevNo == defaultDevNo)
 				{
-                    _s.SendPacket(new udpBuffer(IP, udpCommand.READ, (byte)(udpCommand.READ_BASE_GROUP_COMPUTER_ADDRESS >> 8), (byte)(udpCommand.READ_BASE_GROUP_COMPUTER_ADDRESS & 0xff)));
+                    _s.SendPacket(new udpBuffer(IP, udpCommand.READ, (byte)((int)udpCommand.READ_BASE_GROUP_COMPUTER_ADDRESS >> 8), (byte)((int)udpCommand.READ_BASE_GROUP_COMPUTER_ADDRESS & 0xff)));
 					return true;
 				}
                 if (_name == null || _name.Trim().Length == 0)
 				{
-                    _s.SendPacket(new udpBuffer(IP, udpCommand.READ, (byte)(udpCommand.READ_NAME >> 8), (byte)(udpCommand.READ_NAME & 0xff)));
+                    _s.SendPacket(new udpBuffer(IP, udpCommand.READ, (byte)((int)udpCommand.READ_NAME >> 8), (byte)((int)udpCommand.READ_NAME & 0xff)));
 					return true;
 				}
                 if (_MAC == null || _MAC.Trim().Length == 0)
 				{
-                    _s.SendPacket(new udpBuffer(IP, udpCommand.READ, (byte)(udpCommand.READ_MAC_ADDRESS >> 8), (byte)(udpCommand.READ_MAC_ADDRESS & 0xff)));
+                    _s.SendPacket(new udpBuffer(IP, udpCommand.READ, (byte)((int)udpCommand.READ_MAC_ADDRESS >> 8), (byte)((int)udpCommand.READ_MAC_ADDRESS & 0xff)));
 					return true;
 				}
                 if (_swVersion == null || _swVersion.Trim().Length == 0)
 				{
-                    _s.SendPacket(new udpBuffer(IP, udpCommand.READ, (byte)(udpCommand.READ_SOFTWARE_VERSION >> 8), (byte)(udpCommand.READ_SOFTWARE_VERSION & 0xff)));
+                    _s.SendPacket(new udpBuffer(IP, udpCommand.READ, (byte)((int)udpCommand.READ_SOFTWARE_VERSION >> 8), (byte)((int)udpCommand.READ_SOFTWARE_VERSION & 0xff)));
 					return true;
 				}
                 // The authentication answer is accepted only if the MAC and device number match
@@ -419,7 +419,7 @@ namespace RENSALIN
 					{
 						// Each price is requested separately. The low command byte is offset by
 						// the slot index, so slot 5 asks for GROUP_1_PRICE_COMMUNICATION_1 + 5.
-						_s.SendPacket(new udpBuffer(IP, udpCommand.READ, (byte)(udpCommand.GROUP_1_PRICE_COMMUNICATION_1 >> 8), (byte)((udpCommand.GROUP_1_PRICE_COMMUNICATION_1 & 0xff) + i)));
+						_s.SendPacket(new udpBuffer(IP, udpCommand.READ, (byte)((int)udpCommand.GROUP_1_PRICE_COMMUNICATION_1 >> 8), (byte)(((int)udpCommand.GROUP_1_PRICE_COMMUNICATION_1 & 0xff) + i)));
 						return true;
 					}
 				}
@@ -572,7 +572,7 @@ namespace RENSALIN
             {
                 return 0;
             }
-            udpBuffer pd = new udpBuffer(IP, udpCommand.READ, (byte)(udpCommand.READ_BASE_GROUP_COMPUTER_ADDRESS >> 8), (byte)(udpCommand.READ_BASE_GROUP_COMPUTER_ADDRESS & 0xff));
+            udpBuffer pd = new udpBuffer(IP, udpCommand.READ, (byte)((int)udpCommand.READ_BASE_GROUP_COMPUTER_ADDRESS >> 8), (byte)((int)udpCommand.READ_BASE_GROUP_COMPUTER_ADDRESS & 0xff));
             if (_s.DoPacket(IP, 60970, ref pd))
             {
                 if (pd.DataLength > 0)

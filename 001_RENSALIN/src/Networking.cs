@@ -239,7 +239,7 @@ namespace RENSALIN
                     if (value.IP.Equals(e.packetData.ip))
                     {
                         value.deviceclass = DeviceClass.RENSALIN;
-                        if (e.packetData.Group == 0x00 && e.packetData.Command == udpCommand.READ)
+                        if (e.packetData.Group == 0x00 && e.packetData.Command == (byte)udpCommand.READ_NAME)
                         {
                             e.Handled = true;
                             value.Name = e.packetData.GetDataString(0x00);

@@ -33,11 +33,18 @@ namespace RENSALIN{
 	}
 	
 	/// <summary>
-	/// Upper- and lowercase names are separate members with distinct values 0 to 5.
+	/// Upper- and lowercase names are separate members with distinct values 0 to 5. The READ_ and
+	/// price members are (group &lt;&lt; 8) | command; command 5 of group 0 is the authentication.
 	/// </summary>
 	public enum udpCommand{
 		READ = 0, WRIT = 1, DATA = 2,
-		read = 3, writ = 4, data = 5
+		read = 3, writ = 4, data = 5,
+		READ_NAME = 0x0001, READ_MAC_ADDRESS = 0x0002, READ_SOFTWARE_VERSION = 0x0003, READ_PROTOCOL_VERSION = 0x0004,
+		READ_BASE_GROUP_COMPUTER_ADDRESS = 0x0006, READ_SITE_CODE = 0x0007,
+		GROUP_1_PRICE_COMMUNICATION_1 = 0x0201, GROUP_1_PRICE_COMMUNICATION_2 = 0x0202, GROUP_1_PRICE_COMMUNICATION_3 = 0x0203, GROUP_1_PRICE_COMMUNICATION_4 = 0x0204,
+		GROUP_2_PRICE_COMMUNICATION_1 = 0x0205, GROUP_2_PRICE_COMMUNICATION_2 = 0x0206, GROUP_2_PRICE_COMMUNICATION_3 = 0x0207, GROUP_2_PRICE_COMMUNICATION_4 = 0x0208,
+		GROUP_3_PRICE_COMMUNICATION_1 = 0x0209, GROUP_3_PRICE_COMMUNICATION_2 = 0x020A, GROUP_3_PRICE_COMMUNICATION_3 = 0x020B, GROUP_3_PRICE_COMMUNICATION_4 = 0x020C,
+		GROUP_4_PRICE_COMMUNICATION_1 = 0x020D, GROUP_4_PRICE_COMMUNICATION_2 = 0x020E, GROUP_4_PRICE_COMMUNICATION_3 = 0x020F, GROUP_4_PRICE_COMMUNICATION_4 = 0x0210
 	}
 	#endregion
 	

@@ -9,6 +9,11 @@ namespace RENSALIN
 {
     public class udpBuffer
     {
+        public const ushort mtChanCol1on2_o = 4097, mtLockSCardsToClient = 4161, mtExplicitStatusReq = 4353, mtPaperCounter = 4416,
+            mtGetSecurityLine = 4801, mtClrSecurityLine = 4802, mtQtySCard = 4850, mtCountCache = 4865, mtQttCcd_r = 4866,
+            mtCntQttOfPaper = 4896, mtGetToPreace = 4929, mtModuleStatus = 4993, mtLogOffSmartCards = 5057,
+            mtLogOffSmartCards_r = 5058, mtInitReq_r = 16384, mtDeviceStatus = 16400, mtRem3 = 53297, mtFwUpdate = 57345,
+            mtRem1 = 57360, mtCheckScreen = 57377, mtReqSc = 57379, mtRem2 = 57473, mtExit = 65535;
         public byte[] buffer;
         public DateTime SendTime = DateTime.Now;
         public IPAddress ip;
@@ -59,6 +64,14 @@ namespace RENSALIN
         public udpBuffer(IPAddress ip, udpCommand commandtype, byte grp, byte com, uint maxdatalength)
         {
             Initialise(ip, 0, commandtype, grp, com, maxdatalength, false);
+        }
+        public udpBuffer(IPAddress ip, ushort sitecode, udpCommand commandtype, byte grp, byte com)
+        {
+            Initialise(ip, sitecode, commandtype, grp, com, 24, true);
+        }
+        public udpBuffer(IPAddress ip, ushort sitecode, udpCommand commandtype, byte grp, byte com, uint maxdatalength)
+        {
+            Initialise(ip, sitecode, commandtype, grp, com, maxdatalength, true);
         }
         public udpBuffer(IPAddress ip, udpCommand commandtype, byte grp, byte com, uint maxdatalength, bool encode)
         {
@@ -300,6 +313,10 @@ namespace RENSALIN
 
             return byteslist.ToArray();
         }
+        public string GetDataString()
+        {
+            return GetDataString(0);
+        }
         public string GetDataString(uint startbyte)
         {
             string str = "";
@@ -348,7 +365,7 @@ namespace RENSALIN
             if (!UpperCommand || Encode)
             {
                 ushort sum = 0;
-                for (uint a = DataStart; a < (UpperCommand?BccIndex:buffer.Length); a++)
+                for (uint a = DataStart; a < (UpperCommand?BccIndex:(uint)buffer.Length); a++)
                     sum += buffer[a];
                 if (UpperCommand)
                 {
@@ -380,7 +397,7 @@ namespace RENSALIN
                 add1 = (byte)(0x3C + (SiteCode & 255));
                 add2 = (byte)(0x63 + (SiteCode >> 8));
 
-                for (uint b = DataStart; b < (UpperCommand ? BccIndex : buffer.Length); b++)
+                for (uint b = DataStart; b < (UpperCommand ? BccIndex : (uint)buffer.Length); b++)
                 {
 
                     if ((byte)(b & 1) == 1)
@@ -443,7 +460,7 @@ namespace RENSALIN
             ushort sum = 0;
 
             // check BCC
-            for (uint a = DataStart; a < (UpperCommand?BccIndex:buffer.Length); a++)
+            for (uint a = DataStart; a < (UpperCommand?BccIndex:(uint)buffer.Length); a++)
                 sum += buffer[a];
             //calculate final BCC value
             originalbcc = 0;
