@@ -56,8 +56,8 @@ namespace RENSALIN
 				_s.Bind(new IPEndPoint(IPAddress.Any, port));
 				byte[] bytes = new byte[4];
 				bytes[bytes.Length-1] = 1;
-				// Passes a 4-byte value of 1 to IOControl code 0x9800000C.
-				_s.IOControl(unchecked((int) 0x9800000C), bytes, null);
+				// Passes a 4-byte value of 1 to IOControl code 0x9800000C; Mono lacks it and throws.
+				try { _s.IOControl(unchecked((int) 0x9800000C), bytes, null); } catch (SocketException) { }
 				// The receive calls update this endpoint in place through ref.
 				_rem = new IPEndPoint(IPAddress.Any, port);
 				try

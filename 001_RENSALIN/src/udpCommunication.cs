@@ -813,7 +813,7 @@ namespace RENSALIN
                     throw new Exception("All random bytes must be greather than zero. We suggest use of System.Security.Cryptography.RNGCryptoServiceProvider().GetNonZeroBytes()");
             udpBuffer p = new udpBuffer(ip, SiteCode, udpCommand.READ, 0, 5);
             randombytes.CopyTo(p.buffer, p.DataStart + 1);
-            p.SetData(0, 1);
+            p.SetData(0, (byte)1);
             p.DataLength = 24;
             return p;
         }
@@ -826,8 +826,6 @@ namespace RENSALIN
         public DeviceAuthentificationInfo CheckAuthenticationAnswer(IPAddress ip, ushort SiteCode, byte[] randombytes, udpBuffer answer)
         {
             if (answer.DataLength != 24)
-                return null;
-            if (answer.GetData(0, 1) != 1)
                 return null;
             byte[] bs = new byte[23];
             randombytes.CopyTo(bs, 0);
