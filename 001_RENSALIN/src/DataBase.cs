@@ -1045,9 +1045,10 @@ namespace RENSALIN
         {
             if (Global.iniDB_Tables == null)
             {
-                Global.iniDB_Tables = new IniClass_Encoded();
+                string tables = Path.Combine(Global.ConfigDirectory, "tables.ini");
+                Global.iniDB_Tables = File.Exists(tables) ? new IniClass_Encoded(tables) : new IniClass_Encoded();
                 Global.iniDB_Tables.Encoded = false;
-                Global.iniDB_Tables.Write(Path.Combine(Global.ConfigDirectory, "tables.ini"));
+                Global.iniDB_Tables.Write(tables);
             }
             if (Global.iniDB_Tables != null)
             {

@@ -2,13 +2,12 @@ using System;
 
 namespace RENSALIN
 {
-    public class Global
+    public partial class Global
     {
         public static int MaxUsbTestReadLength = -1;
 
         private static Random rand = new Random();
         public static Random Rand { get { return rand; } }
-        public static DataSet CopData;
         /// <summary>
         /// DateTime fields here default to local kind.
         /// </summary>

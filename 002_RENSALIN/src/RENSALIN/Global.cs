@@ -6,11 +6,16 @@ using System.Resources;
 
 namespace RENSALIN
 {
-    class Global
+    public partial class Global
     {
         public static Language lng = new Language();
 
         public static string ConfigDirectory;
+        /// <summary>
+        /// Table and column names: tables.ini in ConfigDirectory, loaded by DataBase on first use;
+        /// then the program's own ini file (ExeName.ini), loaded here when it can be read.
+        /// </summary>
+        public static IniClass_Encoded iniDB_Tables, iniContent;
 
         public static string ExeName;
         public static Version PrgVersion;
@@ -36,23 +41,29 @@ namespace RENSALIN
 
 
         private static string LogFile;
+        public enum LogLevel : byte { Error, Warning, Info, Debug, Trace }
         /// <summary>
-        /// A message is written only when its level is at most LogLevel. With the default of 0,
+        /// A message is written only when its level is at most MaxLogLevel. With the default of 0,
         /// only level 0 messages are written.
         /// </summary>
-        public static byte LogLevel = 0;
+        public static byte MaxLogLevel = 0;
         private static object lockLog = new object();
 
         public static DateTime StampStart = DateTime.Now;
 
         static Global()
         {
-            ExeName = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
-            PrgVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
+            // The running program; a host without an entry assembly (a test runner) gets the library.
+            AssemblyName prg = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName();
+            ExeName = prg.Name;
+            PrgVersion = prg.Version;
 
             ConfigDirectory = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             ConfigDirectory = System.IO.Path.Combine(ConfigDirectory, "RENSALIN");
-            ConfigDirectory = Path.GetDirectoryName(RENSALIN.ConfigDir.GetPath(null, Global.ExeName, Application.ExecutablePath));
+            string ini = RENSALIN.ConfigDir.GetPath(null, Global.ExeName, Application.ExecutablePath);
+            ConfigDirectory = Path.GetDirectoryName(ini);
+            LogFile = Path.Combine(ConfigDirectory, ExeName + ".log");
+            try { iniContent = new IniClass_Encoded(ini); } catch { }
         }
         /// <summary>
         /// Logging is turned on by creating the log file and turned off by deleting it. Nothing
@@ -85,14 +96,18 @@ namespace RENSALIN
 
                     }
                 }
-                Log(0, message);
+                Log((byte)0, message);
             }
+        }
+        public static void Log(LogLevel loglevel, string message)
+        {
+            Log((byte)loglevel, message);
         }
         public static void Log(byte loglevel, string message)
         {
             if (File.Exists(LogFile))
             {
-                if (loglevel <= LogLevel)
+                if (loglevel <= MaxLogLevel)
                 {
                     // The timestamp is evaluated inside the lock. This keeps concurrent writers
                     // from interleaving lines or racing on StampStart.
