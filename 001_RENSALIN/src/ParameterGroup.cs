@@ -8,7 +8,7 @@ namespace RENSALIN
 	/// A group of key/value parameters sharing one group name. Keys are not checked for uniqueness
 	/// on add, so lookups return the first matching key.
 	/// </summary>
-	public class ParameterGroup : Collection<Parameter>
+	public partial class ParameterGroup : Collection<Parameter>
 	{
 		public string Group;
 		
