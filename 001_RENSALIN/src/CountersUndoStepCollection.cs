@@ -38,6 +38,26 @@ namespace RENSALIN
             }
         }
 
+        /// <summary>
+        /// Adds copies of the steps, with Selected reset to false.
+        /// </summary>
+        public void Add(CountersUndoStepCollection undosteps)
+        {
+            foreach (CountersUndoStep undostep in undosteps)
+                Add(undostep.Counters, undostep.CopierNo).Timestamp = undostep.Timestamp;
+        }
+
+        /// <summary>
+        /// The returned steps are copies, so changing them leaves this collection unchanged.
+        /// </summary>
+        public CountersUndoStepCollection GetAllSelected()
+        {
+            CountersUndoStepCollection ret = new CountersUndoStepCollection();
+            foreach (CountersUndoStep undostep in this)
+                if (undostep.Selected)
+                    ret.Add(undostep.Counters, undostep.CopierNo).Timestamp = undostep.Timestamp;
+            return ret;
+        }
 
         /// <summary>
         /// i advances only when nothing is removed, because RemoveAt moves the next item into slot

@@ -519,8 +519,8 @@ namespace RENSALIN
                 bld.Append(";" + groupid + ".cScan=" + (customer.IsColorCopier ? this.Counters.Scans : 0));
                 bld.Append(";" + groupid + ".Costs=" + (this.ToPay).ToString(Tools.InternalNumberFormat));
 
-                // The ';'-joined usage string is wrapped in quotes. An outer parser splitting on
-                // ';' would still break it apart, since the split does not honour quotes.
+                // The ';'-joined usage string is wrapped in quotes, which FromIniString's split
+                // honours.
                 bld.Append(";" + groupid + ".Usage=\"" + this.UsageTimes.ToIniString() + "\"");
                 groupid++;
             }
@@ -911,25 +911,19 @@ namespace RENSALIN
         }
 
         /// <summary>
-        /// Each step is replayed through a reused Counters buffer. Set overwrites the buffer, so
-        /// nothing carries over from one step to the next. Steps are appended whole and trimmed to
-        /// the limit only at the end.
+        /// Each step's counters are added as Add(Counters) adds them. Steps are appended whole and
+        /// trimmed to the limit only at the end.
         /// </summary>
         public void Add(CountersUndoStepCollection undo_steps, uint no_undosteps)
         {
             if (no_undosteps > 0 && this.UndoSteps == null)
                 this.UndoSteps = new CountersUndoStepCollection();
 
-            Counters counters = new Counters();
             foreach (CountersUndoStep undostep in undo_steps)
             {
                 if (no_undosteps > 0)
                     this.UndoSteps.Add(undostep);
-                counters.Copies.Set(undostep.Counters.Copies);
-                counters.Prints.Set(undostep.Counters.Prints);
-                counters.Scans = undostep.Counters.Scans;
-                counters.Faxes = undostep.Counters.Faxes;
-                this.Add(counters);
+                this.Add(undostep.Counters);
             }
             while (this.UndoSteps != null && no_undosteps < this.UndoSteps.Count)
                 this.UndoSteps.RemoveAt(0);
