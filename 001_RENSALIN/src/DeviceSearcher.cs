@@ -70,11 +70,8 @@ namespace RENSALIN
 
         void dsrch_OnDeviceRemoved(IPAddress ip)
         {
-            // The UDP searcher's removal drops entries from Copiers, not udpDevices, and reports
-            // them as "snmpCopier"; a missing IP is ignored.
-            if (!Copiers.ContainsKey(ip)) return;
-            this.Copiers.Remove(ip);
-            if (DeviceRemovedEvent != null) DeviceRemovedEvent(ip, "snmpCopier");
+            if (this.udpDevices.RemoveAll(d => ip.Equals(d.IP)) == 0) return;
+            if (DeviceRemovedEvent != null) DeviceRemovedEvent(ip, "udpDevice");
         }
 
         //Methods
