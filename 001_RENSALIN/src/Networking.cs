@@ -432,7 +432,7 @@ namespace RENSALIN
                 socket.SendTimeout = 200;
                 socket.ReceiveTimeout = 200;
                 int ping_id = new Random().Next(51, 248);
-                uint startpointer = (uint)Tools.IP2Int32(network);
+                uint startpointer = (uint)IPAddress.HostToNetworkOrder(Tools.IP2Int32(network));
                 // Number of addresses in the network: 2^(32 - maskbits), e.g. 256 for /24.
                 uint maximalpointer = Convert.ToUInt32(Math.Pow(2.0, System.Convert.ToDouble(32 - maskbits)));
 
@@ -458,8 +458,8 @@ namespace RENSALIN
                         {
                             SocketAsyncEventArgs pingEvents = new SocketAsyncEventArgs();
                             // HostToNetworkOrder(j) puts the host number into the byte order of
-                            // IPAddress.Address, so it can be ORed into the network address taken
-                            // from Tools.IP2Int32.
+                            // IPAddress.Address, so it can be ORed into the network address, which
+                            // startpointer holds in that order too.
                             pingEvents.RemoteEndPoint = new IPEndPoint((startpointer | IPAddress.HostToNetworkOrder(j)) & 0xFFFFFFFF, 0);
                             pingEvents.SocketFlags = SocketFlags.None;
                             pingEvents.SetBuffer(s.ToArray(), 0, s.Count);
