@@ -74,7 +74,7 @@ namespace RENSALIN
 		{
 			if(!File.Exists(filename)) return "File not found";
 			TcpClient tcp = new TcpClient();
-			tcp.Connect(ip, 9100);
+			try { tcp.Connect(ip, 9100); } catch (SocketException) { }
 			if(!tcp.Connected) return "Can't connect";
 			NetworkStream str = tcp.GetStream();
 			if(!str.CanWrite)
@@ -106,7 +106,7 @@ namespace RENSALIN
 		public static string PrintTextRaw(IPAddress ip, byte[] data)
 		{
 			TcpClient tcp = new TcpClient();
-			tcp.Connect(ip, 9100);
+			try { tcp.Connect(ip, 9100); } catch (SocketException) { }
 			if(!tcp.Connected) return "Can't connect";
 			NetworkStream str = tcp.GetStream();
 			if(!str.CanWrite)
