@@ -143,12 +143,12 @@ namespace RENSALIN
             if (message == null) message = "";
             if (files == null) files = new string[0];
 
-            int ptr = 0;
+            long ptr = 0;
             int size = Marshal.SizeOf(typeof(MapiRecipDesc));
             int count = to.Length + cc.Length + bcc.Length;
 
             IntPtr pRecipients = Marshal.AllocHGlobal(size * count);
-            ptr = (int)pRecipients;
+            ptr = (long)pRecipients;
 
             foreach (string t in to)
             {
@@ -182,7 +182,7 @@ namespace RENSALIN
             count = files.Length;
 
             IntPtr pFiles = Marshal.AllocHGlobal(size * count);
-            ptr = (int)pFiles;
+            ptr = (long)pFiles;
 
             foreach (string f in files)
             {
