@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Xunit;
+
+namespace RENSALIN.Tests
+{
+    /// <summary>L12 discovery, across the veth pair to the peer namespace of stubs/private-net.sh.</summary>
+    public class DiscoveryTests
+    {
+        static readonly IPAddress Peer = IPAddress.Parse(Environment.GetEnvironmentVariable("RENSALIN_TEST_PEER"));
+
+        static bool Until(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++) Thread.Sleep(50);
+            return done();
+        }
+
+        [Fact]
+        public void BroadcastFindsThePeerClicksBox()
+        {
+            DeviceCollection devices = new DeviceCollection();
+            devices.SearchOnlineDevices(1000);
+            Assert.Contains(devices, d => d.IP.Equals(Peer) && d.FoundHere == "Broadcast");
+        }
+
+        [Fact]
+        public void DeviceSearcherFindsPeerAndReportsTheClicksBoxGone()
+        {
+            DeviceSearcher s = new DeviceSearcher();
+            Assert.True(Until(() => s.udpDevices.Any(d => Peer.Equals(d.IP)) && s.Copiers.ContainsKey(Peer)));
+            var removed = new BlockingCollection<string>();
+            s.OnDeviceRemoved += (ip, type) => removed.Add(ip + " " + type);
+            // The peer goes away: a blackhole route inside the private namespace.
+            Process.Start("ip", "route add blackhole " + Peer).WaitForExit();
+            try
+            {
+                s.StartNewSearch();
+                Assert.True(Until(() => removed.Contains(Peer + " udpDevice")));
+                Assert.Empty(s.udpDevices);
+            }
+            finally
+            {
+                Process.Start("ip", "route del blackhole " + Peer).WaitForExit();
+            }
+        }
+
+        [Fact]
+        public void SearchDevicesNamesThePeerClicksBoxByItsMac()
+        {
+            Networking.SearchDevices.IP_Info peer = new Networking.SearchDevices().DoSearch().Single(i => i.IP.Equals(Peer));
+            Assert.Equal("0050C2000002", peer.MAC);
+            Assert.Equal(Networking.SearchDevices.DeviceClass.RENSALIN, peer.deviceclass);
+            Assert.Equal("ClicksBox", peer.Name);
+            Assert.Equal('!', peer.FoundStatus);
+        }
+
+        [Fact]
+        public void FloodPingAnswersFromTheSubnetsHosts()
+        {
+            string[] subnet = Environment.GetEnvironmentVariable("RENSALIN_TEST_SUBNET").Split('/');
+            Assert.Equal(new[] { Peer }, Networking.FloodPing(IPAddress.Parse(subnet[0]), ushort.Parse(subnet[1])));
+        }
+    }
+}
