@@ -22,6 +22,7 @@ namespace Lizenz_Manager
             request.ProgramName = args.Length > 0 ? args[0] : Licenses.pNameClicks;
             request.VersionName = args.Length > 1 ? args[1] : Global.ProgramVersion;
             request.Licenses = args.Length > 2 ? UInt16.Parse(args[2]) : (UInt16)1;
+            Directory.CreateDirectory(Global.ConfigDirectory);
             string file = Path.Combine(Global.ConfigDirectory, "LicenseRequest.txt");
             File.WriteAllLines(file, Licenses.GetLicenseRequest(request, searcher.Copiers, searcher.udpDevices, null));
             MapiMail.SendMail(null, null, null, Global.lng["LicenseRequest"], Global.lng["LicenseRequestText"], new string[] { file });
