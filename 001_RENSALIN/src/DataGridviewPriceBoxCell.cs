@@ -51,7 +51,10 @@ namespace RENSALIN
         public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
         {
             // Set the value of the editing control to the current cell value.
-            base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
+            // Mono's DataGridViewTextBoxCell puts its own TextBox in place of this cell's editor (and
+            // disposes it), so on Mono that base step is left out.
+            if (Type.GetType("Mono.Runtime") == null)
+                base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
             DataGridViewPriceBoxEditingControl ctl = this.DataGridView.EditingControl as DataGridViewPriceBoxEditingControl;
 
             DataGridViewColumn Column = this.OwningColumn;
