@@ -349,7 +349,10 @@ namespace Clicks_Manager {
                 if (e.ColumnIndex == dgv.Columns.IndexOf(dgv.Columns["TabAnz"])) {
                     DataGridViewColumn c = dgv.Columns["TabAnz"];
                     if (c != null) {
-                        dgv.Sort(c, ListSortDirection.Ascending);
+                        // Mono's Sort first ends the edit, which commits this value again, without end: a
+                        // typed value is sorted once its edit is over.
+                        if (dgv.IsCurrentCellInEditMode) BeginInvoke((MethodInvoker)delegate { dgv.Sort(c, ListSortDirection.Ascending); });
+                        else dgv.Sort(c, ListSortDirection.Ascending);
                     }
                 }
             }
@@ -532,10 +535,10 @@ namespace Clicks_Manager {
 
                 int i = comPricelists.Items.IndexOf(comPricelists.Text);
                 // The new name is inserted at the old position before the old entry is removed, so
-                // the list order stays the same.
+                // the list order stays the same; the old entry is the one after it (the box's text may
+                // already show the inserted one, as on Mono).
                 comPricelists.Items.Insert(i, dlg.tbName.Text);
-                i = comPricelists.Items.IndexOf(comPricelists.Text);
-                comPricelists.Items.RemoveAt(i);
+                comPricelists.Items.RemoveAt(i + 1);
                 comPricelists.Text = dlg.tbName.Text;                
                 Global.CopData.prices[comPricelists.Text].name = dlg.tbName.Text;
             }
