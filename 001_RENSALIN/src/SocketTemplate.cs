@@ -53,6 +53,9 @@ namespace RENSALIN
 			{
 				_s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 				_s.EnableBroadcast = true;
+				// Mono sets SO_REUSEADDR on every socket, which lets each socket bind the first port
+				// of the scan, where the one bound last takes the others' replies.
+				_s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
 				_s.Bind(new IPEndPoint(IPAddress.Any, port));
 				byte[] bytes = new byte[4];
 				bytes[bytes.Length-1] = 1;
