@@ -238,7 +238,7 @@ namespace RENSALIN
                         // The clone is zeroed below to move black-and-white counts between
                         // buckets, so the stored counters stay untouched.
                         Customer fake = customer.Clone();
-                        arts.Add(((Article[])fake.Articles.ToArray()));
+                        arts.Add(((Article[])customer.Articles.ToArray()));
                         if (fake.Pricelist != null)
                         {
                             // The bucket depends only on the price-list name: names containing
@@ -456,7 +456,7 @@ namespace RENSALIN
             bld.Append(",\"Costs\":" + All_ToPay.ToString(Tools.InternalNumberFormat));            
             // Articles.JSON is expected to end in a comma. The comma is trimmed so the closing
             // brace follows valid JSON.
-            bld.Append((this.Articles == null || this.Articles.Count == 0 ? "" : ("," + this.Articles.JSON.TrimEnd(new char[] { ',' }))) + "}");
+            bld.Append((arts == null || arts.Count == 0 ? "" : ("," + arts.JSON.TrimEnd(new char[] { ',' }))) + "}");
             return bld.ToString();
         }
 
@@ -488,40 +488,38 @@ namespace RENSALIN
                 // back as a double quote.
                 bld.Append(";" + groupid + ".InfoText=" + '"' + (customer.InfoText == null ? "" : customer.InfoText.Replace("\"","''")) + '"');
                 
-                // The counts written come from this.Counters (the root) for every group, while
-                // only the IsColorCopier choice comes from each group. Each group's
-                // black-and-white counts go under either the plain or the "c"-prefixed key, never
-                // both.
-                bld.Append(";" + groupid + ".CopyA4-bw=" + (customer.IsColorCopier ? 0 : this.Counters.Copies.A4_sw));
-                bld.Append(";" + groupid + ".CopyA3-bw=" + (customer.IsColorCopier ? 0 : this.Counters.Copies.A3_sw));
-                bld.Append(";" + groupid + ".cCopyA4-bw=" + (customer.IsColorCopier ? this.Counters.Copies.A4_sw : 0));
-                bld.Append(";" + groupid + ".cCopyA3-bw=" + (customer.IsColorCopier ? this.Counters.Copies.A3_sw : 0));
+                // Each group's black-and-white counts go under either the plain or the
+                // "c"-prefixed key, never both.
+                bld.Append(";" + groupid + ".CopyA4-bw=" + (customer.IsColorCopier ? 0 : customer.Counters.Copies.A4_sw));
+                bld.Append(";" + groupid + ".CopyA3-bw=" + (customer.IsColorCopier ? 0 : customer.Counters.Copies.A3_sw));
+                bld.Append(";" + groupid + ".cCopyA4-bw=" + (customer.IsColorCopier ? customer.Counters.Copies.A4_sw : 0));
+                bld.Append(";" + groupid + ".cCopyA3-bw=" + (customer.IsColorCopier ? customer.Counters.Copies.A3_sw : 0));
 
-                bld.Append(";" + groupid + ".CopyA4-1C=" + this.Counters.Copies.A4_1C);
-                bld.Append(";" + groupid + ".CopyA3-1C=" + this.Counters.Copies.A3_1C);
-                bld.Append(";" + groupid + ".CopyA4-Color=" + this.Counters.Copies.A4_Color);
-                bld.Append(";" + groupid + ".CopyA3-Color=" + this.Counters.Copies.A3_Color);
+                bld.Append(";" + groupid + ".CopyA4-1C=" + customer.Counters.Copies.A4_1C);
+                bld.Append(";" + groupid + ".CopyA3-1C=" + customer.Counters.Copies.A3_1C);
+                bld.Append(";" + groupid + ".CopyA4-Color=" + customer.Counters.Copies.A4_Color);
+                bld.Append(";" + groupid + ".CopyA3-Color=" + customer.Counters.Copies.A3_Color);
 
-                bld.Append(";" + groupid + ".PrintA4-bw=" + (customer.IsColorCopier ? 0 : this.Counters.Prints.A4_sw));
-                bld.Append(";" + groupid + ".PrintA3-bw=" + (customer.IsColorCopier ? 0 : this.Counters.Prints.A3_sw));
-                bld.Append(";" + groupid + ".cPrintA4-bw=" + (customer.IsColorCopier ? this.Counters.Prints.A4_sw : 0));
-                bld.Append(";" + groupid + ".cPrintA3-bw=" + (customer.IsColorCopier ? this.Counters.Prints.A3_sw : 0));
-                bld.Append(";" + groupid + ".PrintA4-Color=" + this.Counters.Prints.A4_Color);
-                bld.Append(";" + groupid + ".PrintA3-Color=" + this.Counters.Prints.A3_Color);
+                bld.Append(";" + groupid + ".PrintA4-bw=" + (customer.IsColorCopier ? 0 : customer.Counters.Prints.A4_sw));
+                bld.Append(";" + groupid + ".PrintA3-bw=" + (customer.IsColorCopier ? 0 : customer.Counters.Prints.A3_sw));
+                bld.Append(";" + groupid + ".cPrintA4-bw=" + (customer.IsColorCopier ? customer.Counters.Prints.A4_sw : 0));
+                bld.Append(";" + groupid + ".cPrintA3-bw=" + (customer.IsColorCopier ? customer.Counters.Prints.A3_sw : 0));
+                bld.Append(";" + groupid + ".PrintA4-Color=" + customer.Counters.Prints.A4_Color);
+                bld.Append(";" + groupid + ".PrintA3-Color=" + customer.Counters.Prints.A3_Color);
 
-                bld.Append(";" + groupid + ".PrintCharge=" + ((IsColorCopier || this.Counters.Prints.TotalPages==0) ? "0" : Pricelist.PrintCharge.ToString(Tools.InternalNumberFormat)));
-                bld.Append(";" + groupid + ".cPrintCharge=" + ((!IsColorCopier || this.Counters.Prints.TotalPages == 0) ? "0" : Pricelist.PrintCharge.ToString(Tools.InternalNumberFormat)));
+                bld.Append(";" + groupid + ".PrintCharge=" + ((customer.IsColorCopier || customer.Counters.Prints.TotalPages==0) ? "0" : customer.Pricelist.PrintCharge.ToString(Tools.InternalNumberFormat)));
+                bld.Append(";" + groupid + ".cPrintCharge=" + ((!customer.IsColorCopier || customer.Counters.Prints.TotalPages == 0) ? "0" : customer.Pricelist.PrintCharge.ToString(Tools.InternalNumberFormat)));
 
-                bld.Append(";" + groupid + ".Fax=" + (customer.IsColorCopier ? 0 : this.Counters.Faxes));
-                bld.Append(";" + groupid + ".cFax=" + (customer.IsColorCopier ? this.Counters.Faxes : 0));
+                bld.Append(";" + groupid + ".Fax=" + (customer.IsColorCopier ? 0 : customer.Counters.Faxes));
+                bld.Append(";" + groupid + ".cFax=" + (customer.IsColorCopier ? customer.Counters.Faxes : 0));
 
-                bld.Append(";" + groupid + ".Scan=" + (customer.IsColorCopier ? 0 : this.Counters.Scans));
-                bld.Append(";" + groupid + ".cScan=" + (customer.IsColorCopier ? this.Counters.Scans : 0));
-                bld.Append(";" + groupid + ".Costs=" + (this.ToPay).ToString(Tools.InternalNumberFormat));
+                bld.Append(";" + groupid + ".Scan=" + (customer.IsColorCopier ? 0 : customer.Counters.Scans));
+                bld.Append(";" + groupid + ".cScan=" + (customer.IsColorCopier ? customer.Counters.Scans : 0));
+                bld.Append(";" + groupid + ".Costs=" + (customer.ToPay).ToString(Tools.InternalNumberFormat));
 
                 // The ';'-joined usage string is wrapped in quotes, which FromIniString's split
                 // honours.
-                bld.Append(";" + groupid + ".Usage=\"" + this.UsageTimes.ToIniString() + "\"");
+                bld.Append(";" + groupid + ".Usage=\"" + customer.UsageTimes.ToIniString() + "\"");
                 groupid++;
             }
             // This drops the leading ';'. An empty customer list cannot happen, because the root
@@ -587,64 +585,61 @@ namespace RENSALIN
                 uint tmp = 0;
                 if (!customer.IsColorCopier)
                 {
-                    // Values are written into customer.Counters, and that property returns a fresh
-                    // snapshot each time. These assignments do not reach the customer's own
-                    // Copies, Prints, Scans or Faxes.
-                    group.GetValue("CopyA4-bw", (uint)0, ref tmp); customer.Counters.Copies.A4_sw = tmp;
+                    group.GetValue("CopyA4-bw", (uint)0, ref tmp); customer.Copies.A4_sw = tmp;
                 }
                 if (!customer.IsColorCopier)
                 {
-                    group.GetValue("CopyA3-bw", (uint)0, ref tmp); customer.Counters.Copies.A3_sw = tmp;
+                    group.GetValue("CopyA3-bw", (uint)0, ref tmp); customer.Copies.A3_sw = tmp;
                 }
                 if (customer.IsColorCopier)
                 {
-                    group.GetValue("cCopyA4-bw", (uint)0, ref tmp); customer.Counters.Copies.A4_sw = tmp;
+                    group.GetValue("cCopyA4-bw", (uint)0, ref tmp); customer.Copies.A4_sw = tmp;
                 }
                 if (customer.IsColorCopier)
                 {
-                    group.GetValue("cCopyA3-bw", (uint)0, ref tmp); customer.Counters.Copies.A3_sw = tmp;
+                    group.GetValue("cCopyA3-bw", (uint)0, ref tmp); customer.Copies.A3_sw = tmp;
                 }
-                group.GetValue("CopyA4-1C", (uint)0, ref tmp); customer.Counters.Copies.A4_1C = tmp;
-                group.GetValue("CopyA3-1C", (uint)0, ref tmp); customer.Counters.Copies.A3_1C = tmp;
-                group.GetValue("CopyA4-Color", (uint)0, ref tmp); customer.Counters.Copies.A4_Color = tmp;
-                group.GetValue("CopyA3-Color", (uint)0, ref tmp); customer.Counters.Copies.A3_Color = tmp;
+                group.GetValue("CopyA4-1C", (uint)0, ref tmp); customer.Copies.A4_1C = tmp;
+                group.GetValue("CopyA3-1C", (uint)0, ref tmp); customer.Copies.A3_1C = tmp;
+                group.GetValue("CopyA4-Color", (uint)0, ref tmp); customer.Copies.A4_Color = tmp;
+                group.GetValue("CopyA3-Color", (uint)0, ref tmp); customer.Copies.A3_Color = tmp;
 
                 
                 if (!customer.IsColorCopier)
                 {
-                    group.GetValue("PrintA4-bw", (uint)0, ref tmp); customer.Counters.Prints.A4_sw = tmp;
+                    group.GetValue("PrintA4-bw", (uint)0, ref tmp); customer.Prints.A4_sw = tmp;
                 }
                 if (!customer.IsColorCopier)
                 {
-                    group.GetValue("PrintA3-bw", (uint)0, ref tmp); customer.Counters.Prints.A3_sw = tmp;
+                    group.GetValue("PrintA3-bw", (uint)0, ref tmp); customer.Prints.A3_sw = tmp;
                 }
                 if (customer.IsColorCopier)
                 {
-                    group.GetValue("cPrintA4-bw", (uint)0, ref tmp); customer.Counters.Prints.A4_sw = tmp;
+                    group.GetValue("cPrintA4-bw", (uint)0, ref tmp); customer.Prints.A4_sw = tmp;
                 }
                 if (customer.IsColorCopier)
                 {
-                    group.GetValue("cPrintA3-bw", (uint)0, ref tmp); customer.Counters.Prints.A3_sw = tmp;
+                    group.GetValue("cPrintA3-bw", (uint)0, ref tmp); customer.Prints.A3_sw = tmp;
                 }
-                group.GetValue("PrintA4-Color", (uint)0, ref tmp); customer.Counters.Prints.A4_Color = tmp;
-                group.GetValue("PrintA3-Color", (uint)0, ref tmp); customer.Counters.Prints.A3_Color = tmp;
+                group.GetValue("PrintA4-Color", (uint)0, ref tmp); customer.Prints.A4_Color = tmp;
+                group.GetValue("PrintA3-Color", (uint)0, ref tmp); customer.Prints.A3_Color = tmp;
 
 
                 if (!customer.IsColorCopier)
                 {
-                    group.GetValue("Fax", (uint)0, ref tmp); customer.Counters.Faxes = tmp;
+                    group.GetValue("Fax", (uint)0, ref tmp); customer.Faxes = tmp;
                 }
                 if (customer.IsColorCopier)
                 {
-                    group.GetValue("cFax", (uint)0, ref tmp); customer.Counters.Faxes = tmp;
+                    group.GetValue("cFax", (uint)0, ref tmp); customer.Faxes = tmp;
                 }
                 if (!customer.IsColorCopier)
                 {
-                    group.GetValue("Scan", (uint)0, ref tmp); customer.Counters.Scans = tmp;
+                    group.GetValue("Scan", (uint)0, ref tmp); customer.Scans = tmp;
                 }
                 if (customer.IsColorCopier)
                 {
-                    group.GetValue("cScan", (uint)0, ref tmp); customer.Counters.Scans = tmp;
+                    group.GetValue("cScan", (uint)0, ref tmp); customer.Scans = tmp;
                 }
 
                 string usagedata = null;
@@ -1001,8 +996,8 @@ namespace RENSALIN
         }
 
         /// <summary>
-        /// Selected steps are subtracted before they are removed. Steps of other groups are also
-        /// subtracted from this root's counters, not from those groups.
+        /// Selected steps are subtracted, each from its own group's counters, before they are
+        /// removed.
         /// </summary>
         public void RemoveSelectedUndoSteps()
         {
@@ -1028,10 +1023,10 @@ namespace RENSALIN
                     {
                         if (undostep.Selected)
                         {
-                            this.Copies -= undostep.Counters.Copies;
-                            this.Prints -= undostep.Counters.Prints;
-                            this.Scans -= undostep.Counters.Scans;
-                            this.Faxes -= undostep.Counters.Faxes;
+                            customer.Copies -= undostep.Counters.Copies;
+                            customer.Prints -= undostep.Counters.Prints;
+                            customer.Scans -= undostep.Counters.Scans;
+                            customer.Faxes -= undostep.Counters.Faxes;
                         }
                     }
                     customer.UndoSteps.RemoveAllSelected();
