@@ -271,6 +271,7 @@ namespace RENSALIN
 						else if (c == '[')
 						{
 							List<JSON_Value> array = new List<JSON_Value>();
+							bool objects = text.TrimStart().StartsWith("{");
 							while (true)
 							{
 								array.Add(new JSON_Value(null, Parse(ref text, true)));
@@ -283,9 +284,9 @@ namespace RENSALIN
 							// Throws IndexOutOfRangeException if the text ends before ']'.
 							if (text[0] == ']')
 								text = text.Substring(1);
-							// A single element without a key is flattened, so its items become the
-							// value's children directly.
-							if (array.Count == 1 && String.IsNullOrEmpty(array[0].Key))
+							// Bare items come back as one element, which is flattened so they become
+							// the value's children directly; an array of one object keeps its element.
+							if (array.Count == 1 && String.IsNullOrEmpty(array[0].Key) && !objects)
 								values.Add(new JSON_Value(key, array[0].JSON_values.ToArray()));
 							else
 								values.Add(new JSON_Value(key, array.ToArray()));
