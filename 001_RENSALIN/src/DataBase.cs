@@ -1267,7 +1267,7 @@ namespace RENSALIN
             string str2 = "";
             foreach (string str3 in Values)
             {
-                string[] strArray = str3.Split(new char[] { '=' });
+                string[] strArray = str3.Split(new char[] { '=' }, 2);
                 if (strArray.Length == 2)
                 {
                     if (str.Length > 0)
@@ -1354,7 +1354,7 @@ namespace RENSALIN
             string str = "";
             foreach (string str2 in Values)
             {
-                string[] strArray = str2.Split(new char[] { '=' });
+                string[] strArray = str2.Split(new char[] { '=' }, 2);
                 if (strArray.Length == 2)
                 {
                     if (str.Length > 0)

@@ -129,7 +129,7 @@ namespace RENSALIN
             string[] lines;
             try
             {
-                this._filename = filename;
+                if (this._filename == null) this._filename = filename;
 
                 Stream stream = GetEmbeddedStream(filename);
 

@@ -451,7 +451,7 @@ public class Tools
                 if (c != null && c.Length < text.Length)
                     text = StringCompress(text);
             }
-            byte[] dataStream1 = ASCIIEncoding.ASCII.GetBytes(text);
+            byte[] dataStream1 = Encoding.UTF8.GetBytes(text);
     
             using (Rijndael r = Rijndael.Create())
             {
