@@ -10,9 +10,11 @@ namespace RENSALIN.Tests
 {
     public class DataTests
     {
-        static string NewDir()
+        // A fresh folder per test, emptied from the run before.
+        static string NewDir(string name)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "rensalin-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "rensalin-data-tests", name);
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
             Directory.CreateDirectory(dir);
             return dir;
         }
@@ -60,13 +62,13 @@ namespace RENSALIN.Tests
         [Fact]
         public void IniFileWithIncludeIsReadAndWrittenBack()
         {
-            Assert.Equal("IniTypeAES1|1|a=b|2|v|Global,Area,Inc", InProgram(IniJob, NewDir()));
+            Assert.Equal("IniTypeAES1|1|a=b|2|v|Global,Area,Inc", InProgram(IniJob, NewDir("ini")));
         }
 
         // The customer database as a program opens it: tables.ini in a fresh ConfigDirectory.
-        static T WithDb<T>(Func<DB_Help, T> job)
+        static T WithDb<T>(string name, Func<DB_Help, T> job)
         {
-            string dir = NewDir(), saveddir = Global.ConfigDirectory;
+            string dir = NewDir(name), saveddir = Global.ConfigDirectory;
             IniClass_Encoded savedini = Global.iniDB_Tables;
             try
             {
@@ -86,7 +88,7 @@ namespace RENSALIN.Tests
         [Fact]
         public void CustomerRowsAreInsertedUpdatedAndReadBack()
         {
-            DataTable t = WithDb(db =>
+            DataTable t = WithDb("rows", db =>
             {
                 Assert.Equal(4, db.SQL_GetData("SELECT name FROM sqlite_master WHERE type='table' AND name IN ('customers','addresses','persons','accounts');").Rows.Count);
                 List<string> where = new List<string> { "custno=4711" };
@@ -103,7 +105,7 @@ namespace RENSALIN.Tests
         [Fact]
         public void CountDatasetsCountsTheRows()
         {
-            Assert.Equal(2, WithDb(db =>
+            Assert.Equal(2, WithDb("count", db =>
             {
                 db.SQL_DoCommand(db.GetInsertString("addresses", "custid=1", "name=A"));
                 db.SQL_DoCommand(db.GetInsertString("addresses", "custid=1", "name=B"));
