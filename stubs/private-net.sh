@@ -2,13 +2,14 @@
 # Stand-in for the site's network: runs CMD (default: a shell) inside a private network namespace,
 # with the device stand-ins of this folder on loopback addresses:
 #   127.0.0.2:161        copier SNMP agent (snmpd with snmpd.conf and snmp_pass.py; v1, public / canon_admin)
-#   127.0.0.3:60970      ClicksBox (clicksbox.py: site code 4711, device no 3, MAC 0050C2000003)
-#   127.0.0.4:60970      dongle (clicksbox.py with site code 999, MAC 0050C2000004)
 #   127.0.0.5:80         Canon and Samsung web pages (copierweb.py); the same SNMP agent answers on 127.0.0.5:161
 #   127.0.0.6:9100, 515  printer, RAW and LPD (printer.py)
-# and, for discovery, a second namespace joined by a veth pair on RENSALIN_TEST_SUBNET: this side is
-# RENSALIN_TEST_LOCAL, the peer RENSALIN_TEST_PEER (MAC 00:50:C2:00:00:02) runs a ClicksBox (site code
-# 4711, device no 2) and an SNMP agent. The host name (rensalin-test) resolves to RENSALIN_TEST_LOCAL,
+# and a second namespace joined by a veth pair on RENSALIN_TEST_SUBNET: this side is RENSALIN_TEST_LOCAL,
+# the peer (MAC 00:50:C2:00:00:02) answers on
+#   10.77.0.2 (RENSALIN_TEST_PEER) a ClicksBox (site code 4711, device no 2) and an SNMP agent,
+#   10.77.0.3:60970      ClicksBox (clicksbox.py: site code 4711, device no 3, MAC 0050C2000003)
+#   10.77.0.4:60970      dongle (clicksbox.py with site code 999, MAC 0050C2000004)
+# (the ClicksBoxes sit on the peer, since the programs' own UDP socket takes port 60970 here). The host name (rensalin-test) resolves to RENSALIN_TEST_LOCAL,
 # and broadcasts go out over the veth pair. There is no other route: nothing reaches the real network.
 # The stand-ins keep their state in RENSALIN_STUBS_STATE (default: a new temporary folder, removed at
 # the end; the peer's under peer/, logs under logs/), printer jobs in RENSALIN_PRINTER_JOBS; a test may
@@ -51,14 +52,14 @@ unshare -n sleep infinity & PEER=$!; PIDS+=($PEER)
 while [ "$(readlink /proc/$PEER/ns/net)" = "$(readlink /proc/self/ns/net)" ]; do sleep 0.05; done
 ip link add rs0 type veth peer name rs1 && ip link set rs1 netns "$PEER" || fail "cannot make the veth pair"
 ip addr add "$RENSALIN_TEST_LOCAL/24" dev rs0 && ip link set rs0 up && ip route add 255.255.255.255 dev rs0
-nsenter -t "$PEER" -n sh -c "ip link set lo up && ip link set rs1 address 00:50:c2:00:00:02 && ip addr add $RENSALIN_TEST_PEER/24 dev rs1 && ip link set rs1 up" \
+nsenter -t "$PEER" -n sh -c "ip link set lo up && ip link set rs1 address 00:50:c2:00:00:02 && ip addr add $RENSALIN_TEST_PEER/24 dev rs1 && ip addr add 10.77.0.3/24 dev rs1 && ip addr add 10.77.0.4/24 dev rs1 && ip link set rs1 up" \
   || fail "cannot set up the peer namespace"
 
 RENSALIN_STUBS_STATE=$S/peer python3 "$HERE/snmp_pass.py" --seed && python3 "$HERE/snmp_pass.py" --seed || fail "cannot seed $S"
 start snmpd env -C "$HERE" RENSALIN_STUBS_STATE="$S" SNMP_PERSISTENT_DIR="$S/snmpd" MIBS= "${SNMPD[@]}" \
   udp:127.0.0.2:161,udp:127.0.0.5:161
-start clicksbox python3 "$HERE/clicksbox.py" 127.0.0.3
-start dongle python3 "$HERE/clicksbox.py" 127.0.0.4 --site-code 999 --devno 1 --mac 0050C2000004
+start clicksbox nsenter -t "$PEER" -n env RENSALIN_STUBS_STATE="$S" python3 "$HERE/clicksbox.py" 10.77.0.3
+start dongle nsenter -t "$PEER" -n env RENSALIN_STUBS_STATE="$S" python3 "$HERE/clicksbox.py" 10.77.0.4 --site-code 999 --devno 1 --mac 0050C2000004
 start copierweb python3 "$HERE/copierweb.py" 127.0.0.5
 start printer python3 "$HERE/printer.py" 127.0.0.6
 start peer-snmpd nsenter -t "$PEER" -n env -C "$HERE" RENSALIN_STUBS_STATE="$S/peer" SNMP_PERSISTENT_DIR="$S/peer/snmpd" \
