@@ -309,11 +309,11 @@ namespace RENSALIN
         {
             try
             {
-                // The order of the values follows the OIDs added in RequestState: printer status,
-                // device status, then error state. Any parse failure is swallowed and the last
+                // The order of the values follows the OIDs added in RequestState: device status,
+                // printer status, then error state. Any parse failure is swallowed and the last
                 // known state is kept.
-                SNMP_PrinterStatus printerStatus = (SNMP_PrinterStatus)packet.Values[0].Value.ToInteger();
-                SNMP_DeviceStatus deviceStatus = (SNMP_DeviceStatus)packet.Values[1].Value.ToInteger();
+                SNMP_PrinterStatus printerStatus = (SNMP_PrinterStatus)packet.Values[1].Value.ToInteger();
+                SNMP_DeviceStatus deviceStatus = (SNMP_DeviceStatus)packet.Values[0].Value.ToInteger();
                 SNMP_PrinterDetectedErrorState errorState = (SNMP_PrinterDetectedErrorState)packet.Values[2].Value.ToInteger();
 
                 if (PrinterStatusInfo == null)
@@ -871,8 +871,13 @@ namespace RENSALIN
             boPaperFinished = false;
             boCoverFinished = false;
 
-            // Request id 21 sends the answers to General.
+            // Request id 21 sends the answers to General, 31 (the page counter column) to Counter,
+            // and 41, 51 and 61 start the walks over the toner, paper and cover columns.
             SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral, ASN_PUD.SNMP_GetNextRequest, 21);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral[5], ASN_PUD.SNMP_GetNextRequest, 31);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsToner, ASN_PUD.SNMP_GetNextRequest, 41);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsPaper, ASN_PUD.SNMP_GetNextRequest, 51);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsCover, ASN_PUD.SNMP_GetNextRequest, 61);
         }
 
         /// <summary>
