@@ -24,7 +24,7 @@ namespace Clicks_Manager
         /// <summary>
         /// Timeout timer
         /// </summary>
-        System.Windows.Forms.Timer _t = new System.Windows.Forms.Timer();
+        System.Timers.Timer _t = new System.Timers.Timer();
         /// <summary>
         /// Start response wait
         /// </summary>
@@ -46,7 +46,7 @@ namespace Clicks_Manager
             _s.OnReceive += new snmpSocket.EventDelegate(_s_OnReceive);
             // After 200 ms with no matching reply, the wait ends and _l is returned as it stands.
             _t.Interval = 200;
-            _t.Tick += new EventHandler(_t_Tick);
+            _t.Elapsed += new System.Timers.ElapsedEventHandler(_t_Tick);
         }
         /// <summary>
         /// if request goes unheeded, force exit and empty results
@@ -138,6 +138,7 @@ namespace Clicks_Manager
             }
             _s.SendPacket(_ip, snm.Binary);
             _wait = true;
+            _t.Start();
             // Polls every 50 ms until the receive handler or the timer clears _wait.
             while (_wait)
             {
