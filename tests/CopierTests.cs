@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using Xunit;
+using static RENSALIN.Tests.SnmpTests;
+
+namespace RENSALIN.Tests
+{
+    public class CopierTests
+    {
+        const string LifeCount = "1.3.6.1.2.1.43.10.2.1.4.1.1", A3 = "1.3.6.1.4.1.8072.9999.9999.1.1.0";
+        static readonly IPAddress Web = IPAddress.Parse("127.0.0.5");
+
+        static void Set(string f, object v) { File.WriteAllText(State(f), v + "\n"); }
+
+        [Fact]
+        public void CopierIdentifiedWithItsConsumables()
+        {
+            var c = new snmpCopier(Agent);
+            bool init = false, states = false;
+            c.OnInitialisationFinished += s => init = true;
+            c.OnConsumableStatesFinished += s => states = true;
+            Assert.True(Until(() => init));
+            Assert.Equal("Test MFP 123", c.Name);
+            Assert.Equal("RS1234567", c.Serial_No);
+            Assert.Equal("020000000102", c.MAC_Address);
+            Assert.Equal(1000, c.TotalCounter);
+            Assert.True(c.IsOnline);
+            Assert.True(c.IsSamsung);
+            Assert.Equal("25", c.TonerLevel["black-toner"]);
+            Assert.Equal("60", c.DrumLevel["black-drum"]);
+            Assert.Equal("100", c.PaperLevel["2-a3"]);
+            Assert.Equal("250", c.PaperLevelSum["a4"]);
+            c.GetState();
+            Assert.True(Until(() => states));
+        }
+
+        [Fact]
+        public void StateTellsDeviceAndPrinterStatusApart()
+        {
+            var c = new snmpCopier(Agent);
+            c.RequestState();
+            Assert.True(Until(() => c.PrinterStatusInfo != null));
+            Assert.Equal(snmpCopier.SNMP_DeviceStatus.Running, c.PrinterStatusInfo.deviceStatus);
+            Assert.Equal(snmpCopier.SNMP_PrinterStatus.Idle, c.PrinterStatusInfo.printerStatus);
+        }
+
+        [Fact]
+        public void RaisedCounterIsBookedAsClicks()
+        {
+            var c = new snmpCopier(Agent);
+            // as in Clicks.ini: a hex varbind, or a dotted OID
+            c.SetCounterConfig("CNT-TOTAL=3010060C2B060102012B0A02010401010500", "CNT-A3=" + A3);
+            c.CounterInterval = 200;
+            bool changed = false;
+            c.OnCounterChanged += (s, e) => changed = true;
+            Thread.Sleep(1000);
+            try
+            {
+                Set("snmp/" + A3, 102);
+                Set("snmp/" + LifeCount, 1012);
+                Assert.True(Until(() => changed));
+            }
+            finally
+            {
+                c.CounterInterval = 0;
+                Set("snmp/" + A3, 100);
+                Set("snmp/" + LifeCount, 1000);
+            }
+            // CntDblClk: an A3 sheet is two of the 12 clicks; CntSepA3: A3 booked apart.
+            Assert.Equal(2u, c.PageCounters.Copies.A3_sw);
+            Assert.Equal(8u, c.PageCounters.Copies.A4_sw);
+            Assert.Equal(10u, c.PageCounters.TotalPages);
+        }
+
+        static CopierData Canon2()
+        {
+            return new CopierData { IP = Web, CntTotal = "101,1,0,0", CntA3 = "301,1,0,0", CntCP_1CL = "", CntCP_FCL = "", CntPrt_SW = "", CntPrt_FCL = "", CntScn = "" };
+        }
+
+        [Fact]
+        public void CanonCountersAndLockOverSnmp()
+        {
+            CopierData cd = Canon2();
+            var canon = new Canon(Web, cd, new[] { "Gesperrt", "Bitte zahlen" });
+            CanonEventArgs got = null;
+            canon.OnCounterAnswer += (s, e) => got = e;
+            Assert.True(Until(() => canon.FastLockSNMP && canon.snmpCounterRequests));
+            canon.DoRequestSNMP(cd);
+            Assert.True(Until(() => got != null));
+            Assert.Equal(5000, got.Data[101]);
+            Assert.Equal(777, got.Data[301]);
+            var s = new snmpSocket();
+            Assert.True(canon.EnableCopier(s, 7));
+            Assert.True(Until(() => File.ReadAllText(State("canon/lock")).Trim() == "3"));
+            Assert.Equal("Bitte zahlen", File.ReadAllText(State("canon/mes2")).Trim());
+            canon.SetEnable = true;
+            canon.EnableCopier(s, 8);
+            Assert.True(Until(() => File.ReadAllText(State("canon/lock")).Trim() == "1"));
+            Assert.Equal("", File.ReadAllText(State("canon/mes2")).Trim());
+        }
+
+        [Fact]
+        public void CanonCountersAndLockOverHttp()
+        {
+            CopierData cd = Canon2();
+            var canon = new Canon(Web, cd, new[] { "Benutzung nur mit Karte" });
+            CanonEventArgs got = null;
+            canon.OnCounterAnswer += (s, e) => got = e;
+            try
+            {
+                canon.EnableCopierHttp(cd);
+                Assert.Equal("3", File.ReadAllText(State("canon/lock")).Trim());
+                Thread.Sleep(2000);
+                cd.cbRelOn = true;
+                canon.DoRequest(cd);
+                Assert.Equal(5000, got.Data[101]);
+                Assert.Equal(777, got.Data[301]);
+                Assert.False(cd.cbRelOn);
+                canon.SetEnable = true;
+                canon.EnableCopierHttp(cd);
+                Assert.True(cd.cbRelOn);
+                Assert.Equal("1", File.ReadAllText(State("canon/lock")).Trim());
+            }
+            finally { Set("canon/lock", 1); Set("canon/mes1", ""); }
+        }
+
+        [Fact]
+        public void SamsungCountersFromCountersJson()
+        {
+            var p = new PageCounter(Web);
+            bool changed = false;
+            p.OnCountersChanged += (s, ip) => changed = true;
+            Assert.True(Until(() => p.LastCounterRefresh.Ticks != 0));
+            Assert.Equal(PageCounter.ManufacturerOID.Samsung, p.Manufacturer);
+            Assert.Equal(120u, p.Counters.Copies.A4_sw);
+            Assert.Equal(5u, p.Counters.Copies.A3_sw);
+            Assert.False(changed);
+            try
+            {
+                Set("samsung/GXI_BILLING_SIMPLEX_BW_COPY_CNT", 117);
+                Assert.True(Until(() => { p.Refresh(); return changed; }));
+            }
+            finally { Set("samsung/GXI_BILLING_SIMPLEX_BW_COPY_CNT", 110); }
+            Assert.Equal(7u, p.CounterDiffs.Copies.A4_sw);
+        }
+    }
+}
