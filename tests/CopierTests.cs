@@ -10,7 +10,6 @@ namespace RENSALIN.Tests
     public class CopierTests
     {
         const string LifeCount = "1.3.6.1.2.1.43.10.2.1.4.1.1", A3 = "1.3.6.1.4.1.8072.9999.9999.1.1.0";
-        static readonly IPAddress Web = IPAddress.Parse("127.0.0.5");
 
         static void Set(string f, object v) { File.WriteAllText(State(f), v + "\n"); }
 
@@ -46,16 +45,24 @@ namespace RENSALIN.Tests
             Assert.Equal(snmpCopier.SNMP_PrinterStatus.Idle, c.PrinterStatusInfo.printerStatus);
         }
 
+        static Copiers ini;
+        // The shipped Clicks.ini, read as the programs read it: [1] an SNMP copier, [2] a Canon.
+        static Copiers Ini { get { return ini ?? (ini = new Copiers(Path.GetDirectoryName(typeof(CopierTests).Assembly.Location) + "\\Clicks.ini")); } }
+
         [Fact]
         public void RaisedCounterIsBookedAsClicks()
         {
-            var c = new snmpCopier(Agent);
-            // as in Clicks.ini: a hex varbind, or a dotted OID
-            c.SetCounterConfig("CNT-TOTAL=3010060C2B060102012B0A02010401010500", "CNT-A3=" + A3);
-            c.CounterInterval = 200;
+            CopierData cop = Ini.CopArr[0];
+            // Not Ini.CopierList[0]: under Mono all sockets share one port and the last one bound gets the replies.
+            var c = new snmpCopier(cop.IP);
+            c.CntDblClk = cop.CntDblClk;
+            c.CntSepA3 = cop.CntSepA3;
+            c.SetCounterConfig("CNT-TOTAL=" + cop.CntTotal, "CNT-A3=" + cop.CntA3, "CNT-CP-1CL=" + cop.CntCP_1CL, "CNT-CP-FCL=" + cop.CntCP_FCL,
+                "CNT-PRT-SW=" + cop.CntPrt_SW, "CNT-PRT-FCL=" + cop.CntPrt_FCL, "CNT-SCN=" + cop.CntScn, "CNT-FAX=" + cop.CntFax);
+            c.CounterInterval = (int)Ini.Interval;
             bool changed = false;
             c.OnCounterChanged += (s, e) => changed = true;
-            Thread.Sleep(1000);
+            Thread.Sleep(1500);
             try
             {
                 Set("snmp/" + A3, 102);
@@ -68,22 +75,17 @@ namespace RENSALIN.Tests
                 Set("snmp/" + A3, 100);
                 Set("snmp/" + LifeCount, 1000);
             }
-            // CntDblClk: an A3 sheet is two of the 12 clicks; CntSepA3: A3 booked apart.
+            // CNT-DBLCLK: an A3 sheet is two of the 12 clicks; CNT-SEP-A3: A3 booked apart.
             Assert.Equal(2u, c.PageCounters.Copies.A3_sw);
             Assert.Equal(8u, c.PageCounters.Copies.A4_sw);
             Assert.Equal(10u, c.PageCounters.TotalPages);
         }
 
-        static CopierData Canon2()
-        {
-            return new CopierData { IP = Web, CntTotal = "101,1,0,0", CntA3 = "301,1,0,0", CntCP_1CL = "", CntCP_FCL = "", CntPrt_SW = "", CntPrt_FCL = "", CntScn = "" };
-        }
-
         [Fact]
         public void CanonCountersAndLockOverSnmp()
         {
-            CopierData cd = Canon2();
-            var canon = new Canon(Web, cd, new[] { "Gesperrt", "Bitte zahlen" });
+            CopierData cd = Ini.CopArr[1];
+            var canon = new Canon(cd.IP, cd, Ini.CanonPopUpMessage);
             CanonEventArgs got = null;
             canon.OnCounterAnswer += (s, e) => got = e;
             Assert.True(Until(() => canon.FastLockSNMP && canon.snmpCounterRequests));
@@ -91,21 +93,22 @@ namespace RENSALIN.Tests
             Assert.True(Until(() => got != null));
             Assert.Equal(5000, got.Data[101]);
             Assert.Equal(777, got.Data[301]);
+            Assert.Equal(5, got.Data.Count);
             var s = new snmpSocket();
             Assert.True(canon.EnableCopier(s, 7));
-            Assert.True(Until(() => File.ReadAllText(State("canon/lock")).Trim() == "3"));
-            Assert.Equal("Bitte zahlen", File.ReadAllText(State("canon/mes2")).Trim());
+            Assert.True(Until(() => File.ReadAllText(State("canon/mes2")).Trim() == "Bitte Karte einstecken"));
+            Assert.Equal("3", File.ReadAllText(State("canon/lock")).Trim());
             canon.SetEnable = true;
             canon.EnableCopier(s, 8);
-            Assert.True(Until(() => File.ReadAllText(State("canon/lock")).Trim() == "1"));
-            Assert.Equal("", File.ReadAllText(State("canon/mes2")).Trim());
+            Assert.True(Until(() => File.ReadAllText(State("canon/mes2")).Trim() == ""));
+            Assert.Equal("1", File.ReadAllText(State("canon/lock")).Trim());
         }
 
         [Fact]
         public void CanonCountersAndLockOverHttp()
         {
-            CopierData cd = Canon2();
-            var canon = new Canon(Web, cd, new[] { "Benutzung nur mit Karte" });
+            CopierData cd = Ini.CopArr[1];
+            var canon = new Canon(cd.IP, cd, Ini.CanonPopUpMessage);
             CanonEventArgs got = null;
             canon.OnCounterAnswer += (s, e) => got = e;
             try
@@ -129,21 +132,21 @@ namespace RENSALIN.Tests
         [Fact]
         public void SamsungCountersFromCountersJson()
         {
-            var p = new PageCounter(Web);
-            bool changed = false;
-            p.OnCountersChanged += (s, ip) => changed = true;
+            var p = new PageCounter(IPAddress.Parse("127.0.0.5"));
+            Counters diff = null;
+            p.OnCountersChanged += (s, ip) => diff = p.CounterDiffs;
             Assert.True(Until(() => p.LastCounterRefresh.Ticks != 0));
             Assert.Equal(PageCounter.ManufacturerOID.Samsung, p.Manufacturer);
             Assert.Equal(120u, p.Counters.Copies.A4_sw);
             Assert.Equal(5u, p.Counters.Copies.A3_sw);
-            Assert.False(changed);
+            Assert.Null(diff);
             try
             {
                 Set("samsung/GXI_BILLING_SIMPLEX_BW_COPY_CNT", 117);
-                Assert.True(Until(() => { p.Refresh(); return changed; }));
+                Assert.True(Until(() => { p.Refresh(); return diff != null; }));
             }
             finally { Set("samsung/GXI_BILLING_SIMPLEX_BW_COPY_CNT", 110); }
-            Assert.Equal(7u, p.CounterDiffs.Copies.A4_sw);
+            Assert.Equal(7u, diff.Copies.A4_sw);
         }
     }
 }
