@@ -53,8 +53,7 @@ namespace RENSALIN.Tests
         public void RaisedCounterIsBookedAsClicks()
         {
             CopierData cop = Ini.CopArr[0];
-            // Not Ini.CopierList[0]: under Mono all sockets share one port and the last one bound gets the replies.
-            var c = new snmpCopier(cop.IP);
+            snmpCopier c = Ini.CopierList[0];
             c.CntDblClk = cop.CntDblClk;
             c.CntSepA3 = cop.CntSepA3;
             c.SetCounterConfig("CNT-TOTAL=" + cop.CntTotal, "CNT-A3=" + cop.CntA3, "CNT-CP-1CL=" + cop.CntCP_1CL, "CNT-CP-FCL=" + cop.CntCP_FCL,
