@@ -674,6 +674,7 @@ namespace RENSALIN
                                 case "char":
                                 case "string":
                                 case "text":
+                                default:
                                     AdaptedReturnCommand.Columns.Add(columnName, typeof(string));
                                     break;
                             }

@@ -439,6 +439,7 @@ namespace RENSALIN
                                 case "time": ret.Columns.Add(name, typeof(DateTime)); break;
                                 case "string":
                                 case "varchar": ret.Columns.Add(name, typeof(String)); break;
+                                default: ret.Columns.Add(name, typeof(String)); break;
                             }
                         }
 
