@@ -37,6 +37,8 @@ namespace Clicks_Report
 
         public ClicksReport()
         {
+            InitializeComponent();
+
             lng.ChangeControlTexts(Controls);										// translate the names of every control
 
             Tools.SetIcon(this, "ClicksIcon");										// Icon
@@ -78,7 +80,6 @@ namespace Clicks_Report
             List<string> dtInfo = new List<string>();
 
 
-            InitializeComponent();
 
 
 
@@ -252,15 +253,15 @@ namespace Clicks_Report
 
                 if (dt == null)
                 {
-                    // The first month's table becomes dt and the grid's source. Later months only
-                    // import their rows into it, so the column layout comes from the first file.
-                    dt = transactDB.GetTransactions(dateTimePicker1.Value, dateTimePicker2.Value);
+                    // An empty copy of the first month's table becomes dt and the grid's source. Every
+                    // month imports its rows into it, so the column layout comes from the first file.
+                    dt = transactDB.GetTransactions(dateTimePicker1.Value, dateTimePicker2.Value).Clone();
                     dataGridView1.DataSource = dt;
 
                     // change data type of columns
                     dt.Columns["price"].DataType = typeof(string);
                 }
-                else
+                // the first month too
                 {
                     foreach (DataRow r in transactDB.GetTransactions(dateTimePicker1.Value, dateTimePicker2.Value).Rows)
                     {
@@ -447,7 +448,6 @@ namespace Clicks_Report
                 dt.Columns.Clear();
             }
             catch (Exception ex) { }
-            dataGridView1.DataSource = dt;
 
             for (int i = 0; i < Global.CopData.CopArr.Count; i++)
             {
@@ -465,6 +465,7 @@ namespace Clicks_Report
                 // table.
                 break;
             }
+            dataGridView1.DataSource = dt;
 
             try
             {
