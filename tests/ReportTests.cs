@@ -1,0 +1,216 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Windows.Forms;
+using Clicks_Report;
+using Xunit;
+
+namespace RENSALIN.Tests
+{
+    // The report finds Clicks.ini through ConfigDir.GetPath: beside the runner is not ours to write,
+    // so it goes to GetPath's second place, CommonApplicationData/RENSALIN/Clicks, made here and
+    // removed after. The data goes in as the suite writes it: DB_Counters, DB_Transactions.
+    public sealed class ReportData : IDisposable
+    {
+        public static readonly string Bin = Path.GetDirectoryName(typeof(ReportData).Assembly.Location);
+        public readonly string Dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RENSALIN", "Clicks");
+        readonly string made;
+        readonly Language lng = Global.lng;
+        readonly Copiers cop = Global.CopData;
+
+        public ReportData()
+        {
+            if (Directory.Exists(Dir)) throw new InvalidOperationException(Dir + " exists: left untouched");
+            made = Directory.Exists(Path.GetDirectoryName(Dir)) ? Dir : Path.GetDirectoryName(Dir);
+            Directory.CreateDirectory(Dir);
+            File.WriteAllText(Path.Combine(Dir, "Clicks.ini"), "[Clicks]\r\nUseDataBase=1\r\n[1]\r\nIP=127.0.0.2\r\n[2]\r\nIP=127.0.0.2\r\n");
+            Global.lng = new Language(Bin, "de.lng");
+            DB_Counters db = new DB_Counters(Dir + "\\Clicks.cdb");
+            db.IncrementCounters(1, new Counters { Copies = { A4_sw = 10 }, Scans = 2 });
+            db.IncrementCounters(1, new Counters { Copies = { A4_sw = 10 }, Scans = 2 });
+            db.IncrementCounters(2, new Counters { Prints = { A4_Color = 3 } });
+            PriceListObject p = new PriceListObject("Test");
+            p.Prices[0].copy_sw_a4 = 0.10M;
+            // Each month's file gets one transaction (SaveTransaction stamps today's date).
+            for (int m = -1; m <= 0; m++)
+            {
+                Customer c = new Customer { Pricelist = p };
+                c.Add(new Counters { Copies = { A4_sw = (uint)(10 + 5 * m) } });
+                new DB_Transactions(Dir + "\\Clicks-" + DateTime.Now.AddMonths(m).ToString("yyMM") + ".cdb").SaveTransaction(2 + m, c);
+            }
+        }
+
+        public void Dispose()
+        {
+            Global.lng = lng;
+            Global.CopData = cop;
+            Directory.Delete(Dir, true);
+            if (made != Dir && !Directory.EnumerateFileSystemEntries(made).Any()) Directory.Delete(made);
+        }
+    }
+
+    public class ReportTests : IClassFixture<ReportData>
+    {
+        readonly ReportData data;
+        public ReportTests(ReportData d) { data = d; }
+
+        // The program as it starts: Main shows the report, the steps run on it once it is up, then it closes.
+        static void Run(Action<ClicksReport> steps)
+        {
+            Exception err = null;
+            using (Timer t = new Timer { Interval = 100 })
+            {
+                t.Tick += (s, e) =>
+                {
+                    t.Stop();
+                    ClicksReport f = Application.OpenForms.OfType<ClicksReport>().Single();
+                    try { steps(f); } catch (Exception ex) { err = ex; }
+                    f.Close();
+                };
+                t.Start();
+                AppDomain.CurrentDomain.ExecuteAssembly(typeof(ClicksReport).Assembly.Location);
+            }
+            if (err != null) ExceptionDispatchInfo.Capture(err).Throw();
+        }
+
+        static T Get<T>(Form f, string name) =>
+            (T)typeof(ClicksReport).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
+
+        static string Cell(DataGridViewRow r, string col) => Convert.ToString(r.Cells[col].Value);
+
+        static void Raise(Control c, string on) =>
+            c.GetType().GetMethod(on, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { EventArgs.Empty });
+
+        [Fact]
+        public void FormTextsComeFromTheLanguageFile()
+        {
+            Run(f =>
+            {
+                Assert.Equal("Zähler", Get<ComboBox>(f, "comboBox1").Items[0]);
+                Assert.Equal("Exportieren...", Get<Button>(f, "button1").Text);
+                Assert.StartsWith("RENSALIN® Clicks_Report (Version", f.Text);
+                Assert.Equal("#NoSuchKey#", f.lng["NoSuchKey"]);
+            });
+        }
+
+        [Fact]
+        public void CountersViewShowsSummedCountsPerCopierAndType()
+        {
+            Run(f =>
+            {
+                DataGridView g = Get<DataGridView>(f, "dataGridView1");
+                // Back from the other view: the grid is bound already when the counters come in.
+                Get<ComboBox>(f, "comboBox1").SelectedIndex = 1;
+                Get<ComboBox>(f, "comboBox1").SelectedIndex = 0;
+                Assert.Equal(17, g.Columns.Count);
+                Assert.Equal(4, g.Rows.Count);
+                DataGridViewRow p1 = g.Rows.Cast<DataGridViewRow>().Single(r => Cell(r, "Kopierer") == "1" && Cell(r, "Zählertyp") == "Periode");
+                Assert.Equal("20", Cell(p1, "A4-Kopien s/w"));
+                Assert.Equal("4", Cell(p1, "Scans"));
+                DataGridViewRow t2 = g.Rows.Cast<DataGridViewRow>().Single(r => Cell(r, "Kopierer") == "2" && Cell(r, "Zählertyp") == "Total");
+                Assert.Equal("3", Cell(t2, "A4-Drucke Farbe"));
+            });
+        }
+
+        [Fact]
+        public void TransactionsViewOverTwoMonthsEndsWithSumRow()
+        {
+            Run(f =>
+            {
+                DataGridView g = Get<DataGridView>(f, "dataGridView1");
+                Get<DateTimePicker>(f, "dateTimePicker1").Value = DateTime.Now.AddMonths(-1);
+                Get<ComboBox>(f, "comboBox1").SelectedIndex = 1;
+                Assert.Equal(3, g.Rows.Count);
+                DataGridViewRow sum = g.Rows[2];
+                Assert.Equal("Summe", Cell(sum, "id"));
+                Assert.Equal("15", Cell(sum, "copy_a4_sw"));
+                Assert.Equal(1.5.ToString("C"), Cell(sum, "price"));
+                Assert.Equal(Color.LightPink, sum.DefaultCellStyle.BackColor);
+            });
+        }
+
+        [Fact]
+        public void FromUntilStaysOrderedAndRefillsTheGrid()
+        {
+            Run(f =>
+            {
+                DataGridView g = Get<DataGridView>(f, "dataGridView1");
+                DateTimePicker from = Get<DateTimePicker>(f, "dateTimePicker1"), until = Get<DateTimePicker>(f, "dateTimePicker2");
+                Get<ComboBox>(f, "comboBox1").SelectedIndex = 1;
+                Assert.Equal(2, g.Rows.Count);
+                until.Value = from.Value.AddDays(-3);
+                Assert.Equal(from.Value, until.Value);
+                Raise(from, "OnDropDown");
+                from.Value = from.Value.AddMonths(-1);
+                Raise(from, "OnCloseUp");
+                Assert.Equal(3, g.Rows.Count);
+            });
+        }
+
+        [Fact]
+        public void CsvExportWritesHeaderAndQuotesText()
+        {
+            string csv = Path.Combine(data.Dir, "export.csv");
+            Run(f =>
+            {
+                using (Timer t = new Timer { Interval = 100 })
+                {
+                    // The SaveFileDialog is modal: the file name is typed into it while it runs.
+                    t.Tick += (s, e) =>
+                    {
+                        Form d = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x != f);
+                        if (d == null) return;
+                        t.Stop();
+                        d.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = csv;
+                        d.AcceptButton.PerformClick();
+                    };
+                    t.Start();
+                    Get<Button>(f, "button1").PerformClick();
+                }
+            });
+            string[] lines = File.ReadAllLines(csv);
+            Assert.StartsWith("\"ID\",\"Kopierer\",\"Zählertyp\",\"Infotext\",\"Datum\",\"A4-Kopien_s/w\"", lines[0]);
+            Assert.Equal(5, lines.Length);
+            Assert.Contains(lines, l => l.Contains(",1,\"Periode\",,\"") && l.EndsWith(",20,0,0,0,0,0,0,0,0,0,4,0"));
+        }
+    }
+
+    public class ClickDatabaseTests
+    {
+        [Fact]
+        public void CountersPerTypeAndTransactionsRoundTrip()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "RENSALIN-L4-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                DB_Counters db = new DB_Counters(Path.Combine(dir, "Clicks.cdb"));
+                db.IncrementCounters(1, new Counters { Copies = { A4_sw = 2 } });
+                Assert.True(db.IncrementCounters(1, new Counters { Copies = { A4_sw = 2 }, Faxes = 1 }));
+                DateTime d = DateTime.Now;
+                foreach (DB_Counters.CounterTypes t in new[] { DB_Counters.CounterTypes.Day, DB_Counters.CounterTypes.Week, DB_Counters.CounterTypes.Periode, DB_Counters.CounterTypes.Total })
+                {
+                    Counters c = db.GetCounter(1, t, ref d);
+                    Assert.Equal(4u, c.Copies.A4_sw);
+                    Assert.Equal(1u, c.Faxes);
+                    Assert.True(db.ResetCounter(1, t));
+                    Assert.Equal(0u, db.GetCounter(1, t, ref d).Copies.A4_sw);
+                }
+                Assert.Equal(0u, db.GetCounter(2, DB_Counters.CounterTypes.Total, ref d).Copies.A4_sw);
+
+                DB_Transactions tr = new DB_Transactions(Path.Combine(dir, "Clicks-" + d.ToString("yyMM") + ".cdb"));
+                Customer cst = new Customer();
+                cst.Add(new Counters { Prints = { A4_sw = 7 } });
+                Assert.True(tr.SaveTransaction(3, cst));
+                System.Data.DataRow row = tr.GetTransactions(d, d).Rows.Cast<System.Data.DataRow>().Single();
+                Assert.Equal(7L, row["print_a4_sw"]);
+                Assert.Equal(3L, row["copier"]);
+                Assert.Empty(tr.GetTransactions(d.AddDays(1), d.AddDays(2)).Rows);
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+    }
+}
