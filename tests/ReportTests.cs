@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using Clicks_Report;
 using Xunit;
@@ -11,23 +10,20 @@ using Xunit;
 namespace RENSALIN.Tests
 {
     // The report finds Clicks.ini through ConfigDir.GetPath: beside the runner is not ours to write,
-    // so it goes to GetPath's second place, CommonApplicationData/RENSALIN/Clicks, made here and
-    // removed after. The data goes in as the suite writes it: DB_Counters, DB_Transactions.
+    // so the shipped one goes to GetPath's second place, CommonApplicationData/RENSALIN/Clicks, made
+    // here and removed after. The data goes in as the suite writes it: DB_Counters, DB_Transactions.
     public sealed class ReportData : IDisposable
     {
         public static readonly string Bin = Path.GetDirectoryName(typeof(ReportData).Assembly.Location);
-        public readonly string Dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RENSALIN", "Clicks");
+        public static readonly string Dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "RENSALIN", "Clicks");
         readonly string made;
-        readonly Language lng = Global.lng;
-        readonly Copiers cop = Global.CopData;
 
         public ReportData()
         {
             if (Directory.Exists(Dir)) throw new InvalidOperationException(Dir + " exists: left untouched");
             made = Directory.Exists(Path.GetDirectoryName(Dir)) ? Dir : Path.GetDirectoryName(Dir);
             Directory.CreateDirectory(Dir);
-            File.WriteAllText(Path.Combine(Dir, "Clicks.ini"), "[Clicks]\r\nUseDataBase=1\r\n[1]\r\nIP=127.0.0.2\r\n[2]\r\nIP=127.0.0.2\r\n");
-            Global.lng = new Language(Bin, "de.lng");
+            File.Copy(Path.Combine(Bin, "Clicks.ini"), Path.Combine(Dir, "Clicks.ini"));
             DB_Counters db = new DB_Counters(Dir + "\\Clicks.cdb");
             db.IncrementCounters(1, new Counters { Copies = { A4_sw = 10 }, Scans = 2 });
             db.IncrementCounters(1, new Counters { Copies = { A4_sw = 10 }, Scans = 2 });
@@ -45,8 +41,6 @@ namespace RENSALIN.Tests
 
         public void Dispose()
         {
-            Global.lng = lng;
-            Global.CopData = cop;
             Directory.Delete(Dir, true);
             if (made != Dir && !Directory.EnumerateFileSystemEntries(made).Any()) Directory.Delete(made);
         }
@@ -54,26 +48,35 @@ namespace RENSALIN.Tests
 
     public class ReportTests : IClassFixture<ReportData>
     {
-        readonly ReportData data;
-        public ReportTests(ReportData d) { data = d; }
-
-        // The program as it starts: Main shows the report, the steps run on it once it is up, then it closes.
+        // The program as it starts, in a domain of its own with Clicks_Report as entry assembly: Main
+        // shows the report, the steps run on it once it is up, then it closes.
         static void Run(Action<ClicksReport> steps)
         {
-            Exception err = null;
-            using (Timer t = new Timer { Interval = 100 })
+            AppDomain d = AppDomain.CreateDomain("Clicks_Report", null, AppDomain.CurrentDomain.SetupInformation);
+            try
             {
-                t.Tick += (s, e) =>
-                {
-                    t.Stop();
-                    ClicksReport f = Application.OpenForms.OfType<ClicksReport>().Single();
-                    try { steps(f); } catch (Exception ex) { err = ex; }
-                    f.Close();
-                };
-                t.Start();
-                AppDomain.CurrentDomain.ExecuteAssembly(typeof(ClicksReport).Assembly.Location);
+                d.SetData("steps", steps);
+                d.DoCallBack(Arm);
+                d.ExecuteAssembly(typeof(ClicksReport).Assembly.Location);
+                if (d.GetData("err") is string err) throw new Xunit.Sdk.XunitException(err);
             }
-            if (err != null) ExceptionDispatchInfo.Capture(err).Throw();
+            finally { AppDomain.Unload(d); }
+        }
+
+        static void Arm()
+        {
+            // Language() looks beside the runner; the shipped de.lng is beside the tests.
+            Global.lng = new Language(ReportData.Bin, "de.lng");
+            Timer t = new Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                t.Stop();
+                ClicksReport f = Application.OpenForms.OfType<ClicksReport>().Single();
+                try { ((Action<ClicksReport>)AppDomain.CurrentDomain.GetData("steps"))(f); }
+                catch (Exception ex) { AppDomain.CurrentDomain.SetData("err", ex.ToString()); }
+                f.Close();
+            };
+            t.Start();
         }
 
         static T Get<T>(Form f, string name) =>
@@ -153,7 +156,7 @@ namespace RENSALIN.Tests
         [Fact]
         public void CsvExportWritesHeaderAndQuotesText()
         {
-            string csv = Path.Combine(data.Dir, "export.csv");
+            string csv = Path.Combine(ReportData.Dir, "export.csv");
             Run(f =>
             {
                 using (Timer t = new Timer { Interval = 100 })
@@ -164,7 +167,7 @@ namespace RENSALIN.Tests
                         Form d = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x != f);
                         if (d == null) return;
                         t.Stop();
-                        d.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = csv;
+                        d.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = Path.Combine(ReportData.Dir, "export.csv");
                         d.AcceptButton.PerformClick();
                     };
                     t.Start();
