@@ -64,7 +64,7 @@ namespace RENSALIN.Tests
             copiers.Add(peer);
             var devices = new DeviceCollection();
             devices.AddDevice(IPAddress.Parse("10.77.0.3"), "Online");
-            Assert.True(Until(() => copiers[peer].InitFinished && devices[0].InitFinished));
+            Assert.True(Until(() => copiers[peer].InitFinished && devices.First().InitFinished));
             string[] codes = Licenses.GetLicenseRequest(new Licenses.LicenseData(), copiers, devices, null).TakeWhile(l => l.Length > 0).ToArray();
 
             Assert.Equal(6, codes.Length);
