@@ -101,7 +101,6 @@ namespace RENSALIN.Tests
             Assert.Equal("P=1", t.Rows[0]["price"]);
         }
 
-        // Passes once issue 7 (SQL_GetData keeps columns without a declared type) is merged.
         [Fact]
         public void CountDatasetsCountsTheRows()
         {
