@@ -674,6 +674,7 @@ namespace RENSALIN
                                 case "char":
                                 case "string":
                                 case "text":
+                                default:
                                     AdaptedReturnCommand.Columns.Add(columnName, typeof(string));
                                     break;
                             }
@@ -1267,7 +1268,7 @@ namespace RENSALIN
             string str2 = "";
             foreach (string str3 in Values)
             {
-                string[] strArray = str3.Split(new char[] { '=' });
+                string[] strArray = str3.Split(new char[] { '=' }, 2);
                 if (strArray.Length == 2)
                 {
                     if (str.Length > 0)
@@ -1354,7 +1355,7 @@ namespace RENSALIN
             string str = "";
             foreach (string str2 in Values)
             {
-                string[] strArray = str2.Split(new char[] { '=' });
+                string[] strArray = str2.Split(new char[] { '=' }, 2);
                 if (strArray.Length == 2)
                 {
                     if (str.Length > 0)
