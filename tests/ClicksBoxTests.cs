@@ -10,12 +10,12 @@ namespace RENSALIN.Tests
     /// <summary>L11 ClicksBox session and card operations, L14 dongle check, against the stand-ins.</summary>
     public class ClicksBoxTests
     {
-        static readonly IPAddress Box = IPAddress.Parse("127.0.0.3");
+        static readonly IPAddress Box = IPAddress.Parse("10.77.0.3");
 
         // The stand-in's inserted card ("TYPE NO VALUE [SITECODE]", empty: none); replaced whole.
         static void Card(string card)
         {
-            string f = Path.Combine(Environment.GetEnvironmentVariable("RENSALIN_STUBS_STATE"), "clicksbox-127.0.0.3", "card");
+            string f = Path.Combine(Environment.GetEnvironmentVariable("RENSALIN_STUBS_STATE"), "clicksbox-10.77.0.3", "card");
             File.WriteAllText(f + ".new", card + "\n");
             File.Replace(f + ".new", f, null);
         }
@@ -81,7 +81,7 @@ namespace RENSALIN.Tests
         [Fact]
         public void DongleAnswersButTheLicenceCheckRefusesWithoutKeyFile()
         {
-            IPAddress dongle = IPAddress.Parse("127.0.0.4");
+            IPAddress dongle = IPAddress.Parse("10.77.0.4");
             Assert.Equal("0050C2000004", new Licence { IPofDongle = dongle }.CheckDongle());
             string result = null;
             Assert.False(DongleLicense.GetString(ref result, new udpSocket(60928, 61183), dongle, "Clicks_Manager"));

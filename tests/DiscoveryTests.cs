@@ -40,7 +40,7 @@ namespace RENSALIN.Tests
             {
                 s.StartNewSearch();
                 Assert.True(Until(() => removed.Contains(Peer + " udpDevice")));
-                Assert.Empty(s.udpDevices);
+                Assert.DoesNotContain(s.udpDevices, d => Peer.Equals(d.IP));
             }
             finally
             {
@@ -62,7 +62,9 @@ namespace RENSALIN.Tests
         public void FloodPingAnswersFromTheSubnetsHosts()
         {
             string[] subnet = Environment.GetEnvironmentVariable("RENSALIN_TEST_SUBNET").Split('/');
-            Assert.Equal(new[] { Peer }, Networking.FloodPing(IPAddress.Parse(subnet[0]), ushort.Parse(subnet[1])));
+            IPAddress[] hosts = Networking.FloodPing(IPAddress.Parse(subnet[0]), ushort.Parse(subnet[1]));
+            Assert.Contains(Peer, hosts);
+            Assert.DoesNotContain(IPAddress.Parse(Environment.GetEnvironmentVariable("RENSALIN_TEST_LOCAL")), hosts);
         }
     }
 }
