@@ -536,7 +536,7 @@ namespace RENSALIN
 
 			bool ok=false;
 			long ipx=(long) (btBuf[3]<<24 | btBuf[2]<<16 | btBuf[1]<<8 | btBuf[0]) & 0xFFFFFFFF;
-			IPEndPoint sender = new IPEndPoint(ipx,PortNo);
+			IPEndPoint sender = new IPEndPoint(ipx,60970);
 			long starttime= DateTime.Now.Ticks;
 		
 			try

@@ -18,9 +18,9 @@ namespace RENSALIN
 		
 		public udpSocket()
 		{
-			// The default constructor binds to port 60970, the same port that the send overloads
-			// target by default.
-			this.ConnectSocket(60970, 60970);
+			// The default constructor binds the first free port from 60970, the port that the send
+			// overloads target by default.
+			this.ConnectSocket(60970, 61183);
 			this.OnReceive+= new OnReceiveEvent(this.OwnOnReceive);
 		}
 
