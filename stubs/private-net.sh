@@ -4,6 +4,7 @@
 #   127.0.0.2:161        copier SNMP agent (snmpd with snmpd.conf and snmp_pass.py; v1, public / canon_admin)
 #   127.0.0.5:80         Canon and Samsung web pages (copierweb.py); the same SNMP agent answers on 127.0.0.5:161
 #   127.0.0.6:9100, 515  printer, RAW and LPD (printer.py)
+#   127.0.0.7:515        printer with LPD only (printer.py)
 # and a second namespace joined by a veth pair on RENSALIN_TEST_SUBNET: this side is RENSALIN_TEST_LOCAL,
 # the peer (MAC 00:50:C2:00:00:02) answers on
 #   10.77.0.2 (RENSALIN_TEST_PEER) a ClicksBox (site code 4711, device no 2) and an SNMP agent,
@@ -62,12 +63,13 @@ start clicksbox nsenter -t "$PEER" -n env RENSALIN_STUBS_STATE="$S" python3 "$HE
 start dongle nsenter -t "$PEER" -n env RENSALIN_STUBS_STATE="$S" python3 "$HERE/clicksbox.py" 10.77.0.4 --site-code 999 --devno 1 --mac 0050C2000004
 start copierweb python3 "$HERE/copierweb.py" 127.0.0.5
 start printer python3 "$HERE/printer.py" 127.0.0.6
+start printer-lpd python3 "$HERE/printer.py" 127.0.0.7 9101 515
 start peer-snmpd nsenter -t "$PEER" -n env -C "$HERE" RENSALIN_STUBS_STATE="$S/peer" SNMP_PERSISTENT_DIR="$S/peer/snmpd" \
   MIBS= "${SNMPD[@]}" "udp:$RENSALIN_TEST_PEER:161"
 start peer-clicksbox nsenter -t "$PEER" -n env RENSALIN_STUBS_STATE="$S/peer" python3 "$HERE/clicksbox.py" "$RENSALIN_TEST_PEER" \
   --bind 0.0.0.0 --devno 2 --mac 0050C2000002
 for n in snmpd peer-snmpd; do ready $n 'NET-SNMP version'; done
-for n in clicksbox dongle copierweb printer peer-clicksbox; do ready $n '^ready'; done
+for n in clicksbox dongle copierweb printer printer-lpd peer-clicksbox; do ready $n '^ready'; done
 
 "${@:-bash}"
 exit $?
