@@ -249,25 +249,22 @@ namespace Clicks_Report
                 // has exactly one dot.
                 string datBase2 = Global.CopData.ConfigDir + DB_Filename.Replace(".", "-" + tResult.ToString("yyMM") + ".");
                 DB_Transactions transactDB = new DB_Transactions(datBase2);
+                DataTable month = transactDB.GetTransactions(dateTimePicker1.Value, dateTimePicker2.Value);
 
 
                 if (dt == null)
                 {
                     // An empty copy of the first month's table becomes dt and the grid's source. Every
                     // month imports its rows into it, so the column layout comes from the first file.
-                    dt = transactDB.GetTransactions(dateTimePicker1.Value, dateTimePicker2.Value).Clone();
+                    dt = month.Clone();
                     dataGridView1.DataSource = dt;
 
                     // change data type of columns
                     dt.Columns["price"].DataType = typeof(string);
                 }
-                // the first month too
+                foreach (DataRow r in month.Rows)
                 {
-                    foreach (DataRow r in transactDB.GetTransactions(dateTimePicker1.Value, dateTimePicker2.Value).Rows)
-                    {
-                        dt.ImportRow(r);
-                    }
-
+                    dt.ImportRow(r);
                 }
             }
 
