@@ -13,11 +13,7 @@ namespace RENSALIN.Tests
     {
         static readonly IPAddress Peer = IPAddress.Parse(Environment.GetEnvironmentVariable("RENSALIN_TEST_PEER"));
 
-        static bool Until(Func<bool> done)
-        {
-            for (int i = 0; i < 200 && !done(); i++) Thread.Sleep(50);
-            return done();
-        }
+        static bool Until(Func<bool> done) { return SnmpTests.Until(done, 10000); }
 
         [Fact]
         public void BroadcastFindsThePeerClicksBox()

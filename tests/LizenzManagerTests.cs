@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -45,12 +44,7 @@ namespace RENSALIN.Tests
             return shown;
         }
 
-        static bool Until(Func<bool> done)
-        {
-            for (Stopwatch w = Stopwatch.StartNew(); w.ElapsedMilliseconds < 10000; Thread.Sleep(100))
-                if (done()) return true;
-            return false;
-        }
+        static bool Until(Func<bool> done) { return SnmpTests.Until(done, 10000); }
 
         [Fact]
         public void LicenceRequestListsTheCopierAndTheClicksBox()
