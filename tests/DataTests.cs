@@ -94,6 +94,8 @@ namespace RENSALIN.Tests
                 List<string> where = new List<string> { "custno=4711" };
                 Assert.True(db.SQL_DoCommand(db.GetInsertString(db._tCustomer.TableName, "custno=4711", "match=O'Brien", "memo=a=b")));
                 Assert.True(db.SQL_DoCommand(db.GetUpdateString("customers", db.GetConditionsString(where, true), "price=P=1")));
+                Assert.True(db.SQL_DoCommand(db.GetInsertString(db._tAccounts.TableName, "card_no=300")));
+                Assert.Equal(300L, db.SQL_GetData("SELECT card_no FROM accounts;").Rows[0]["card_no"]);
                 return db.SQL_GetData("SELECT * FROM customers" + db.GetConditionsString(where) + ";");
             });
             Assert.Equal("O'Brien", t.Rows[0]["match"]);

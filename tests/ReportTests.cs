@@ -25,8 +25,9 @@ namespace RENSALIN.Tests
             Directory.CreateDirectory(Dir);
             File.Copy(Path.Combine(Bin, "Clicks.ini"), Path.Combine(Dir, "Clicks.ini"));
             DB_Counters db = new DB_Counters(Dir + "\\Clicks.cdb");
-            db.IncrementCounters(1, new Counters { Copies = { A4_sw = 10 }, Scans = 2 });
-            db.IncrementCounters(1, new Counters { Copies = { A4_sw = 10 }, Scans = 2 });
+            // Counts above 127, which an int8 column holds as 64-bit values.
+            db.IncrementCounters(1, new Counters { Copies = { A4_sw = 500 }, Scans = 2 });
+            db.IncrementCounters(1, new Counters { Copies = { A4_sw = 500 }, Scans = 2 });
             db.IncrementCounters(2, new Counters { Prints = { A4_Color = 3 } });
             PriceListObject p = new PriceListObject("Test");
             p.Prices[0].copy_sw_a4 = 0.10M;
@@ -34,7 +35,7 @@ namespace RENSALIN.Tests
             for (int m = -1; m <= 0; m++)
             {
                 Customer c = new Customer { Pricelist = p };
-                c.Add(new Counters { Copies = { A4_sw = (uint)(10 + 5 * m) } });
+                c.Add(new Counters { Copies = { A4_sw = (uint)(169 + 5 * m) } });
                 new DB_Transactions(Dir + "\\Clicks-" + DateTime.Now.AddMonths(m).ToString("yyMM") + ".cdb").SaveTransaction(2 + m, c);
             }
         }
@@ -111,7 +112,7 @@ namespace RENSALIN.Tests
                 Assert.Equal(17, g.Columns.Count);
                 Assert.Equal(4, g.Rows.Count);
                 DataGridViewRow p1 = g.Rows.Cast<DataGridViewRow>().Single(r => Cell(r, "Kopierer") == "1" && Cell(r, "Zählertyp") == "Periode");
-                Assert.Equal("20", Cell(p1, "A4-Kopien s/w"));
+                Assert.Equal("1000", Cell(p1, "A4-Kopien s/w"));
                 Assert.Equal("4", Cell(p1, "Scans"));
                 DataGridViewRow t2 = g.Rows.Cast<DataGridViewRow>().Single(r => Cell(r, "Kopierer") == "2" && Cell(r, "Zählertyp") == "Total");
                 Assert.Equal("3", Cell(t2, "A4-Drucke Farbe"));
@@ -129,8 +130,8 @@ namespace RENSALIN.Tests
                 Assert.Equal(3, g.Rows.Count);
                 DataGridViewRow sum = g.Rows[2];
                 Assert.Equal("Summe", Cell(sum, "id"));
-                Assert.Equal("15", Cell(sum, "copy_a4_sw"));
-                Assert.Equal(1.5.ToString("C"), Cell(sum, "price"));
+                Assert.Equal("333", Cell(sum, "copy_a4_sw"));
+                Assert.Equal(33.3.ToString("C"), Cell(sum, "price"));
                 Assert.Equal(Color.LightPink, sum.DefaultCellStyle.BackColor);
             });
         }
@@ -177,7 +178,7 @@ namespace RENSALIN.Tests
             string[] lines = File.ReadAllLines(csv);
             Assert.StartsWith("\"ID\",\"Kopierer\",\"Zählertyp\",\"Infotext\",\"Datum\",\"A4-Kopien_s/w\"", lines[0]);
             Assert.Equal(5, lines.Length);
-            Assert.Contains(lines, l => l.Contains(",1,\"Periode\",,\"") && l.EndsWith(",20,0,0,0,0,0,0,0,0,0,4,0"));
+            Assert.Contains(lines, l => l.Contains(",1,\"Periode\",,\"") && l.EndsWith(",1000,0,0,0,0,0,0,0,0,0,4,0"));
         }
     }
 
@@ -191,13 +192,13 @@ namespace RENSALIN.Tests
             try
             {
                 DB_Counters db = new DB_Counters(Path.Combine(dir, "Clicks.cdb"));
-                db.IncrementCounters(1, new Counters { Copies = { A4_sw = 2 } });
-                Assert.True(db.IncrementCounters(1, new Counters { Copies = { A4_sw = 2 }, Faxes = 1 }));
+                db.IncrementCounters(1, new Counters { Copies = { A4_sw = 500 } });
+                Assert.True(db.IncrementCounters(1, new Counters { Copies = { A4_sw = 500 }, Faxes = 1 }));
                 DateTime d = DateTime.Now;
                 foreach (DB_Counters.CounterTypes t in new[] { DB_Counters.CounterTypes.Day, DB_Counters.CounterTypes.Week, DB_Counters.CounterTypes.Periode, DB_Counters.CounterTypes.Total })
                 {
                     Counters c = db.GetCounter(1, t, ref d);
-                    Assert.Equal(4u, c.Copies.A4_sw);
+                    Assert.Equal(1000u, c.Copies.A4_sw);
                     Assert.Equal(1u, c.Faxes);
                     Assert.True(db.ResetCounter(1, t));
                     Assert.Equal(0u, db.GetCounter(1, t, ref d).Copies.A4_sw);
@@ -206,10 +207,10 @@ namespace RENSALIN.Tests
 
                 DB_Transactions tr = new DB_Transactions(Path.Combine(dir, "Clicks-" + d.ToString("yyMM") + ".cdb"));
                 Customer cst = new Customer();
-                cst.Add(new Counters { Prints = { A4_sw = 7 } });
+                cst.Add(new Counters { Prints = { A4_sw = 169 } });
                 Assert.True(tr.SaveTransaction(3, cst));
                 System.Data.DataRow row = tr.GetTransactions(d, d).Rows.Cast<System.Data.DataRow>().Single();
-                Assert.Equal(7L, row["print_a4_sw"]);
+                Assert.Equal(169L, row["print_a4_sw"]);
                 Assert.Equal(3L, row["copier"]);
                 Assert.Empty(tr.GetTransactions(d.AddDays(1), d.AddDays(2)).Rows);
             }

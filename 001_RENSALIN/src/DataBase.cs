@@ -709,7 +709,7 @@ namespace RENSALIN
 
                                 try
                                 {
-                                    result = reader[i].ToString();
+                                    result = dname == "int8" ? reader.GetInt64(i).ToString() : reader[i].ToString();
                                 }
                                 catch
                                 {

@@ -470,7 +470,7 @@ namespace RENSALIN
 
                                 try
                                 {
-                                    value = reader[i].ToString();
+                                    value = typename == "int8" ? reader.GetInt64(i).ToString() : reader[i].ToString();
                                 }
                                 catch
                                 {
