@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -45,6 +46,51 @@ namespace RENSALIN.Tests
             Assert.Equal(snmpCopier.SNMP_PrinterStatus.Idle, c.PrinterStatusInfo.printerStatus);
         }
 
+        // hrPrinterDetectedErrorState: bit 0 is the high bit of the first octet.
+        [Fact]
+        public void ErrorStateBitsCountFromTheFirstOctetsHighBit()
+        {
+            const string error = "snmp/1.3.6.1.2.1.25.3.5.1.2.1";
+            var c = new snmpCopier(Agent);
+            try
+            {
+                foreach (var t in new[] { Tuple.Create("08", snmpCopier.SNMP_PrinterDetectedErrorState.doorOpen),
+                    Tuple.Create("80", snmpCopier.SNMP_PrinterDetectedErrorState.lowPaper), Tuple.Create("04 00", snmpCopier.SNMP_PrinterDetectedErrorState.jammed) })
+                {
+                    Set(error, t.Item1);
+                    Assert.True(Until(() => { c.RequestState(); return c.PrinterStatusInfo?.printerDetectedErrorState == t.Item2; }), t.Item1);
+                }
+            }
+            finally { Set(error, "00"); }
+        }
+
+        [Fact]
+        public void CoversOpenedAndClosedWhileRunning()
+        {
+            const string front = "snmp/1.3.6.1.2.1.43.6.1.1.3.1.1", right = "snmp/1.3.6.1.2.1.43.6.1.1.3.1.2";
+            Set(front, 3);
+            try
+            {
+                var c = new snmpCopier(Agent);
+                var events = new List<string>();
+                c.OnCoverOpened += (s, e) => events.Add("+" + e.CoverName);
+                c.OnCoverClosed += (s, e) => events.Add("-" + e.CoverName);
+                Assert.True(Until(() => c.InitFinished));
+                c.RefreshCoverStates();
+                Assert.True(Until(() => events.Count == 1));
+                Set(right, 3);
+                c.RefreshCoverStates();
+                Assert.True(Until(() => events.Count == 2));
+                Assert.Equal(new[] { "127.0.0.2,Front Cover", "127.0.0.2,Right Door" }, c.lstOpenCover);
+                Set(front, 4);
+                c.RefreshCoverStates();
+                Assert.True(Until(() => events.Count == 3));
+                Assert.Equal(new[] { "+Front Cover", "+Right Door", "-Front Cover" }, events);
+                Assert.Equal(new[] { "127.0.0.2,Right Door" }, c.lstOpenCover);
+            }
+            finally { Set(front, 4); Set(right, 4); }
+        }
+
         static Copiers ini;
         // The shipped Clicks.ini, read as the programs read it: [1] an SNMP copier, [2] a Canon.
         static Copiers Ini { get { return ini ?? (ini = new Copiers(Path.GetDirectoryName(typeof(CopierTests).Assembly.Location) + "\\Clicks.ini")); } }
@@ -56,8 +102,9 @@ namespace RENSALIN.Tests
             snmpCopier c = Ini.CopierList[0];
             c.CntDblClk = cop.CntDblClk;
             c.CntSepA3 = cop.CntSepA3;
+            // A token that gives no OID ("kaputt") is skipped; the other counters go on.
             c.SetCounterConfig("CNT-TOTAL=" + cop.CntTotal, "CNT-A3=" + cop.CntA3, "CNT-CP-1CL=" + cop.CntCP_1CL, "CNT-CP-FCL=" + cop.CntCP_FCL,
-                "CNT-PRT-SW=" + cop.CntPrt_SW, "CNT-PRT-FCL=" + cop.CntPrt_FCL, "CNT-SCN=" + cop.CntScn, "CNT-FAX=" + cop.CntFax);
+                "CNT-PRT-SW=" + cop.CntPrt_SW, "CNT-PRT-FCL=" + cop.CntPrt_FCL, "CNT-SCN=" + cop.CntScn, "CNT-FAX=" + cop.CntFax + ",kaputt");
             c.CounterInterval = (int)Ini.Interval;
             bool changed = false;
             c.OnCounterChanged += (s, e) => changed = true;

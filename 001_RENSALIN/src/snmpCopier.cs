@@ -311,10 +311,15 @@ namespace RENSALIN
             {
                 // The order of the values follows the OIDs added in RequestState: device status,
                 // printer status, then error state. Any parse failure is swallowed and the last
-                // known state is kept.
+                // known state is kept. The error state is an OCTET STRING of bits: bit n, counted
+                // from the high bit of the first octet, is the flag 1<<n.
                 SNMP_PrinterStatus printerStatus = (SNMP_PrinterStatus)packet.Values[1].Value.ToInteger();
                 SNMP_DeviceStatus deviceStatus = (SNMP_DeviceStatus)packet.Values[0].Value.ToInteger();
-                SNMP_PrinterDetectedErrorState errorState = (SNMP_PrinterDetectedErrorState)packet.Values[2].Value.ToInteger();
+                byte[] errorBits = packet.Values[2].Value.Value;
+                int errorFlags = 0;
+                for (int n = 0; n < Math.Min(errorBits.Length, 4) * 8; n++)
+                    if ((errorBits[n / 8] & (0x80 >> (n % 8))) != 0) errorFlags |= 1 << n;
+                SNMP_PrinterDetectedErrorState errorState = (SNMP_PrinterDetectedErrorState)errorFlags;
 
                 if (PrinterStatusInfo == null)
                 {
@@ -583,7 +588,10 @@ namespace RENSALIN
             foreach (string tok in toks)
             {
                 try
-                { value.Add(new SNMPValue(tok)); }
+                {
+                    SNMPValue v = new SNMPValue(tok);
+                    if (v.OID.Value.Length > 0) value.Add(v);
+                }
                 catch { }
             }
 
@@ -669,6 +677,9 @@ namespace RENSALIN
         /// </summary>
         public void RefreshCoverStates()
         {
+            slRequestedOIDs.Clear();
+            boCoverFinished = false;
+            SNMPMessage.RequestOID(_s, _ip, liCoverStateOIDs, ASN_PUD.SNMP_GetRequest, 61);
         }
 
         //=========================================================
