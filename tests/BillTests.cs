@@ -54,6 +54,23 @@ namespace RENSALIN.Tests
             Assert.Equal(2, v["Article"].JSON_values.Count);
         }
 
+        // A quoted value last before '}' or ']', a key after an array, and ':' or ',' inside quotes.
+        [Fact]
+        public void JsonParsesLastQuotedValuesKeysAfterArraysAndQuotedSeparators()
+        {
+            string s = "{\"Ort\":\"Bonn\"}";
+            Assert.Equal("Bonn", JSON.Parse(ref s)["Ort"].Value);
+            s = "[\"Anna\",\"Ben\"]";
+            Assert.Equal("Ben", JSON.Parse(ref s)[""].JSON_values["2"].Value);
+            s = "{\"Zahlen\":[3,5,8],\"n\":3,\"Url\":\"http://drucker\"}";
+            JSON.JSON_Values v = JSON.Parse(ref s);
+            Assert.Equal("8", v["Zahlen"].JSON_values["3"].Value);
+            Assert.Equal("3", v["n"].Value);
+            Assert.Equal("http://drucker", v["Url"].Value);
+            ArticleCollection a = new ArticleCollection("{" + new ArticleCollection(new Article(3, "9", "Papier, A4", new Price(1, 1.5M))).JSON + "}");
+            Assert.Equal("Papier, A4", a["9"].Description);
+        }
+
         [Fact]
         public void IniStringReadsBackIntoAnEqualCustomer()
         {

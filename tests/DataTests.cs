@@ -129,5 +129,30 @@ namespace RENSALIN.Tests
         {
             Assert.Equal("Grüße", Tools.StringDecrypt(Tools.StringEncrypt("Grüße", "Schluessel", false), "Schluessel"));
         }
+
+        [Fact]
+        public void MaskBitsCountedFromTheFirstOctet()
+        {
+            Assert.Equal(20u, Tools.GetMaskBits(System.Net.IPAddress.Parse("255.255.240.0")));
+            Assert.Equal(26u, Tools.GetMaskBits(System.Net.IPAddress.Parse("255.255.255.192")));
+            Assert.Throws<Exception>(() => Tools.GetMaskBits(System.Net.IPAddress.Parse("255.0.255.0")));
+        }
+
+        // Logging is on while the log file exists; LogNew starts it again with its message.
+        [Fact]
+        public void LogNewStartsTheLogAgainWithItsMessage()
+        {
+            string log = (string)typeof(Global).GetField("LogFile", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Directory.CreateDirectory(Path.GetDirectoryName(log));
+            File.WriteAllText(log, "alt\r\n");
+            try
+            {
+                Global.LogNew("neu");
+                Assert.True(Global.DoLog);
+                Assert.EndsWith(" neu\r\n", File.ReadAllText(log));
+                Assert.DoesNotContain("alt", File.ReadAllText(log));
+            }
+            finally { File.Delete(log); }
+        }
     }
 }

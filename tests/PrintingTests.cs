@@ -42,6 +42,8 @@ namespace RENSALIN.Tests
         {
             // 127.0.0.7: a printer with LPD only.
             Assert.Equal("Seite 5", Job("-print.lpd", () => Printing.PrintText(IPAddress.Parse("127.0.0.7"), "Seite 5")));
+            // No printer at all: the error text, as on the RAW path.
+            Assert.Equal("Can't connect", Printing.PrintText(IPAddress.Parse("127.0.0.9"), "Seite 6"));
         }
     }
 }

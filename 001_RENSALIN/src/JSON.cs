@@ -226,13 +226,13 @@ namespace RENSALIN
 				// Parse calls share the same remaining input.
 				text = text.Substring(1);
 
-				if (c == ':')
+				if (c == ':' && !inQuote)
 				{
 					if (!Key)
 						throw new ArgumentException("Invalid JSON string");
 					Key = false;
 				}
-				else if (c == ',')
+				else if (c == ',' && !inQuote)
 				{
 					// Inside arrays, bare items without ':' are given the keys "1", "2", … in
 					// order.
@@ -254,11 +254,11 @@ namespace RENSALIN
 					if (!inQuote)
 					{
 						text = text.TrimStart();
-						// After a closing quote in a key, only ':', ',', '[' or '{' may follow.
-						// After a closing quote in a value, only ',' may follow. A closing quote
-						// at the very end of the text makes text[0] throw.
-						if ( Key && (text[0] != ':' && text[0] != ',' && text[0] != '[' && text[0] != '{')
-							|| !Key &&(text[0] != ','))
+						// After a closing quote in a key (or an array's item), only ':', ',', '[',
+						// '{' or ']' may follow. After a closing quote in a value, only ',' or '}'
+						// may follow. A closing quote at the very end of the text makes text[0] throw.
+						if ( Key && (text[0] != ':' && text[0] != ',' && text[0] != '[' && text[0] != '{' && text[0] != ']')
+							|| !Key &&(text[0] != ',' && text[0] != '}'))
 							throw new ArgumentException("Invalid JSON string");
 					}
 				}
@@ -276,13 +276,16 @@ namespace RENSALIN
 							{
 								array.Add(new JSON_Value(null, Parse(ref text, true)));
 								text = text.TrimStart();
-								if (text.Length == 0 || text[0] != ',')
+								// Bare items end with the ']' that the nested call took: a ',' after
+								// it belongs to this object, not to the array.
+								if (text.Length == 0 || text[0] != ',' || !objects)
 									break;
 								if (text[0] == ',')
 									text = text.Substring(1);
 							}
-							// Throws IndexOutOfRangeException if the text ends before ']'.
-							if (text[0] == ']')
+							if (text.Length > 0 && text[0] == ']')
+								text = text.Substring(1);
+							if (text.Length > 0 && text[0] == ',')
 								text = text.Substring(1);
 							// Bare items come back as one element, which is flattened so they become
 							// the value's children directly; an array of one object keeps its element.

@@ -139,7 +139,7 @@ namespace RENSALIN
 			var controlheader = $"{control.Length} cName-ClicksData";
 			var dataheader = $"{(data.Length)} dName-ClicksData";
 			TcpClient tcp = new TcpClient();
-			tcp.Connect(ip,515);
+			try { tcp.Connect(ip, 515); } catch (SocketException) { }
 			if(!tcp.Connected) return "Can't connect";
 			NetworkStream str = tcp.GetStream();
 			if(!str.CanWrite)

@@ -381,8 +381,9 @@ public class Tools
     ///------------------
     public static uint GetMaskBits(System.Net.IPAddress netmask)
     {   // analysiert die Netmaske nach den Bits. Liefert Anzahl der Bits zurück
-        Int64 nm = (Int64)netmask.Address;
-        // zähle 1-Bits
+        // Maske in Netzwerk-Reihenfolge, invertiert: die Host-Bits stehen unten
+        Int64 nm = ~(uint)System.Net.IPAddress.NetworkToHostOrder((int)netmask.Address);
+        // zähle die Host-Bits
         uint x = 0;
         while (true)
         {
@@ -391,7 +392,7 @@ public class Tools
             else throw new Exception("Not a valid netmask given to function 'GetMaskBits'");
             nm >>= 1;
         }
-        return x;
+        return 32 - x;
     }
 #endregion
 #region other functions

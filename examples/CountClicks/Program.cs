@@ -7,10 +7,16 @@ namespace CountClicks
     /// <summary>
     /// The library's short example: counts the clicks of the copiers in Clicks.ini over SNMP, books
     /// each change into the copier's customer and into Clicks.cdb, and on Enter saves each
-    /// customer's transaction into the month's Clicks-yyMM.cdb, which Clicks_Report shows.
+    /// customer's transaction into the month's Clicks-yyMM.cdb, which Clicks_Report shows. Each
+    /// customer bills with its copier's PRICELIST from Clicks.xml.
     /// </summary>
     static class Program
     {
+        static bool IsSnmp(CopierData cop)
+        {
+            return cop.DeviceType == CopierData.DeviceTypes.SNMP_Copier || cop.DeviceType == CopierData.DeviceTypes.SNMP_ClicksBox;
+        }
+
         static void Main()
         {
             Global.CopData = new Copiers(ConfigDir.GetPath("Clicks.ini", "Clicks", Application.ExecutablePath));
@@ -18,6 +24,8 @@ namespace CountClicks
             for (int i = 0; i < Global.CopData.CopArr.Count; i++)
             {
                 CopierData cop = Global.CopData.CopArr[i];
+                if (!IsSnmp(cop)) continue;
+                cop.Customer.Pricelist = Global.CopData.prices[cop.Pricelist];
                 snmpCopier copier = Global.CopData.CopierList[i];
                 Counters booked = new Counters();
                 copier.CntDblClk = cop.CntDblClk;
@@ -42,8 +50,9 @@ namespace CountClicks
             Console.ReadLine();
             DB_Transactions transactions = new DB_Transactions(Global.CopData.ConfigDir + "Clicks-" + DateTime.Now.ToString("yyMM") + ".cdb");
             foreach (CopierData cop in Global.CopData.CopArr)
-                lock (counters)
-                    transactions.SaveTransaction(cop.No, cop.Customer);
+                if (IsSnmp(cop))
+                    lock (counters)
+                        transactions.SaveTransaction(cop.No, cop.Customer);
         }
     }
 }

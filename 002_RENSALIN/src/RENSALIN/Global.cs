@@ -89,7 +89,7 @@ namespace RENSALIN
                 {
                     try
                     {
-                        File.Delete(LogFile);
+                        File.WriteAllText(LogFile, "");
                     }
                     catch
                     {
