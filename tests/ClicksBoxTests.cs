@@ -8,9 +8,10 @@ using Xunit;
 namespace RENSALIN.Tests
 {
     /// <summary>L11 ClicksBox session and card operations, L14 dongle check, against the stand-ins.</summary>
-    public class ClicksBoxTests
+    public class ClicksBoxTests : IDisposable
     {
         static readonly IPAddress Box = IPAddress.Parse("10.77.0.3");
+        Device device;
 
         // The stand-in's inserted card ("TYPE NO VALUE [SITECODE]", empty: none); replaced whole.
         static void Card(string card)
@@ -20,12 +21,15 @@ namespace RENSALIN.Tests
             File.Replace(f + ".new", f, null);
         }
 
-        static Device Session()
+        Device Session()
         {
-            Device d = new Device(Box, new udpSocket(60928, 61183));
+            Device d = device = new Device(Box, new udpSocket(60928, 61183));
             for (int i = 0; i < 100 && !d.InitFinished; i++) Thread.Sleep(50);
             return d;
         }
+
+        // Each test stops the card poll of the session that it made.
+        public void Dispose() { if (device != null) SnmpTests.Stop(new[] { device }); }
 
         [Fact]
         public void SessionInitialisesAndCardOperationsChangeTheCard()
@@ -75,7 +79,6 @@ namespace RENSALIN.Tests
             Assert.Equal("value 12500", next());
             Card("");
             Assert.Equal("out", next());
-            d.PollInterval = 0;
         }
 
         [Fact]

@@ -8,7 +8,7 @@ using static RENSALIN.Tests.SnmpTests;
 
 namespace RENSALIN.Tests
 {
-    public class CopierTests
+    public class CopierTests : IDisposable
     {
         const string LifeCount = "1.3.6.1.2.1.43.10.2.1.4.1.1", A3 = "1.3.6.1.4.1.8072.9999.9999.1.1.0";
 
@@ -91,9 +91,12 @@ namespace RENSALIN.Tests
             finally { Set(front, 4); Set(right, 4); }
         }
 
-        static Copiers ini;
+        Copiers ini;
         // The shipped Clicks.ini, read as the programs read it: [1] an SNMP copier, [2] a Canon.
-        static Copiers Ini { get { return ini ?? (ini = new Copiers(Path.GetDirectoryName(typeof(CopierTests).Assembly.Location) + "\\Clicks.ini")); } }
+        Copiers Ini { get { return ini ?? (ini = new Copiers(Path.GetDirectoryName(typeof(CopierTests).Assembly.Location) + "\\Clicks.ini")); } }
+
+        // A test that read it stops the poll of its ClicksBox (cbIP of [1]).
+        public void Dispose() { if (ini != null) Stop(ini); }
 
         [Fact]
         public void RaisedCounterIsBookedAsClicks()

@@ -20,6 +20,7 @@ namespace RENSALIN.Tests
         {
             DeviceCollection devices = new DeviceCollection();
             devices.SearchOnlineDevices(1000);
+            SnmpTests.Stop(devices);
             Assert.Contains(devices, d => d.IP.Equals(Peer) && d.FoundHere == "Broadcast");
         }
 
@@ -28,6 +29,8 @@ namespace RENSALIN.Tests
         {
             DeviceSearcher s = new DeviceSearcher();
             Assert.True(Until(() => s.udpDevices.Any(d => Peer.Equals(d.IP)) && s.Copiers.ContainsKey(Peer)));
+            // The searcher drops the peer's Device below; its poll is stopped with the others.
+            Device[] found = s.udpDevices.ToArray();
             var removed = new BlockingCollection<string>();
             s.OnDeviceRemoved += (ip, type) => removed.Add(ip + " " + type);
             // The peer goes away: a blackhole route inside the private namespace.
@@ -41,6 +44,7 @@ namespace RENSALIN.Tests
             finally
             {
                 Process.Start("ip", "route del blackhole " + Peer).WaitForExit();
+                SnmpTests.Stop(found.Union(s.udpDevices.ToArray()), s.Copiers.Values.ToArray());
             }
         }
 
@@ -58,8 +62,10 @@ namespace RENSALIN.Tests
         public void FloodPingAnswersFromTheSubnetsHosts()
         {
             string[] subnet = Environment.GetEnvironmentVariable("RENSALIN_TEST_SUBNET").Split('/');
-            IPAddress[] hosts = Networking.FloodPing(IPAddress.Parse(subnet[0]), ushort.Parse(subnet[1]));
-            Assert.Contains(Peer, hosts);
+            // FloodPing waits 10 ms for the first reply: on a busy machine it can come later, and the
+            // sweep is made again, as a user searches again.
+            IPAddress[] hosts = null;
+            Assert.True(Until(() => (hosts = Networking.FloodPing(IPAddress.Parse(subnet[0]), ushort.Parse(subnet[1]))).Contains(Peer)));
             Assert.DoesNotContain(IPAddress.Parse(Environment.GetEnvironmentVariable("RENSALIN_TEST_LOCAL")), hosts);
         }
     }

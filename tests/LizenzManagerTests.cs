@@ -60,6 +60,7 @@ namespace RENSALIN.Tests
             devices.AddDevice(IPAddress.Parse("10.77.0.3"), "Online");
             Assert.True(Until(() => copiers[peer].InitFinished && devices.First().InitFinished));
             string[] codes = Licenses.GetLicenseRequest(new Licenses.LicenseData(), copiers, devices, null).TakeWhile(l => l.Length > 0).ToArray();
+            SnmpTests.Stop(devices, copiers.Values.ToArray());
 
             Assert.Equal(6, codes.Length);
             Assert.Subset(request.ToHashSet(), codes.ToHashSet());

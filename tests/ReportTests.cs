@@ -75,6 +75,8 @@ namespace RENSALIN.Tests
                 ClicksReport f = Application.OpenForms.OfType<ClicksReport>().Single();
                 try { ((Action<ClicksReport>)AppDomain.CurrentDomain.GetData("steps"))(f); }
                 catch (Exception ex) { AppDomain.CurrentDomain.SetData("err", ex.ToString()); }
+                // The report's copiers (Global.CopData), and the poll of the ClicksBox that they name.
+                SnmpTests.Stop(Global.CopData);
                 f.Close();
             };
             t.Start();

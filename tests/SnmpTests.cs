@@ -20,6 +20,21 @@ namespace RENSALIN.Tests
             return true;
         }
 
+        // Stops the polls that a test started: each Device's card poll and each copier's counter
+        // timer. A poll that is running starts its timer again as it ends, so all are stopped once
+        // more after it.
+        internal static void Stop(IEnumerable<Device> devices, params snmpCopier[] copiers)
+        {
+            for (int pass = 0; pass < 2; pass++)
+            {
+                foreach (Device d in devices) d.PollInterval = 0;
+                foreach (snmpCopier c in copiers) c.CounterInterval = 0;
+                if (pass == 0) Thread.Sleep(200);
+            }
+        }
+
+        internal static void Stop(Copiers c) { Stop(c.DeviceCollection.Items, c.CopierList.ToArray()); }
+
         [Fact]
         public void MessageBuiltAndParsedBack()
         {
