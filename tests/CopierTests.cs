@@ -91,11 +91,11 @@ namespace RENSALIN.Tests
             finally { Set(front, 4); Set(right, 4); }
         }
 
-        Copiers ini;
+        static Copiers ini;
         // The shipped Clicks.ini, read as the programs read it: [1] an SNMP copier, [2] a Canon.
-        Copiers Ini { get { return ini ?? (ini = new Copiers(Path.GetDirectoryName(typeof(CopierTests).Assembly.Location) + "\\Clicks.ini")); } }
+        static Copiers Ini { get { return ini ?? (ini = new Copiers(Path.GetDirectoryName(typeof(CopierTests).Assembly.Location) + "\\Clicks.ini")); } }
 
-        // A test that read it stops the poll of its ClicksBox (cbIP of [1]).
+        // Once read, the poll of its ClicksBox (cbIP of [1]) is stopped after each test.
         public void Dispose() { if (ini != null) Stop(ini); }
 
         [Fact]
