@@ -7,6 +7,7 @@ dotnet build RENSALIN.sln -c Debug -nologo -v q
 export MONO_IOMAP=all LANG=de_DE.UTF-8
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 mkdir -p test-results
+rm -f test-results/results.xml
 cmd=(mono "$runner" bin/Debug/RENSALIN.Tests.dll -noshadow -parallel none -xml test-results/results.xml "$@")
 [ -z "${DISPLAY:-}" ] && cmd=(xvfb-run -a -s "-screen 0 1280x1024x24" "${cmd[@]}")
 rc=0

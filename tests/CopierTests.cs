@@ -12,7 +12,7 @@ namespace RENSALIN.Tests
     {
         const string LifeCount = "1.3.6.1.2.1.43.10.2.1.4.1.1", A3 = "1.3.6.1.4.1.8072.9999.9999.1.1.0";
 
-        static void Set(string f, object v) { File.WriteAllText(State(f), v + "\n"); }
+        static void Set(string f, object v) { File.WriteAllText(State(f) + ".new", v + "\n"); File.Replace(State(f) + ".new", State(f), null); }
 
         [Fact]
         public void CopierIdentifiedWithItsConsumables()
@@ -193,9 +193,9 @@ namespace RENSALIN.Tests
             {
                 Set("samsung/GXI_BILLING_SIMPLEX_BW_COPY_CNT", 117);
                 Assert.True(Until(() => { p.Refresh(); return diff != null; }));
+                Assert.Equal(7u, diff.Copies.A4_sw);
             }
             finally { Set("samsung/GXI_BILLING_SIMPLEX_BW_COPY_CNT", 110); }
-            Assert.Equal(7u, diff.Copies.A4_sw);
         }
     }
 }

@@ -151,11 +151,11 @@ namespace RENSALIN
 			_authTries = 0;
             _s.OnReceive += new udpSocket.OnReceiveEvent(_s_OnReceive);
 
-			// Sends the first initialisation request right away. The udpCommunication instance is
-			// created after that call.
-			CheckUnrequested();
-
+			// The udpCommunication instance is created before the first initialisation request is
+			// sent, so that a fast reply finds it.
 			_uc = new udpCommunication(_s);
+
+			CheckUnrequested();
 
 			_t = new System.Timers.Timer(1000);
 			_t.Elapsed += new ElapsedEventHandler(_t_Elapsed);

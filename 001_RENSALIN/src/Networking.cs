@@ -229,12 +229,14 @@ namespace RENSALIN
 
             /// <summary>
             /// Marks the sender as RENSALIN on any UDP reply; the name is taken only from a READ
-            /// answer in group 0x00. The list is walked without the lock while ping threads may
-            /// still be adding to it.
+            /// answer in group 0x00. The list is walked as a copy taken under the lock, because ping
+            /// threads may still be adding to it.
             /// </summary>
             void _us_OnReceive(object sender, udpEventArgs e)
             {
-                foreach (IP_Info value in this._l)
+                IP_Info[] l3;
+                lock (lockObject) l3 = this._l.ToArray();
+                foreach (IP_Info value in l3)
                 {
                     if (value.IP.Equals(e.packetData.ip))
                     {
@@ -261,7 +263,9 @@ namespace RENSALIN
                     return;
                 if (snmp.ErrorIndex != 0)
                     return;
-                foreach (IP_Info value in this._l)
+                IP_Info[] l3;
+                lock (lockObject) l3 = this._l.ToArray();
+                foreach (IP_Info value in l3)
                 {
                     if (value.IP.Equals(e.ip))
                     {

@@ -85,7 +85,8 @@ namespace RENSALIN
 		private void OwnOnReceive(object sender, udpEventArgs e)
 		{
 			// Iterates over a snapshot because a match removes an entry from ubufs.
-			List<udpBuffer> Buffers = new List<udpBuffer>(ubufs.ToArray());
+			List<udpBuffer> Buffers;
+			lock (ubufs) Buffers = new List<udpBuffer>(ubufs.ToArray());
 			foreach (udpBuffer b in Buffers)
 			{
 				// A reply matches a pending request only if it has the same IP and the same
@@ -171,7 +172,7 @@ namespace RENSALIN
 						{
 							try
 							{
-								ubufs.Remove(b);	
+								lock (ubufs) ubufs.Remove(b);	
 							}catch{}
 							// The reply is copied into the caller's buffer object, so code waiting
 							// on that same instance sees the answer.
@@ -198,6 +199,7 @@ namespace RENSALIN
 		{
 			packet.EncodePacket();
 			//removeing outdated packets
+			lock (ubufs)
 			for (int i = ubufs.Count-1; i >= 0; i--)
 			{
 				try
@@ -213,7 +215,7 @@ namespace RENSALIN
 				packet.SendTime = DateTime.Now;
 				packet.GotAnswer = false;
 				// The request is registered before sending so that a fast reply is never missed.
-				ubufs.Add(packet);
+				lock (ubufs) ubufs.Add(packet);
 				SendPacket(ip, port, packet.buffer); 
 			}
 			catch (SocketException error)
@@ -265,7 +267,7 @@ namespace RENSALIN
 				System.Threading.Thread.Sleep(10);
 				if((i++) > timeout/10)
 				{
-					try{ubufs.Remove(packet);}catch{}
+					try{lock (ubufs) ubufs.Remove(packet);}catch{}
 					return false;
 				}
 			}
