@@ -14,12 +14,7 @@ namespace RENSALIN.Tests
         Device device;
 
         // The stand-in's inserted card ("TYPE NO VALUE [SITECODE]", empty: none); replaced whole.
-        static void Card(string card)
-        {
-            string f = Path.Combine(Environment.GetEnvironmentVariable("RENSALIN_STUBS_STATE"), "clicksbox-10.77.0.3", "card");
-            File.WriteAllText(f + ".new", card + "\n");
-            File.Replace(f + ".new", f, null);
-        }
+        static void Card(string card) { SnmpTests.Set(Path.Combine("clicksbox-10.77.0.3", "card"), card); }
 
         Device Session()
         {

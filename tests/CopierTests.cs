@@ -12,8 +12,6 @@ namespace RENSALIN.Tests
     {
         const string LifeCount = "1.3.6.1.2.1.43.10.2.1.4.1.1", A3 = "1.3.6.1.4.1.8072.9999.9999.1.1.0";
 
-        static void Set(string f, object v) { File.WriteAllText(State(f) + ".new", v + "\n"); File.Replace(State(f) + ".new", State(f), null); }
-
         [Fact]
         public void CopierIdentifiedWithItsConsumables()
         {

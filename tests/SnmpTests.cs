@@ -12,6 +12,8 @@ namespace RENSALIN.Tests
         // The copier SNMP agent of stubs/private-net.sh, and the folder its changeable values are read from.
         internal static readonly IPAddress Agent = IPAddress.Parse("127.0.0.2");
         internal static string State(string f) { return Path.Combine(Environment.GetEnvironmentVariable("RENSALIN_STUBS_STATE"), f); }
+        // Replaces a state file whole, so that a stand-in never reads it half written.
+        internal static void Set(string f, object v) { File.WriteAllText(State(f) + ".new", v + "\n"); File.Replace(State(f) + ".new", State(f), null); }
 
         internal static bool Until(Func<bool> done, int ms = 5000)
         {
