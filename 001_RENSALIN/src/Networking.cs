@@ -86,8 +86,6 @@ namespace RENSALIN
                     _ss = new snmpSocket();
                     _ss.OnReceive += new snmpSocket.EventDelegate(_ss_OnReceive);
                 }
-                if (_p == null)
-                    _p = new Ping();
 
                 // Gefundene Geräte auflisten
                 lock (lockObject)
@@ -221,7 +219,6 @@ namespace RENSALIN
             List<IP_Info> _l;
             List<IP_Info> _l2;
             // Pingen der Geräte
-            Ping _p;
             static byte[] PingBuffer = Encoding.Default.GetBytes("RENSALIN(R)FastHostDetectionPing");
 
             byte[] _msnmp;
@@ -292,6 +289,8 @@ namespace RENSALIN
             {
                 Int64 uint_ip_int64 = Convert.ToInt64(uint_ip);
                 IPAddress ip = new IPAddress(new byte[] { (byte)(uint_ip_int64 >> 24), (byte)(uint_ip_int64 >> 16), (byte)(uint_ip_int64 >> 8), (byte)uint_ip_int64 });
+                // Each thread its own Ping: one Ping refuses a Send while another is in progress.
+                Ping p = new Ping();
                 try
                 {
                     for (int i = 0; i < 5; i++) // mehrere Versuche, da unter ICMP Last erfahrungsgemäß Pakete verloren gehen.
@@ -299,7 +298,7 @@ namespace RENSALIN
                         // The first two tries wait 1000 ms, the last three only 333 ms each, so an
                         // unreachable host takes about 3 seconds. TTL 64 with the don't-fragment
                         // flag.
-                        PingReply reply = _p.Send(ip, ((i <= 1) ? 1000 : 333), PingBuffer, new System.Net.NetworkInformation.PingOptions(64, true));
+                        PingReply reply = p.Send(ip, ((i <= 1) ? 1000 : 333), PingBuffer, new System.Net.NetworkInformation.PingOptions(64, true));
                         if (reply != null && reply.Status == System.Net.NetworkInformation.IPStatus.Success)
                         {
                             reply = null;
@@ -347,6 +346,7 @@ namespace RENSALIN
                     }
                 }
                 catch { }
+                finally { p.Dispose(); }
             }
         }
 
