@@ -34,6 +34,9 @@ namespace RENSALIN.Tests
             Assert.Equal("Seite 3", Job("-print.lpd", () => Printing.PrintTextLpr(printer, "Seite 3")));
             Assert.Equal("HClicks-Scanner\nPclicks\nfdName-ClicksData\nUdName-ClicksData\nNTest-Print\n",
                 Job("-print.lpd.ctl", () => Printing.PrintTextLpr(printer, "Seite 4")));
+            // A file held open without sharing cannot be read: an error, not success.
+            using (new FileStream(file, FileMode.Open, FileAccess.Write, FileShare.None))
+                Assert.Equal("Can't print file", Printing.PrintFileRaw(printer, file));
             File.Delete(file);
         }
 

@@ -84,6 +84,7 @@ namespace RENSALIN
 				return "Can't write";
 			}
 			int num;
+			string ret = "";
 			byte[] data = new byte[1024];
 			try{
 				using (BinaryReader reader = new BinaryReader(File.OpenRead(filename))) 
@@ -97,10 +98,10 @@ namespace RENSALIN
 					}while(num>0);
 				}
 				str.Flush();
-			}catch{}
+			}catch{ ret = "Can't print file"; }
 			str.Close();
 			tcp.Close();
-			return "";
+			return ret;
 		}
 		
 		public static string PrintTextRaw(IPAddress ip, byte[] data)
