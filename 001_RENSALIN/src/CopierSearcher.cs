@@ -168,7 +168,8 @@ namespace RENSALIN
         private void DoSearch()
         {
             _bBusy = true;
-            KnownIPs2.Clear();
+            // The lists are locked on KnownIPs, as replies add to them on the socket's receive thread.
+            lock (KnownIPs) KnownIPs2.Clear();
             foreach (Network Search in SearchNetworks)
             {
                 try
@@ -200,12 +201,15 @@ namespace RENSALIN
                 try
                 {
                     bool _b = false;
-                    foreach (IPAddress ip in KnownIPs)
+                    lock (KnownIPs)
                     {
-                        if (KnownIPs2.Contains(ip) == false)
+                        foreach (IPAddress ip in KnownIPs)
                         {
-                            _b = true;
-                            break;
+                            if (KnownIPs2.Contains(ip) == false)
+                            {
+                                _b = true;
+                                break;
+                            }
                         }
                     }
 
@@ -215,24 +219,30 @@ namespace RENSALIN
 
                         _b = false;
 
-                        foreach (IPAddress ip in KnownIPs)
+                        lock (KnownIPs)
                         {
-                            if (KnownIPs2.Contains(ip) == false)
+                            foreach (IPAddress ip in KnownIPs)
                             {
-                                SendRequest(ip);
-                                _b = true;
+                                if (KnownIPs2.Contains(ip) == false)
+                                {
+                                    SendRequest(ip);
+                                    _b = true;
+                                }
                             }
                         }
                         if (_b)
                         {
                             System.Threading.Thread.Sleep(1000);
                         }
-                        foreach (IPAddress ip in KnownIPs.ToArray())
+                        lock (KnownIPs)
                         {
-                            if (KnownIPs2.Contains(ip) == false)
+                            foreach (IPAddress ip in KnownIPs.ToArray())
                             {
-                                KnownIPs.Remove(ip);
-                                copierRemoved(ip);
+                                if (KnownIPs2.Contains(ip) == false)
+                                {
+                                    KnownIPs.Remove(ip);
+                                    copierRemoved(ip);
+                                }
                             }
                         }
                     }
@@ -252,10 +262,13 @@ namespace RENSALIN
 
         private void s_OnReceive(object sender, snmpEventArgs e)
         {
-            if (KnownIPs.Contains(e.ip))
+            lock (KnownIPs)
             {
-                KnownIPs2.Add(e.ip);
-                return;
+                if (KnownIPs.Contains(e.ip))
+                {
+                    KnownIPs2.Add(e.ip);
+                    return;
+                }
             }
 
             SNMPMessage resp = null;
@@ -284,8 +297,11 @@ namespace RENSALIN
 
                 if (_r.StartsWith("1.3.6.1.2.1.43.10.2.1.4."))
                 {
-                    KnownIPs.Add(e.ip);
-                    KnownIPs2.Add(e.ip);
+                    lock (KnownIPs)
+                    {
+                        KnownIPs.Add(e.ip);
+                        KnownIPs2.Add(e.ip);
+                    }
 
                     if (newCopierFound != null)
                     {

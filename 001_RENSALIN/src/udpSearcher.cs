@@ -111,7 +111,8 @@ namespace RENSALIN
 			// KnownIPs2 collects the addresses that answer during this pass; KnownIPs keeps every
 			// device reported so far.
 			_bBusy = true;
-			KnownIPs2.Clear();
+			// The lists are locked on KnownIPs, as replies add to them on the socket's receive thread.
+			lock (KnownIPs) KnownIPs2.Clear();
 
 			foreach (Network n in SearchNetworks)
 			{
@@ -143,12 +144,15 @@ namespace RENSALIN
 				try
 				{
 					bool f = false;
-					foreach (IPAddress ip in KnownIPs)
+					lock (KnownIPs)
 					{
-						if (!KnownIPs2.Contains(ip))
+						foreach (IPAddress ip in KnownIPs)
 						{
-							f = true;
-							break;
+							if (!KnownIPs2.Contains(ip))
+							{
+								f = true;
+								break;
+							}
 						}
 					}
 
@@ -159,12 +163,15 @@ namespace RENSALIN
 						System.Threading.Thread.Sleep(1000);
 
 						f = false;
-						foreach (IPAddress ip in KnownIPs)
+						lock (KnownIPs)
 						{
-							if (!KnownIPs2.Contains(ip))
+							foreach (IPAddress ip in KnownIPs)
 							{
-								SendRequest(ip);
-								f = true;
+								if (!KnownIPs2.Contains(ip))
+								{
+									SendRequest(ip);
+									f = true;
+								}
 							}
 						}
 
@@ -173,12 +180,15 @@ namespace RENSALIN
 
 						// Iterates over a copy because entries are removed from KnownIPs inside
 						// the loop.
-						foreach (IPAddress ip in KnownIPs.ToArray())
+						lock (KnownIPs)
 						{
-							if (!KnownIPs2.Contains(ip))
+							foreach (IPAddress ip in KnownIPs.ToArray())
 							{
-								KnownIPs.Remove(ip);
-								OnDeviceRemoved(ip);
+								if (!KnownIPs2.Contains(ip))
+								{
+									KnownIPs.Remove(ip);
+									OnDeviceRemoved(ip);
+								}
 							}
 						}
 					}
@@ -202,18 +212,24 @@ namespace RENSALIN
 		private void s_OnReceive(object sender, udpEventArgs e)
 		{
 			// A known device answering again only marks it as present; it is not reported twice.
-			if (KnownIPs.Contains(e.packetData.ip))
+			lock (KnownIPs)
 			{
-				KnownIPs2.Add(e.packetData.ip);
-				return;
+				if (KnownIPs.Contains(e.packetData.ip))
+				{
+					KnownIPs2.Add(e.packetData.ip);
+					return;
+				}
 			}
 
 			// New devices are recorded only when OnNewDeviceFound has a listener, so without one
 			// they are reported later once a listener is attached.
 			if (OnNewDeviceFound != null)
 			{
-				KnownIPs.Add(e.packetData.ip);
-				KnownIPs2.Add(e.packetData.ip);
+				lock (KnownIPs)
+				{
+					KnownIPs.Add(e.packetData.ip);
+					KnownIPs2.Add(e.packetData.ip);
+				}
 				string info = e.packetData.GetDataString(0);
 				OnNewDeviceFound(new NewDeviceEventArgs(e.packetData.ip, info, ""));
 			}
