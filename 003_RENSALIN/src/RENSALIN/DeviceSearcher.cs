@@ -100,11 +100,9 @@ namespace RENSALIN {
 		}
 
 		private void dsrch_OnDeviceRemoved(System.Net.IPAddress ip) {
-			if (Copiers.ContainsKey(ip)) {
-				Copiers.Remove(ip);
-
+			if (udpDevices.RemoveAll(device => ip.Equals(device.IP)) > 0) {
 				if (OnDeviceRemoved != null)
-					OnDeviceRemoved(ip, "snmpCopier");
+					OnDeviceRemoved(ip, "udpDevice");
 			}
 		}
 
@@ -123,6 +121,8 @@ namespace RENSALIN {
 		}
 
 		public void StartNewSearch() {
+
+			this.bFinished = false;
 
 			// A searcher that is still running is left alone rather than restarted.
 			if (!srch.IsStillSearching)
