@@ -29,6 +29,7 @@ namespace RENSALIN.Tests
         {
             DeviceSearcher s = new DeviceSearcher();
             Assert.True(Until(() => s.udpDevices.Any(d => Peer.Equals(d.IP)) && s.Copiers.ContainsKey(Peer)));
+            Assert.True(SnmpTests.Until(() => s.DetectionFinished, 30000));
             // The searcher drops the peer's Device below; its poll is stopped with the others.
             Device[] found = s.udpDevices.ToArray();
             var removed = new BlockingCollection<string>();
@@ -38,6 +39,7 @@ namespace RENSALIN.Tests
             try
             {
                 s.StartNewSearch();
+                Assert.False(s.DetectionFinished);
                 Assert.True(Until(() => removed.Contains(Peer + " udpDevice")));
                 Assert.DoesNotContain(s.udpDevices, d => Peer.Equals(d.IP));
             }

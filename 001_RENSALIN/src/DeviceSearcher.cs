@@ -94,8 +94,7 @@ namespace RENSALIN
             // Both searchers report completion through this handler, so it fires only once neither
             // is still searching; the first searcher to finish is ignored.
             if (srch.IsStillSearching || dsrch.IsStillSearching) return;
-            // Never reset to false, so after a later StartNewSearch this still reads true while
-            // searching.
+            // StartNewSearch resets it, so it reads false while a later search runs.
             bFinished = true;
             if (FinishedSearchEvent != null) FinishedSearchEvent(this);
         }
@@ -106,6 +105,7 @@ namespace RENSALIN
         /// </summary>
         public void StartNewSearch()
         {
+            bFinished = false;
             if (!srch.IsStillSearching) srch.StartNewSearch();
             if (!dsrch.IsStillSearching) dsrch.StartNewSearch();
         }
