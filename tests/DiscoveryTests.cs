@@ -64,8 +64,8 @@ namespace RENSALIN.Tests
         public void FloodPingAnswersFromTheSubnetsHosts()
         {
             string[] subnet = Environment.GetEnvironmentVariable("RENSALIN_TEST_SUBNET").Split('/');
-            // FloodPing waits 10 ms for the first reply: on a busy machine it can come later, and the
-            // sweep is made again, as a user searches again.
+            // On a busy machine a reply can come after FloodPing's receive timeout, and the sweep is
+            // made again, as a user searches again.
             IPAddress[] hosts = null;
             Assert.True(Until(() => (hosts = Networking.FloodPing(IPAddress.Parse(subnet[0]), ushort.Parse(subnet[1]))).Contains(Peer)));
             Assert.DoesNotContain(IPAddress.Parse(Environment.GetEnvironmentVariable("RENSALIN_TEST_LOCAL")), hosts);

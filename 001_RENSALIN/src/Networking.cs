@@ -482,10 +482,14 @@ namespace RENSALIN
                         SocketAsyncEventArgs pingEvents = new SocketAsyncEventArgs();
                         pingEvents.SetBuffer(new byte[0x400], 0, 0x400);
                         pingEvents.RemoteEndPoint = new IPEndPoint(0, 0); // Jede IP
-                        socket.ReceiveFromAsync(pingEvents);
+                        ManualResetEvent received = new ManualResetEvent(false);
+                        pingEvents.Completed += delegate { received.Set(); };
+                        bool pending = socket.ReceiveFromAsync(pingEvents);
                         if (pingEvents.LastOperation == SocketAsyncOperation.ReceiveFrom)
                         {
-                            System.Threading.Thread.Sleep(10);
+                            // A pending receive waits up to the receive timeout; no reply within it
+                            // ends the sweep.
+                            if (pending) received.WaitOne(socket.ReceiveTimeout);
                             if (pingEvents.BytesTransferred == 0)
                                 break;
                             // Only 60-byte packets are parsed: a 20-byte IPv4 header plus an
