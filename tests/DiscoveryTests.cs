@@ -29,6 +29,7 @@ namespace RENSALIN.Tests
         {
             DeviceSearcher s = new DeviceSearcher();
             Assert.True(Until(() => s.udpDevices.Any(d => Peer.Equals(d.IP)) && s.Copiers.ContainsKey(Peer)));
+            Assert.True(SnmpTests.Until(() => s.DetectionFinished, 30000));
             // The searcher drops the peer's Device below; its poll is stopped with the others.
             Device[] found = s.udpDevices.ToArray();
             var removed = new BlockingCollection<string>();
@@ -38,6 +39,7 @@ namespace RENSALIN.Tests
             try
             {
                 s.StartNewSearch();
+                Assert.False(s.DetectionFinished);
                 Assert.True(Until(() => removed.Contains(Peer + " udpDevice")));
                 Assert.DoesNotContain(s.udpDevices, d => Peer.Equals(d.IP));
             }
@@ -62,8 +64,8 @@ namespace RENSALIN.Tests
         public void FloodPingAnswersFromTheSubnetsHosts()
         {
             string[] subnet = Environment.GetEnvironmentVariable("RENSALIN_TEST_SUBNET").Split('/');
-            // FloodPing waits 10 ms for the first reply: on a busy machine it can come later, and the
-            // sweep is made again, as a user searches again.
+            // On a busy machine a reply can come after FloodPing's receive timeout, and the sweep is
+            // made again, as a user searches again.
             IPAddress[] hosts = null;
             Assert.True(Until(() => (hosts = Networking.FloodPing(IPAddress.Parse(subnet[0]), ushort.Parse(subnet[1]))).Contains(Peer)));
             Assert.DoesNotContain(IPAddress.Parse(Environment.GetEnvironmentVariable("RENSALIN_TEST_LOCAL")), hosts);
