@@ -96,6 +96,9 @@ namespace RENSALIN.Tests
                 Assert.True(db.SQL_DoCommand(db.GetUpdateString("customers", db.GetConditionsString(where, true), "price=P=1")));
                 Assert.True(db.SQL_DoCommand(db.GetInsertString(db._tAccounts.TableName, "card_no=300")));
                 Assert.Equal(300L, db.SQL_GetData("SELECT card_no FROM accounts;").Rows[0]["card_no"]);
+                Assert.Single(db.SQL_GetData("SELECT * FROM customers" + db.GetConditionsString(new List<string> { "memo=a=b" }) + ";").Rows);
+                Assert.True(db.SQL_DoCommand(db.GetInsertString("addresses", "custid=1", "postcode=01067")));
+                Assert.Equal("01067", db.SQL_GetData("SELECT postcode FROM addresses WHERE postcode='01067';").Rows[0][0]);
                 return db.SQL_GetData("SELECT * FROM customers" + db.GetConditionsString(where) + ";");
             });
             Assert.Equal("O'Brien", t.Rows[0]["match"]);

@@ -1336,7 +1336,7 @@ namespace RENSALIN
         private static bool ValueIsInteger(string value)
         {
             uint dummy;
-            return (value != null) && ((value.Trim().Length > 0) && (IsQuotedLiteral(value) || uint.TryParse(value, out dummy)));
+            return (value != null) && ((value.Trim().Length > 0) && (IsQuotedLiteral(value) || (uint.TryParse(value, out dummy) && dummy.ToString() == value)));
         }
         private static bool IsQuotedLiteral(string value)
         {
@@ -1385,7 +1385,7 @@ namespace RENSALIN
             {
                 foreach (string str2 in Conditions)
                 {
-                    string[] strArray = str2.Split(new char[] { '=' });
+                    string[] strArray = str2.Split(new char[] { '=' }, 2);
                     if (strArray.Length == 2)
                     {
                         if (str.Length > 0)
