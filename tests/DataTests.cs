@@ -65,6 +65,24 @@ namespace RENSALIN.Tests
             Assert.Equal("IniTypeAES1|1|a=b|2|v|Global,Area,Inc", InProgram(IniJob, NewDir("ini")));
         }
 
+        // An include before the file's own top-level keys; a value with an escaped line break.
+        static void IniIncludeFirstJob()
+        {
+            string dir = (string)AppDomain.CurrentDomain.GetData("dir");
+            string main = Path.Combine(dir, "main.ini"), inc = Path.Combine(dir, "inc.ini");
+            File.WriteAllLines(inc, new[] { "[Inc]", "k=v" });
+            File.WriteAllLines(main, new[] { "$INCLUDE " + inc, "top=1", @"note=a\nb" });
+            new IniClass_Encoded(main).Write();
+            IniClass_Encoded back = new IniClass_Encoded(main);
+            AppDomain.CurrentDomain.SetData("result", back["Global", "top"] + "|" + back["Global", "note"]);
+        }
+
+        [Fact]
+        public void IniTopLevelKeysAfterAnIncludeAndLineBreaksAreKept()
+        {
+            Assert.Equal("1|a\nb", InProgram(IniIncludeFirstJob, NewDir("ini-include")));
+        }
+
         // The customer database as a program opens it: tables.ini in a fresh ConfigDirectory.
         static T WithDb<T>(string name, Func<DB_Help, T> job)
         {

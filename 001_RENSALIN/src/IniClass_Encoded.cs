@@ -205,7 +205,7 @@ namespace RENSALIN
                     else if (char.IsLetterOrDigit(work_line[0]))
                     {
                         // Global exists?
-                        if (Items.Count == 0)
+                        if (!Items.ContainsKey(area))
                         {
                             Items.Add("Global", new Dictionary<string, string>());
                         }
@@ -284,7 +284,7 @@ namespace RENSALIN
 
                 foreach (KeyValuePair<string, string> key in area.Value)
                 {
-                    strings.Add(key.Key + "=" + key.Value);
+                    strings.Add(key.Key + "=" + key.Value.Replace("\r", "\\r").Replace("\n", "\\n"));
                 }
 
             }
