@@ -159,6 +159,12 @@ namespace RENSALIN.Tests
             Assert.Throws<Exception>(() => Tools.GetMaskBits(System.Net.IPAddress.Parse("255.0.255.0")));
         }
 
+        [Fact]
+        public void UncPathIsNotLocal()
+        {
+            Assert.False(Tools.IsLocalPath(@"\\server\share\Clicks.ini"));
+        }
+
         // Logging is on while the log file exists; LogNew starts it again with its message.
         [Fact]
         public void LogNewStartsTheLogAgainWithItsMessage()

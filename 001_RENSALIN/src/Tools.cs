@@ -300,7 +300,7 @@ public class Tools
     ///------------------
     public static bool IsLocalPath(string path)
     {   // Pfad ist nicht lokal, wenn er ein UNC-Pfad ist oder der Laufwerksbuchstabe nich in der Lokalen Liste enthalten ist
-        return path.StartsWith(@"\\") || !IsIn(path.Substring(0, 3), LocalDriveLetters);
+        return !path.StartsWith(@"\\") && IsIn(path.Substring(0, 3), LocalDriveLetters);
     }
     ///------------------
     public static string[] LocalDriveLetters
@@ -530,7 +530,9 @@ public class Tools
                 ms.Write(compressedbytes, 4, compressedbytes.Length - 4);
                 ms.Position = 0;
                 GZipStream gs = new GZipStream(ms, CompressionMode.Decompress);
-                gs.Read(decompressed, 0, decompressed.Length);
+                int n = 0, r;
+                while (n < decompressed.Length && (r = gs.Read(decompressed, n, decompressed.Length - n)) > 0)
+                    n += r;
                 return System.Text.Encoding.UTF8.GetString(decompressed);
             }
         }
