@@ -109,6 +109,7 @@ namespace RENSALIN.Tests
             DataTable t = WithDb("rows", db =>
             {
                 Assert.Equal(4, db.SQL_GetData("SELECT name FROM sqlite_master WHERE type='table' AND name IN ('customers','addresses','persons','accounts');").Rows.Count);
+                Assert.EndsWith("(\"id\",\"adrid\")", (string)db.SQL_GetData("SELECT sql FROM sqlite_master WHERE name='IDX_PERSONS';").Rows[0][0]);
                 List<string> where = new List<string> { "custno=4711" };
                 Assert.True(db.SQL_DoCommand(db.GetInsertString(db._tCustomer.TableName, "custno=4711", "match=O'Brien", "memo=a=b")));
                 Assert.True(db.SQL_DoCommand(db.GetUpdateString("customers", db.GetConditionsString(where, true), "price=P=1")));

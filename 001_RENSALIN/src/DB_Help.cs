@@ -65,7 +65,7 @@ namespace RENSALIN
             public ColumnDefinition cCardNo = NewColumn("ColCardNo", "cardno", ColumnType.Text);
 
             public string IndexName = "IDX_PERS";
-            public string IndexColumns = "cID,cCustID";
+            public string IndexColumns = "cID,cAddrID";
         }
 
         public TableAccounts _tAccounts = new TableAccounts();
