@@ -153,29 +153,29 @@ namespace RENSALIN
                         switch (Type)
                         {
                             case ColumnType.ID:
-                                return "int8 NOT NULL IDENTITY";
+                                return "bigint NOT NULL IDENTITY";
                             case ColumnType.Integer1:
-                                return "int1(" + Length + ")" + this.NotNullString;
+                                return "tinyint" + this.NotNullString;
                             case ColumnType.Integer2:
-                                return "int2(" + Length + ")" + this.NotNullString;
+                                return "smallint" + this.NotNullString;
                             case ColumnType.Integer4:
-                                return "int4(" + Length + ")" + this.NotNullString;
+                                return "int" + this.NotNullString;
                             case ColumnType.Integer8:
-                                return "int8(" + Length + ")" + this.NotNullString;
+                                return "bigint" + this.NotNullString;
                             case ColumnType.Float:
-                                return "float(" + Length + "," + Decimals + ")" + this.NotNullString;
+                                return "real" + this.NotNullString;
                             case ColumnType.Double:
-                                return "float(" + Length + "," + Decimals + ")" + this.NotNullString;
+                                return "float" + this.NotNullString;
                             case ColumnType.Decimal:
-                                return "float(" + Length + "," + Decimals + ")" + this.NotNullString;
+                                return "decimal(" + Length + "," + Decimals + ")" + this.NotNullString;
                             case ColumnType.Numeric:
-                                return "float(" + Length + "," + Decimals + ")" + this.NotNullString;
+                                return "numeric(" + Length + "," + Decimals + ")" + this.NotNullString;
                             case ColumnType.Char:
                                 return "char(" + Length + ")" + this.NotNullString;
                             case ColumnType.VarChar:
                                 return "varchar(" + Length + ")" + this.NotNullString;
                             case ColumnType.Text:
-                                return "text(" + Length + ")" + this.NotNullString;
+                                return "varchar(max)" + this.NotNullString;
                             case ColumnType.Date:
                                 return "date";
                             case ColumnType.Time:
@@ -488,7 +488,7 @@ namespace RENSALIN
         /// </summary>
         public bool CheckTable(DataBase.TableDefinition table)
         {
-            DataTable tdat = this.SQL_GetData("SELECT * from " + this.Quote(table) + " LIMIT 0;");
+            DataTable tdat = this.SQL_GetData("SELECT * from " + this.Quote(table) + " WHERE 1=0;");
             if (tdat == null)
             {
                 // create table
@@ -870,14 +870,25 @@ namespace RENSALIN
                         MS_command = new SqlCommand(CommandString, MS_conn);
 
                         DataTable MS_table = new DataTable();
-                        SqlDataAdapter MS_adapter = new SqlDataAdapter(MS_command);
-                        MS_adapter.Fill(MS_table);
+                        using (SqlDataAdapter MS_adapter = new SqlDataAdapter(MS_command))
+                            MS_adapter.Fill(MS_table);
 
                         return MS_table;
                     }
                     catch (Exception ex)
                     {
                         Console.Write(ex.Message);
+                    }
+                    finally
+                    {
+                        if (MS_command != null)
+                            MS_command.Dispose();
+
+                        if (MS_conn != null)
+                        {
+                            MS_conn.Close();
+                            MS_conn.Dispose();
+                        }
                     }
                     break;
             }
@@ -981,7 +992,7 @@ namespace RENSALIN
                     case DataBaseType.SQLite: return "data source=" + this._server + ";datetimeformat=ISO8601;version=3";
                     case DataBaseType.MSSQL:
                     case DataBaseType.MSSQL2008:
-                        return "Data Source=" + this._server + "; Initial Catalog = " + this.Quote(this._database) + "; User Id = " + this._username + "; Password = " + this._password;
+                        return "Data Source=" + this._server + "; Initial Catalog = " + this._database + "; User Id = " + this._username + "; Password = " + this._password;
                     default: return null;
                 }
             }
@@ -1252,7 +1263,7 @@ namespace RENSALIN
         }
         protected DataTable GetTableColumns(string table)
         {
-            return this.SQL_GetData("SELECT * FROM " + this.Quote(table) + " LIMIT 0;");
+            return this.SQL_GetData("SELECT * FROM " + this.Quote(table) + " WHERE 1=0;");
         }
         public string GetInsertString(string table, List<string> Values)
         {
