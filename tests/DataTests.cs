@@ -65,6 +65,24 @@ namespace RENSALIN.Tests
             Assert.Equal("IniTypeAES1|1|a=b|2|v|Global,Area,Inc", InProgram(IniJob, NewDir("ini")));
         }
 
+        // An include before the file's own top-level keys; a value with an escaped line break.
+        static void IniIncludeFirstJob()
+        {
+            string dir = (string)AppDomain.CurrentDomain.GetData("dir");
+            string main = Path.Combine(dir, "main.ini"), inc = Path.Combine(dir, "inc.ini");
+            File.WriteAllLines(inc, new[] { "[Inc]", "k=v" });
+            File.WriteAllLines(main, new[] { "$INCLUDE " + inc, "top=1", @"note=a\nb" });
+            new IniClass_Encoded(main).Write();
+            IniClass_Encoded back = new IniClass_Encoded(main);
+            AppDomain.CurrentDomain.SetData("result", back["Global", "top"] + "|" + back["Global", "note"]);
+        }
+
+        [Fact]
+        public void IniTopLevelKeysAfterAnIncludeAndLineBreaksAreKept()
+        {
+            Assert.Equal("1|a\nb", InProgram(IniIncludeFirstJob, NewDir("ini-include")));
+        }
+
         // The customer database as a program opens it: tables.ini in a fresh ConfigDirectory.
         static T WithDb<T>(string name, Func<DB_Help, T> job)
         {
@@ -91,11 +109,15 @@ namespace RENSALIN.Tests
             DataTable t = WithDb("rows", db =>
             {
                 Assert.Equal(4, db.SQL_GetData("SELECT name FROM sqlite_master WHERE type='table' AND name IN ('customers','addresses','persons','accounts');").Rows.Count);
+                Assert.EndsWith("(\"id\",\"adrid\")", (string)db.SQL_GetData("SELECT sql FROM sqlite_master WHERE name='IDX_PERSONS';").Rows[0][0]);
                 List<string> where = new List<string> { "custno=4711" };
                 Assert.True(db.SQL_DoCommand(db.GetInsertString(db._tCustomer.TableName, "custno=4711", "match=O'Brien", "memo=a=b")));
                 Assert.True(db.SQL_DoCommand(db.GetUpdateString("customers", db.GetConditionsString(where, true), "price=P=1")));
                 Assert.True(db.SQL_DoCommand(db.GetInsertString(db._tAccounts.TableName, "card_no=300")));
                 Assert.Equal(300L, db.SQL_GetData("SELECT card_no FROM accounts;").Rows[0]["card_no"]);
+                Assert.Single(db.SQL_GetData("SELECT * FROM customers" + db.GetConditionsString(new List<string> { "memo=a=b" }) + ";").Rows);
+                Assert.True(db.SQL_DoCommand(db.GetInsertString("addresses", "custid=1", "postcode=01067")));
+                Assert.Equal("01067", db.SQL_GetData("SELECT postcode FROM addresses WHERE postcode='01067';").Rows[0][0]);
                 return db.SQL_GetData("SELECT * FROM customers" + db.GetConditionsString(where) + ";");
             });
             Assert.Equal("O'Brien", t.Rows[0]["match"]);
@@ -136,6 +158,12 @@ namespace RENSALIN.Tests
             Assert.Equal(20u, Tools.GetMaskBits(System.Net.IPAddress.Parse("255.255.240.0")));
             Assert.Equal(26u, Tools.GetMaskBits(System.Net.IPAddress.Parse("255.255.255.192")));
             Assert.Throws<Exception>(() => Tools.GetMaskBits(System.Net.IPAddress.Parse("255.0.255.0")));
+        }
+
+        [Fact]
+        public void UncPathIsNotLocal()
+        {
+            Assert.False(Tools.IsLocalPath(@"\\server\share\Clicks.ini"));
         }
 
         // Logging is on while the log file exists; LogNew starts it again with its message.
