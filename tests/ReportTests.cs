@@ -218,5 +218,30 @@ namespace RENSALIN.Tests
             }
             finally { Directory.Delete(dir, true); }
         }
+
+        [Fact]
+        public void DoubleColumnAndValueWithEqualsSignRoundTrip()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "RENSALIN-L4-" + Guid.NewGuid().ToString("N") + ".cdb");
+            try
+            {
+                ClicksDataBase db = new ClicksDataBase(ClicksDataBase.DataBaseType.SQLite, file, "", "", "");
+                Assert.True(db.CheckTable("t", new[] { "id INTEGER PRIMARY KEY AUTOINCREMENT", "rate double", "note varchar(32)" }));
+                Assert.True(db.SQL_DoCommand(ClicksDataBase.GetInsertString("t", new System.Collections.Generic.List<string> { "rate=2.5", "note='a=b'" })));
+                System.Data.DataRow row = db.SQL_GetData("SELECT * FROM t;").Rows[0];
+                Assert.Equal(2.5, row["rate"]);
+                Assert.Equal("a=b", row["note"]);
+            }
+            finally { File.Delete(file); }
+        }
+
+        [Fact]
+        public void CostCentreCachesCompareByNumber()
+        {
+            KST_Cache a = new KST_Cache(), b = new KST_Cache();
+            a.SetKST(new KST_Data { No = 5 });
+            b.SetKST(new KST_Data { No = 5 });
+            Assert.Equal(0, a.Compare(b));
+        }
     }
 }

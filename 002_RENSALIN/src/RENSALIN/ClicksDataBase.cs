@@ -434,7 +434,7 @@ namespace RENSALIN
                                     }
                                     break;
                                 case "float": ret.Columns.Add(name, typeof(float)); break;
-                                case "double": ret.Columns.Add(name, typeof(long)); break;
+                                case "double": ret.Columns.Add(name, typeof(double)); break;
                                 case "date":
                                 case "time": ret.Columns.Add(name, typeof(DateTime)); break;
                                 case "string":
@@ -515,7 +515,7 @@ namespace RENSALIN
                                             case "double":
                                                 try
                                                 {
-                                                    r[name] = Convert.ToInt64(value);
+                                                    r[name] = Convert.ToDouble(value);
                                                 }
                                                 catch
                                                 {
@@ -579,6 +579,7 @@ namespace RENSALIN
 
                     SqlConnection cn2 = null;
                     SqlCommand comm2 = null;
+                    SqlDataAdapter da = null;
                     try
                     {
                         cn2 = new SqlConnection(GetConnectionString());
@@ -586,7 +587,7 @@ namespace RENSALIN
                         comm2 = new SqlCommand(CommandString, cn2);
 
                         DataTable temp = new DataTable();
-                        SqlDataAdapter da = new SqlDataAdapter(comm2);
+                        da = new SqlDataAdapter(comm2);
                         da.Fill(temp);
 
                         return temp;
@@ -595,6 +596,22 @@ namespace RENSALIN
                     catch (Exception ex)
                     {
                         Console.Write(ex.Message);
+                    }
+                    finally
+                    {
+                        if (da != null)
+                        {
+                            da.Dispose();
+                        }
+                        if (comm2 != null)
+                        {
+                            comm2.Dispose();
+                        }
+                        if (cn2 != null)
+                        {
+                            cn2.Close();
+                            cn2.Dispose();
+                        }
                     }
                     break;
             }
@@ -614,7 +631,7 @@ namespace RENSALIN
             String values = "";
             foreach (var value in Values)
             {
-                String[] split = value.Split(new char[] { '=' });
+                String[] split = value.Split(new char[] { '=' }, 2);
                 if (split.Length == 2)
                 {
                     if (columns.Length > 0)
@@ -656,7 +673,7 @@ namespace RENSALIN
             {
                 foreach (var condition in Conditions)
                 {
-                    String[] split = condition.Split(new char[] { '=' });
+                    String[] split = condition.Split(new char[] { '=' }, 2);
 
                     if (split.Length == 2)
                     {

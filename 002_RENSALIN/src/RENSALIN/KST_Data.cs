@@ -93,7 +93,7 @@ namespace RENSALIN
                 KST_Data tmp_sender     = KstSender.Items[i];
                 // The indexer looks up by cost-centre number, not list position, and gives null
                 // when the number is missing.
-                KST_Data tmp_compare    = KstCompare.Items[tmp_sender.No];
+                KST_Data tmp_compare    = KstCompare[tmp_sender.No];
             }
 
         
