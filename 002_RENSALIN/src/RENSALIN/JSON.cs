@@ -185,7 +185,7 @@ namespace RENSALIN
         /// <summary>
         /// Consumes text as it parses, and on return text holds what is left unread. Keys and
         /// values are collected one character at a time; quotes only switch string mode and are not
-        /// stored.
+        /// stored, unless escaped with a backslash.
         /// </summary>
         public static JSON_Values Parse(ref String text)
         {
@@ -194,7 +194,7 @@ namespace RENSALIN
 
         static JSON_Values Parse(ref String text, Boolean IsArray)
         {
-            // Only the outer whitespace is trimmed. Spaces outside quotes are skipped later,
+            // Only the outer whitespace is trimmed. Whitespace outside quotes is skipped later,
             // character by character.
             text = text.Trim(); // Alle Blanks als Anfang am Ende löschen
 
@@ -210,11 +210,19 @@ namespace RENSALIN
             {
                 Char c = text[0];
                 text = text.Substring(1);
+                // Inside a string, a backslash takes a following quote or backslash as it is, so
+                // \" does not end the string.
+                Boolean escaped = inString && (c == '\\') && (text.Length > 0) && ((text[0] == '\"') || (text[0] == '\\'));
+                if (escaped)
+                {
+                    c = text[0];
+                    text = text.Substring(1);
+                }
 
                 #region // The parsing part 1
 
-                // A colon ends the key. A second colon in the same pair is rejected.
-                if (c == ':')
+                // A colon outside quotes ends the key. A second colon in the same pair is rejected.
+                if ((c == ':') && !inString)
                 {
                     if (!InValue)
                         throw new ArgumentException("Invalid JSON string");
@@ -223,7 +231,7 @@ namespace RENSALIN
                 }
                 // Inside an array, bare items arrive as keys with no colon and are stored under
                 // the keys "1", "2", ... from their position. Example: [a,b] gives 1:a, 2:b.
-                if (c == ',')
+                if ((c == ',') && !inString)
                 {
                     if (InValue || (aKey.Length == 0))
                     {
@@ -239,49 +247,54 @@ namespace RENSALIN
                     aValue = "";
                     continue; // Next char
                 }
-                if (c == '\"')
+                if ((c == '\"') && !escaped)
                 {
                     inString = !inString;
                     if (!inString)
                     {
                         text = text.TrimStart(new char[] {});
-                        // After a closing quote, a key must be followed by : , [ or {, and a value
-                        // must be followed by a comma. A value's closing quote right before } or
-                        // at the end of text fails this check; a value at the end of text raises
-                        // IndexOutOfRangeException.
+                        // After a closing quote, a key (or an array's item) must be followed by
+                        // : , [ { or ], and a value by a comma or }. A closing quote at the end of
+                        // text raises IndexOutOfRangeException.
                         if ((InValue && !(
                               (text[0] == ':') ||
                               (text[0] == ',') ||
                               (text[0] == '[') ||
-                              (text[0] == '{'))) ||
-                            (!InValue && (text[0] != ',')))
+                              (text[0] == '{') ||
+                              (text[0] == ']'))) ||
+                            (!InValue && (text[0] != ',') && (text[0] != '}')))
                             throw new ArgumentException("Invalid JSON string");
                     }
                     continue; // Next char
                 }
                 if (!inString)
                 {
-                    if (c == ' ')
+                    if (Char.IsWhiteSpace(c))
                         continue;
                     if (c == '[')
                     {
                         List<JSON_Value> l = new List<JSON_Value>();
+                        Boolean objects = text.TrimStart().StartsWith("{");
                         for (; ; )
                         {
                             // Each element is parsed recursively in array mode until no comma
                             // follows, and each result is wrapped as an entry with a null key.
+                            // Bare items end with the ']' that the nested call took: a comma
+                            // after it belongs to this object, not to the array.
                             l.Add(new JSON_Value(null, Parse(ref text, true)));
                             text = text.TrimStart(new char[] {});
-                            if ((text.Length == 0) || (text[0] != ','))
+                            if ((text.Length == 0) || (text[0] != ',') || !objects)
                                 break;
                             if (text[0] == ',')
                                 text = text.Substring(1);
                         }
-                        if (text[0] == ']')
+                        if ((text.Length > 0) && (text[0] == ']'))
                             text = text.Substring(1);
-                        // A one-element array is flattened, so the key holds that element's
-                        // entries directly instead of a list with a single entry.
-                        if ((l.Count == 1) && (String.IsNullOrEmpty(l[0].Key)))
+                        if ((text.Length > 0) && (text[0] == ','))
+                            text = text.Substring(1);
+                        // Bare items come back as one element, which is flattened so the key
+                        // holds them directly; an array of one object keeps its element.
+                        if ((l.Count == 1) && (String.IsNullOrEmpty(l[0].Key)) && !objects)
                             ret.Add(new JSON_Value(aKey, l[0].JSON_values.ToArray()));
                         else
                             ret.Add(new JSON_Value(aKey, l.ToArray()));
