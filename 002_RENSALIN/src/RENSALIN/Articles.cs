@@ -105,11 +105,11 @@ namespace RENSALIN
             get
             {
                 // The price is formatted with InternalNumberFormat so the text does not depend on
-                // the current culture. Trailing zeros and a dangling point are trimmed only when a
-                // '.' is present; with two digits, 0.10 becomes 0.1.
+                // the current culture. Trailing zeros and then a dangling point are trimmed only
+                // when a '.' is present; 0.10 becomes 0.1 and 10.00 becomes 10.
                 String s = Quantity.ToString() + ":" + ItemPrice.ToString(RENSALIN.Tools.InternalNumberFormat);
                 if (s.Contains("."))
-                    s = s.TrimEnd(new char[] { '0', '.' });
+                    s = s.TrimEnd(new char[] { '0' }).TrimEnd(new char[] { '.' });
                 return s;
             }
         }
@@ -128,7 +128,9 @@ namespace RENSALIN
         public PriceSteps(ref String json)
             : base()
         {
-            Add(new Price(ref json));
+            // One price step for each Quantity:Price pair.
+            foreach (JSON.JSON_Value item in RENSALIN.JSON.Parse(ref json))
+                Add(new Price(Convert.ToInt32(item.Key), Convert.ToDecimal(item.Value, RENSALIN.Tools.InternalNumberFormat)));
         }
         public PriceSteps(params Price[] prices)
             : base()
@@ -428,8 +430,14 @@ namespace RENSALIN
         {
             get
             {
-                return "{\"ArtNo\":\"" + ArticleCode + "\",\"Quantity\":\"" + Quantity + "\",\"Description\":\"" + Description + "\",\"Price\":" + Prices.JSON + "}";
+                return "{\"ArtNo\":\"" + JSONText(ArticleCode) + "\",\"Quantity\":\"" + Quantity + "\",\"Description\":\"" + JSONText(Description) + "\",\"Price\":" + Prices.JSON + "}";
             }
+        }
+        private static String JSONText(String text)
+        {
+            // Quotes and backslashes are escaped with a backslash, as JSON.Parse reads them; null
+            // gives an empty text.
+            return String.Concat(text).Replace("\\", "\\\\").Replace("\"", "\\\"");
         }
     }
     public class ArticleCollection : Collection<Article>
@@ -485,7 +493,7 @@ namespace RENSALIN
                 return;
             Article existingarticle = this[ArticleCode];
             if (existingarticle == null)
-                Add(new Article(Quantity, ArticleCode, Description, Prices));
+                Add(new Article(Quantity, ArticleCode, Description, Prices) { DatabaseIndex = DatabaseIndex });
             else
                 existingarticle.Quantity += i;
         }
