@@ -36,7 +36,14 @@ namespace RENSALIN
 
             lock (internalList)
                 foreach (Parameter item in internalList)
-                    builder.Append(";" + Group + "." + item);
+                {
+                    string entry = Group + "." + item;
+                    // An entry holding ';' is wrapped in quotes that it doesn't hold itself, so
+                    // SplitParms keeps it whole and strips them again.
+                    if (entry.Contains(";"))
+                        entry = entry.Contains("\"") ? "'" + entry + "'" : "\"" + entry + "\"";
+                    builder.Append(";" + entry);
+                }
 
             return builder.Length > 0 ? builder.ToString().Substring(1) : "";
         }
