@@ -170,11 +170,11 @@ namespace RENSALIN
 
         /// <summary>
         /// Needs CntSepA3 in every case. Removing the commas first means a list made only of
-        /// separators counts as no A3 entries configured.
+        /// separators counts as no A3 entries configured, as does no list at all.
         /// </summary>
         public bool ShowA3Counter {
             get {
-                return ((CntA3.Replace(",", "").Trim().Length > 0 ||
+                return (((CntA3 != null && CntA3.Replace(",", "").Trim().Length > 0) ||
                         (!SNMP || sockPageCounter != null)) && CntSepA3);
             }
         }
@@ -428,6 +428,7 @@ namespace RENSALIN
             {
                 string OIDString = "";
                 this.AnzA3 = 0;
+                this.AnzCP_1CL = 0;
                 this.AnzCP_FCL = 0;
                 this.AnzPrt_SW = 0;
                 this.AnzPrt_FCL = 0;
@@ -446,9 +447,7 @@ namespace RENSALIN
                 }
                 if (CntCP_1CL != null && CntCP_1CL.Trim().Length > 0)
                 {
-                    // Single-colour copy entries are added to AnzCP_FCL, so they are counted
-                    // together with the full-colour copy entries.
-                    AnzCP_FCL += (byte)CntCP_1CL.Split(new char[] { ',' }).Length;
+                    AnzCP_1CL = (byte)CntCP_1CL.Split(new char[] { ',' }).Length;
                     OIDString += CntCP_1CL;
                 }
                 if (CntPrt_SW != null && CntPrt_SW.Trim().Length > 0)
@@ -483,6 +482,7 @@ namespace RENSALIN
                 {
                     OIDString = "3010060C2B060102012B0A02010401010500";
                     this.AnzA3 = 0;
+                    this.AnzCP_1CL = 0;
                     this.AnzCP_FCL = 0;
                     this.AnzPrt_SW = 0;
                     this.AnzPrt_FCL = 0;

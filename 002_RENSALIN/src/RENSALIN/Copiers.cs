@@ -21,13 +21,13 @@ namespace RENSALIN
 
         /// <summary>
         /// Enumerates a snapshot taken with ToArray, so changes to CopArr after this call don't
-        /// affect the enumeration. CopArr is null when the constructor returned early.
+        /// affect the enumeration. CopArr is empty when the constructor returned early.
         /// </summary>
         public CopiersEnum GetEnumerator()
         { return new CopiersEnum(CopArr.ToArray()); }
 
 
-        public List<CopierData> CopArr;
+        public List<CopierData> CopArr = new List<CopierData>();
         public List<snmpCopier> CopierList = new List<snmpCopier>();
         public Devices DeviceCollection = new Devices();
         private Dictionary<IPAddress, String> ClicksBox_MACs = new Dictionary<IPAddress, String>();
@@ -145,7 +145,7 @@ namespace RENSALIN
         
         /// <summary>
         /// If the file is missing, the constructor returns before anything is set. Fields keep
-        /// their initializers and CopArr stays null.
+        /// their initializers and CopArr stays empty.
         /// </summary>
         public Copiers(string FileName)
         {
