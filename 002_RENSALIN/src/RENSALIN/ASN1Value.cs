@@ -18,8 +18,9 @@ namespace RENSALIN {
 		}
 
 		/// <summary>
-		/// Big-endian with no leading zero bytes: 300 gives {0x01,0x2C} and 0 gives {0x00}. A
-		/// negative input stops after its lowest byte.
+		/// Big-endian with no leading zero bytes but the one that keeps a positive value positive:
+		/// 300 gives {0x01,0x2C}, 200 gives {0x00,0xC8} and 0 gives {0x00}. A negative input stops
+		/// after its lowest byte.
 		/// </summary>
 		public ASN1Value(ASN_PUD type, int data) {
 			this.Type = type;
@@ -33,7 +34,7 @@ namespace RENSALIN {
 						bytes.Add((byte)(data & 0xFF));
 						data = data >> 8;
 
-					} while(data > 0);
+					} while(data > 0 || (data == 0 && bytes[bytes.Count - 1] > 127));
 
 					bytes.Reverse();
 					this.Value = bytes.ToArray();
@@ -115,7 +116,8 @@ namespace RENSALIN {
 		/// Declared without override, so it only runs when called through an ASN1Value reference.
 		/// </summary>
 		public string ToString() {
-			string s = Text;
+			// Types that Text doesn't name give an empty text.
+			string s = Text ?? "";
 			if(s.StartsWith("OID: "))
 				return s.Substring(5);
 			return s;

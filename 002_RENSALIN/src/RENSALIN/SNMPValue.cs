@@ -123,7 +123,7 @@ namespace RENSALIN
             if (!tmpOID.StartsWith(oid))
                 return false;
             else
-                tmpOID = tmpOID.Substring(oid.Length + 1);
+                tmpOID = tmpOID.Substring(Math.Min(oid.Length + 1, tmpOID.Length));
 
             if (tmpOID.Split('.').Length > 2)
                 return false;
