@@ -155,10 +155,11 @@ namespace RENSALIN {
 						string s = v.OID.Text;
 						// The last OID arc becomes the counter id, e.g. "OID:
 						// 1.3.6.1.4.1.1602.1.11.1.3.1.4.101" gives 101. Arcs outside the short
-						// range are skipped.
+						// range are skipped, and of ids repeated with another colour digit the
+						// first is kept, as the HTTP counters do.
 						s = s.Substring(s.LastIndexOf('.') + 1);
 						short id;
-						if(short.TryParse(s, out id)) {
+						if(short.TryParse(s, out id) && !ev.Data.ContainsKey(id)) {
 							// ToInteger yields 0 for values longer than four bytes.
 							ev.Data.Add(id, v.Value.ToInteger());
 						}
@@ -382,7 +383,7 @@ namespace RENSALIN {
 			string Address;
 			string tmp_cookies;
 
-			while(true) {
+			for(int tries = 1; ; tries++) {
 				// Cookies from the counter pages stay in this per-attempt copy; only the fallback
 				// request below updates the shared cookies.
 				tmp_cookies = cookies.Clone() as string;
@@ -425,13 +426,13 @@ namespace RENSALIN {
 				// http://ip:8000/sysmonitor -> SysMonitor
 
 				// Loop, wenn output null ist und der Port nicht über SNMP ermittelt wurde
-				if(output != null || FixedPort)
+				if(output != null || FixedPort || tries == 3)
 					break;
 
 				// ACHTUNG: Port 8000 ist SysMonitor!
 				switch(Port) {
-					// Cycles 80 -> 8080 -> 8000 -> 80. The loop ends only when a request returns
-					// non-null or SNMP has fixed the port.
+					// Cycles 80 -> 8080 -> 8000 -> 80. The loop ends when a request returns
+					// non-null, SNMP has fixed the port or all three ports failed.
 					case 80:	Port = 8080;	continue;
 					case 8080:	Port = 8000;	continue;
 					default:	Port = 80;		continue;
