@@ -98,7 +98,7 @@ namespace RENSALIN
                 icmpScan.SendTimeout = 200;
                 icmpScan.ReceiveTimeout = 200;
                 int rnd = new Random().Next(51, 248);
-                uint net = (uint)(Tools.IP2Int32(network));
+                uint net = (uint)IPAddress.HostToNetworkOrder(Tools.IP2Int32(network));
                 // 2^(32 - maskbits) is the number of addresses in the subnet. For example, /24
                 // gives 256.
                 uint ipcount = Convert.ToUInt32(Math.Pow(2, (32 - maskbits)));
@@ -124,7 +124,8 @@ namespace RENSALIN
                         try
                         {
                             SocketAsyncEventArgs saea = new SocketAsyncEventArgs();
-                            // cnt is turned to network order so it lands in the host bits of net.
+                            // cnt is turned to network order so it lands in the host bits of net,
+                            // which holds the network address in that order too.
                             // Counting runs from 1 to ipcount - 2, which skips the network and
                             // broadcast addresses. For maskbits 24, ipcount is 256 and the range
                             // is 1 to 254.
@@ -132,7 +133,10 @@ namespace RENSALIN
 
                             saea.SocketFlags = SocketFlags.None;
                             saea.SetBuffer(PingBuffer.ToArray(), 0, PingBuffer.Count);
-                            icmpScan.SendToAsync(saea);
+                            // The event args are released once the send is done.
+                            saea.Completed += (sender, e) => e.Dispose();
+                            if (!icmpScan.SendToAsync(saea))
+                                saea.Dispose();
                         }
                         catch (SocketException) { continue; }
                     }
@@ -140,14 +144,21 @@ namespace RENSALIN
 
                 try
                 {
-                    // This loop ends only when a read returns 0 bytes or a SocketException is
-                    // thrown.
+                    // A pending read is waited for up to ReceiveTimeout. This loop ends only when a
+                    // read returns 0 bytes (none came in that time) or a SocketException is thrown.
+                    SocketAsyncEventArgs saea = null;
                     while (true)
                     {
-                        SocketAsyncEventArgs saea = new SocketAsyncEventArgs();
+                        // The last read's event args are done with.
+                        if (saea != null)
+                            saea.Dispose();
+                        saea = new SocketAsyncEventArgs();
                         saea.SetBuffer(new byte[1024], 0, 1024);
                         saea.RemoteEndPoint = new IPEndPoint(0, 0);
-                        icmpScan.ReceiveFromAsync(saea);
+                        saea.Completed += (sender, e) => { lock (e) Monitor.Pulse(e); };
+                        lock (saea)
+                            if (icmpScan.ReceiveFromAsync(saea))
+                                Monitor.Wait(saea, icmpScan.ReceiveTimeout);
                         if (saea.LastOperation == SocketAsyncOperation.ReceiveFrom)
                         {
                             Thread.Sleep(10);
@@ -210,8 +221,10 @@ namespace RENSALIN
                             }
                         }
                     }
+                    saea.Dispose();
                 }
                 catch (SocketException) { }
+                icmpScan.Close();
             }
             //Clean up ip addresses
             ipaddresses.Sort(Compare);
@@ -285,8 +298,8 @@ namespace RENSALIN
                 lock (lockObject)
                 {
                     _l2 = new List<IP_Info>(_l.ToArray());
+                    _l.Clear();
                 }
-                _l.Clear();
                 // One GetNext request carries three OIDs: a printer counter that marks printers or
                 // copiers, sysDescr, and a printer-MIB text used for the name.
                 _msnmp = new SNMPMessage(ASN_PUD.SNMP_GetNextRequest, new string[] { "1.3.6.1.2.1.43.10.2.1.4", "1.3.6.1.2.1.1.1", "1.3.6.1.2.1.43.5.1.1.16" }).Binary;
@@ -372,11 +385,13 @@ namespace RENSALIN
                 IPAddress dest = new IPAddress(new byte[] { (byte)(ip >> 24), (byte)(ip >> 16), (byte)(ip >> 8), (byte)ip });
                 try
                 {
+                    // Each thread pings with its own Ping, which takes one request at a time.
+                    using (Ping ping = new Ping())
                     for (int pingcount = 0; pingcount < 5; pingcount++)
                     {
                         // The first two tries wait 1000 ms and the last three 333 ms. TTL is 64
                         // and fragmentation is not allowed.
-                        PingReply p = _p.Send(dest, pingcount <= 1 ? 1000 : 333, PingBuffer, new PingOptions(64, true));
+                        PingReply p = ping.Send(dest, pingcount <= 1 ? 1000 : 333, PingBuffer, new PingOptions(64, true));
                         if (p != null)
                             if (p.Status == IPStatus.Success)
                             {
@@ -421,11 +436,14 @@ namespace RENSALIN
             
             /// <summary>
             /// A vendor-protocol reply marks the host's class whatever its command. Only a hostname
-            /// reply sets the name.
+            /// reply sets the name. The list is walked as a copy taken under the lock, because ping
+            /// threads may still be adding to it.
             /// </summary>
             void _us_OnReceive(object sender, udpEventArgs e)
             {
-                foreach (IP_Info i in _l)
+                IP_Info[] l3;
+                lock (lockObject) l3 = _l.ToArray();
+                foreach (IP_Info i in l3)
                 {
                     if (i.IP.Equals(e.packetData.ip))
                     {
@@ -447,7 +465,9 @@ namespace RENSALIN
                 SNMPMessage m = new SNMPMessage(e.Data);
                 if (m.ErrorStatus != ASN_ERROR.noError) return;
                 if (m.ErrorIndex != 0) return;
-                foreach (IP_Info i in _l)
+                IP_Info[] l3;
+                lock (lockObject) l3 = _l.ToArray();
+                foreach (IP_Info i in l3)
                 {
                     if (i.IP.Equals(e.ip ))
                     {
