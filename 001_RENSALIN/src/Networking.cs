@@ -467,7 +467,10 @@ namespace RENSALIN
                             pingEvents.RemoteEndPoint = new IPEndPoint((startpointer | IPAddress.HostToNetworkOrder(j)) & 0xFFFFFFFF, 0);
                             pingEvents.SocketFlags = SocketFlags.None;
                             pingEvents.SetBuffer(s.ToArray(), 0, s.Count);
-                            socket.SendToAsync(pingEvents);
+                            // The event args are released once the send is done.
+                            pingEvents.Completed += (sender, e) => e.Dispose();
+                            if (!socket.SendToAsync(pingEvents))
+                                pingEvents.Dispose();
                         }
                         catch (SocketException)
                         {
@@ -556,6 +559,7 @@ namespace RENSALIN
                 catch (SocketException)
                 {
                 }
+                socket.Close();
             }
 
             Comparison<IPAddress> cp = Compare;
