@@ -72,7 +72,8 @@ namespace RENSALIN
                         int rowCount = this.DataGridView.Rows.Count;
                         for (int r = rowCount - 1; r >= 0; r--)
                         {
-                            DataGridViewCell dataGridViewCell = this.DataGridView.Rows.SharedRow(r).Cells[this.Index];
+                            // ReadOnly can only be set on a cell of an unshared row.
+                            DataGridViewCell dataGridViewCell = this.DataGridView.Rows[r].Cells[this.Index];
 
                             if (dataGridViewCell is DataGridViewNumberBoxCell)
                             {

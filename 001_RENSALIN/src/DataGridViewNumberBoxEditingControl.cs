@@ -211,7 +211,7 @@ namespace RENSALIN
             {
                 if (!Char.IsDigit(text[i]))
                 {
-                    text.Remove(i, 1);
+                    text = text.Remove(i--, 1);
                 }
             }
             this.Text = text;
