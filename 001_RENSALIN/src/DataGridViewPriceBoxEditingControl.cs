@@ -177,10 +177,11 @@ namespace RENSALIN
 
         /// <summary>
         /// Unlike the base formatter, other characters are not removed and leading zeros are kept.
+        /// As there, a '.' next to a ',' separator is a thousands mark and is dropped.
         /// </summary>
         private void FormatText(string text)
         {
-            string[] arr = text.Replace(" ", "").Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol, "").Replace("EUR", "").Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator).Split(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator[0]);
+            string[] arr = text.Replace(" ", "").Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol, "").Replace("EUR", "").Replace(".", text.Contains(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator) && System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator != "." ? "" : System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator).Split(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator[0]);
             if (arr[0].Length == 0)
                 arr[0] = "0";
             if (arr.Length > 1)

@@ -100,13 +100,13 @@ namespace RENSALIN
                     try
                     {
                         string valStr = (string)this.Value;
-                        // strip away the thousand seperators and currency symbols
+                        // strip away the thousand seperators (a '.' next to a ',' separator) and currency symbols
                         // then replace the places holder with the proper currency seperator
                         string[] valSplit = ((string)this.Value)
                                                             .Replace(" ", "")
                                                             .Replace(NumberFormatInfo.CurrentInfo.CurrencySymbol, "")
                                                             .Replace("EUR", "")
-                                                            .Replace(".", NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator)
+                                                            .Replace(".", valStr.Contains(NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator) && NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator != "." ? "" : NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator)
                                                             .Split(NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator[0]);
                         valSplit[0] = valSplit[0].TrimStart(new char[] { '0', ' ' });
                         // have to use the already leading zeros replaced formatted text so that only atmost one leading zero is allowed
@@ -148,13 +148,13 @@ namespace RENSALIN
             // "12,50 €".
             if (value != null)
             {
-                // strip away the thousand seperators and currency symbols
+                // strip away the thousand seperators (a '.' next to a ',' separator) and currency symbols
                 // then replace the places holder with the proper currency seperator
                 string[] valSplit = Convert.ToString(value)
                                                     .Replace(" ", "")
                                                     .Replace(NumberFormatInfo.CurrentInfo.CurrencySymbol, "")
                                                     .Replace("EUR", "")
-                                                    .Replace(".", NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator)
+                                                    .Replace(".", Convert.ToString(value).Contains(NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator) && NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator != "." ? "" : NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator)
                                                     .Split(NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator[0]);
                 // Remove the leading zero
                 valSplit[0] = valSplit[0].TrimStart(new char[] { '0', ' ' });

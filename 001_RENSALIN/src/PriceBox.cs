@@ -32,9 +32,8 @@ namespace RENSALIN
                     if (Text.TrimStart(' ')[0] != '+' && Text.TrimStart(' ')[0] != '-')
                     {
                         int start = SelectionStart;
-                        // Replaces the current selection with the decimal separator; the separator
-                        // check two lines down relies on this insertion.
-                        Text = Text.TrimStart('+', '-').Remove(SelectionStart, SelectionLength).Insert(SelectionStart, System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator);
+                        // A "+" sign goes in front of the amount, which FormatText now keeps.
+                        Text = "+" + Text;
                         if(Text.Replace(" ", "").Replace("-", "").Replace("+", "")[0] == System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator[0])
                         {
                             // A leading separator gets a "0" in front, so ".5" becomes "0.5", and
@@ -166,18 +165,19 @@ namespace RENSALIN
         private void FormatText(string text)
         {
             // Walks backwards so removing a character does not shift the ones still to be checked;
-            // only digits, '.' and ',' remain.
+            // only digits, '.' and ',' remain, and with AllowNegative a leading sign.
             for (int i = text.Length - 1; i >= 0;i--)
             {
                 if (text[i] < '0' || text[i] > '9')
                 {
-                    if (text[i] != '.' && text[i] != ',')
+                    if (text[i] != '.' && text[i] != ',' && !(NegVal && i == 0 && (text[i] == '-' || text[i] == '+')))
                         text = text.Remove(i, 1);
                 }
             }
             // '.' is turned into the culture separator before splitting, so both "1.5" and "1,5"
-            // give an integer part and a fraction part when the separator is ','.
-            string[] arr = text.Replace(" ", "").Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol, "").Replace("EUR", "").Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator).Split(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator[0]);
+            // give an integer part and a fraction part when the separator is ','. Next to a ','
+            // separator a '.' is a thousands mark and is dropped: "1.234,5" gives "1234" and "5".
+            string[] arr = text.Replace(" ", "").Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol, "").Replace("EUR", "").Replace(".", text.Contains(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator) && System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator != "." ? "" : System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator).Split(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator[0]);
             // Leading zeros are stripped and an empty integer part becomes "0", so "007.5" gives
             // "7".
             arr[0] = arr[0].TrimStart(new char[] { '0', ' ' });
@@ -199,6 +199,7 @@ namespace RENSALIN
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            base.OnMouseDown(e);
             // The first click after entering keeps the whole-number selection instead of placing
             // the caret.
             if (NowEnter)
@@ -216,6 +217,7 @@ namespace RENSALIN
 
         protected override void OnClick(EventArgs e)
         {
+            base.OnClick(e);
             if ((!NowEnter && SelectionStart + SelectionLength + 2 >= Text.Length))
             {
                 SelectionStart = Text.Length - 2;
@@ -334,6 +336,12 @@ namespace RENSALIN
                         SelectionStart = 0;
                         SelectionLength = 0;
                     }
+                    // A digit in front of the sign would leave no readable amount.
+                    if (SelectionStart == 0 && SelectionLength == 0 && (Text.StartsWith("+") || Text.StartsWith("-")))
+                    {
+                        e.Handled = true;
+                        return;
+                    }
 
                     // Builds the text as it would look after the key, so the decimal count and
                     // maximum are checked before anything is typed.
@@ -357,7 +365,12 @@ namespace RENSALIN
                     // A selection holding the separator is removed first, so the separator can be
                     // typed again somewhere else.
                     if (Text.Substring(SelectionStart, SelectionLength).Contains(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator))
+                    {
+                        // Setting Text puts the caret at the start, so it is put back.
+                        start = SelectionStart;
                         Text = Text.Remove(SelectionStart, SelectionLength);
+                        SelectionStart = start;
+                    }
                     if (!Text.Contains(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator))
                     {
                         start = SelectionStart;
@@ -387,9 +400,11 @@ namespace RENSALIN
         public static decimal Currency2Decimal(string str)
         {
             // A leading "0" lets an empty or separator-first string such as ".5" parse as 0 or
-            // 0.5. Convert.ToDecimal uses the current culture and throws FormatException on any
-            // text left over.
-            return Convert.ToDecimal("0" + str.Replace(" ", "").Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol, "").Replace("EUR", "").Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator));
+            // 0.5; it goes behind a sign, so "-12,5" reads as -12.5. As in FormatText, a '.' next
+            // to a ',' separator is a thousands mark. Convert.ToDecimal uses the current culture
+            // and throws FormatException on any text left over.
+            str = str.Replace(" ", "").Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol, "").Replace("EUR", "").Replace(".", str.Contains(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator) && System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator != "." ? "" : System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator);
+            return Convert.ToDecimal(str.StartsWith("-") || str.StartsWith("+") ? str.Insert(1, "0") : "0" + str);
         }
 
         public static string CurrencyText
