@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -60,6 +62,35 @@ namespace RENSALIN.Tests
             Assert.Equal(12.5M, pb.Value);
             pb.Value = -3.25M;
             Assert.Equal(-3.25M, pb.Value);
+        }
+
+        class Ip : ipControl
+        {
+            public void Key(Keys k) { OnKeyDown(new KeyEventArgs(k)); }
+            public void Click(int x) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, 5, 0)); }
+            public void Type(string keys) { foreach (char c in keys) OnKeyPress(new KeyPressEventArgs(c)); }
+            public void Paint() { using (Bitmap b = new Bitmap(Width, Height)) OnPaint(new PaintEventArgs(Graphics.FromImage(b), ClientRectangle)); }
+        }
+
+        [Fact]
+        public void IpControlTakesTypedPastedAndClickedInput()
+        {
+            Ip ip = new Ip();
+            ip.Key(Keys.Control | Keys.A);
+            ip.Key(Keys.Delete);
+            ip.Type("10.0.0.1");
+            Assert.Equal(IPAddress.Parse("10.0.0.1"), ip.IP_Address);
+            Clipboard.SetText("1.2.3.4");
+            ip.Key(Keys.Control | Keys.A);
+            ip.Key(Keys.Control | Keys.V);
+            Assert.Equal(IPAddress.Parse("1.2.3.4"), ip.IP_Address);
+            // A click left of the short first octet, then one right of the last digit.
+            ip.Paint();
+            ip.Click(0);
+            ip.Type("5");
+            ip.Click(ip.Width - 1);
+            ip.Type("6");
+            Assert.Equal(IPAddress.Parse("51.2.3.46"), ip.IP_Address);
         }
     }
 }

@@ -280,7 +280,7 @@ namespace RENSALIN
         /// Text
         /// </summary>
         [Description("Text"), DefaultValue(0), Browsable(true)]
-        public string Text;
+        public override string Text { get { return base.Text; } set { base.Text = value; } }
 
 
         /// <summary>
@@ -513,8 +513,9 @@ namespace RENSALIN
                 case Keys.V:
                     if (e.Control)
                     {
-                        if (SelLen > 0) Text.Remove(SelStart, SelLen);
-                        Text.Insert(SelStart, Clipboard.GetText());
+                        if (SelLen > 0) Text = Text.Remove(SelStart, SelLen);
+                        Text = Text.Insert(SelStart, Clipboard.GetText());
+                        SelLen = 0;
                         e.Handled = true;
                     }
                     break;
@@ -808,7 +809,8 @@ namespace RENSALIN
             if (n > 4) cr += 3 - s[1].Length;
             if (n > 8) cr += 3 - s[2].Length;
             if (n > 12) cr += 3 - s[3].Length;
-            return n - cr;
+            // Clicks left of a short first octet or right of the last digit stay inside Text.
+            return Math.Max(0, Math.Min(Text.Length, n - cr));
         }
         protected override void OnPaint(PaintEventArgs e)
         {
