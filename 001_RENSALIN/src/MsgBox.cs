@@ -219,10 +219,12 @@ namespace RENSALIN
                     if (IsAlphaBitmap)
                         break;
                 }
+                if (IsAlphaBitmap)
+                    tmp = new Bitmap(tmp);
                 bmp.UnlockBits(bmpData);
 
                 if (IsAlphaBitmap)
-                    return new Bitmap(tmp);
+                    return tmp;
                 else
                     return new Bitmap(ico.ToBitmap());
             }
