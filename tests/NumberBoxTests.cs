@@ -62,6 +62,8 @@ namespace RENSALIN.Tests
             Assert.Equal(12.5M, pb.Value);
             pb.Value = -3.25M;
             Assert.Equal(-3.25M, pb.Value);
+            pb.AllowNegative = false;
+            Assert.Equal(3.25M, pb.Value);
         }
 
         class Ip : ipControl

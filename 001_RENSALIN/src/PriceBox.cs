@@ -51,8 +51,8 @@ namespace RENSALIN
                         int start = SelectionStart;
                         Text = Text.TrimStart('+', '-');
                         // Removing the sign shifts every character left by one, so the caret moves
-                        // back with it.
-                        SelectionStart = start - 1;
+                        // back with it (a caret before the sign stays at the start).
+                        SelectionStart = Math.Max(0, start - 1);
                     }
                 }
                 Invalidate();
