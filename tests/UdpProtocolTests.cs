@@ -1,4 +1,6 @@
+using System;
 using System.Net;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace RENSALIN.Tests
@@ -54,6 +56,59 @@ namespace RENSALIN.Tests
             Assert.Equal(proto == 2 ? "0050C2010203" : "NoMAC", dai.MAC_Address);
             Assert.Equal(proto == 2 ? 5u : 0u, dai.DeviceNo);
             Assert.Null(uc.CheckAuthenticationAnswer(Box, 999, rnd, wrong));
+        }
+
+        [Fact]
+        public void LongPacketEncodesAndDecodesBack()
+        {
+            var p = new udpBuffer(Box, 1234, udpCommand.DATA, 0, 1, 250);
+            p.SetData(0, new byte[] { 1, 2, 3 });
+            Task t = Task.Run(() => p.EncodePacket());
+            Assert.True(SnmpTests.Until(() => t.IsCompleted, 3000));
+            var r = new udpBuffer { buffer = (byte[])p.buffer.Clone(), ip = Box };
+            bool ok = false;
+            t = Task.Run(() => ok = r.DecodePacket(1234));
+            Assert.True(SnmpTests.Until(() => t.IsCompleted, 3000) && ok);
+            Assert.Equal(new byte[] { 1, 2, 3 }, r.GetDataBytes(0, 3));
+        }
+
+        [Fact]
+        public void LowerCaseCommandDataStaysInItsBuffer()
+        {
+            string s = "abcdefghijklmnopqrstuv";
+            var p = new udpBuffer(Box, udpCommand.writ, 1, 2);
+            p.SetData(0, new byte[22]);
+            Assert.Equal(21u, p.MaxDataLength);
+            p.SetData(s);
+            Assert.Equal(s.Substring(0, 20), p.GetDataString());
+            p.SetData(0, s);
+            Assert.Equal(s.Substring(0, 21), p.GetDataString());
+        }
+
+        [Fact]
+        public void SixteenBitCommandIsGroupThenCommand()
+        {
+            var p = new udpBuffer();
+            p.SetCommand(udpCommand.READ, (ushort)0xE001);
+            Assert.Equal(0xE001, p.GetCommand());
+        }
+
+        [Fact]
+        public void FourByteNegativeValue()
+        {
+            Assert.Equal(unchecked((int)0x80000001), udpBuffer.GetValue(new byte[] { 1, 0, 0, 0x80 }, 0, 4, true));
+        }
+
+        [Fact]
+        public void TransactionReadsBackFromItsBytes()
+        {
+            var t = new udpCommunication.CardTransaction { CardType = udpCommunication.CardTypes.OnlineKST, No = 513, CostCentre = 4711, TransactionTime = new DateTime(2026, 12, 24, 15, 30, 0) };
+            var r = new udpCommunication.CardTransaction(t.Binary);
+            Assert.Equal(4711u, r.CostCentre);
+            Assert.Equal(t.TransactionTime, r.TransactionTime);
+            t = new udpCommunication.CardTransaction { CardType = udpCommunication.CardTypes.gMinus, No = 513, dValueOld = 1.5m, dValueNew = 1.25m };
+            r = new udpCommunication.CardTransaction(t.Binary);
+            Assert.Equal(new[] { 1.5m, 1.25m }, new[] { r.dValueOld, r.dValueNew });
         }
     }
 }

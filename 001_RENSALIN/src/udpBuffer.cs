@@ -43,7 +43,7 @@ namespace RENSALIN
                 }
             }
         }
-        public uint MaxDataLength { get { if (buffer.Length == 32) return 24; if (!UpperCommand) return (uint)(buffer.Length - 11); return (uint)(buffer.Length - 8); } }
+        public uint MaxDataLength { get { if (buffer.Length == 32 && UpperCommand) return 24; if (!UpperCommand) return (uint)(buffer.Length - 11); return (uint)(buffer.Length - 8); } }
         public uint DataStart { get { if (!UpperCommand) return 11; return 7; } }
         public uint BccIndex { get { if (!UpperCommand) return 10; return (uint)(buffer.Length - 1); } }
         bool UpperCommand { get { return (buffer[0]>=65&&buffer[0]<=90)&&(buffer[1]>=65&&buffer[1]<=90); } }
@@ -105,11 +105,11 @@ namespace RENSALIN
         }
         public void SetCommand(udpCommand command, bool encode, ushort com)
         {
-            SetCommand(command, encode, Convert.ToByte(com), Convert.ToByte(com >> 8));
+            SetCommand(command, encode, (byte)(com >> 8), (byte)com);
         }
         public void SetCommand(udpCommand command, ushort com)
         {
-            SetCommand(command, false, Convert.ToByte(com), Convert.ToByte(com >> 8));
+            SetCommand(command, false, (byte)(com >> 8), (byte)com);
         }
         public void SetCommand(udpCommand command, byte grp, byte com)
         {
@@ -165,7 +165,7 @@ namespace RENSALIN
                 data = data.Substring(0, 23);
             DataLength = Convert.ToByte(data.Length + 1);
             int strindex;
-            for (strindex = 0; strindex < Math.Min(data.Length, 23); strindex++)
+            for (strindex = 0; strindex < Math.Min(data.Length, Math.Min(23, (int)MaxDataLength - 1)); strindex++)
                 buffer[DataStart + strindex] = (byte)data[strindex];
             DataLength = Convert.ToByte(strindex + 1);
             while (DataStart + strindex < buffer.Length - 1)
@@ -179,7 +179,7 @@ namespace RENSALIN
         }
         public void SetData(uint startbyte, string data)
         {
-            for (int strindex = 0; strindex < Math.Min(data.Length,24); strindex++)
+            for (int strindex = 0; strindex < Math.Min(data.Length, Math.Min(24, (int)(MaxDataLength - startbyte))); strindex++)
                 buffer[DataStart + startbyte + strindex] = (byte)data[strindex];
         }
         public void SetData(uint startbyte, byte data)
@@ -233,9 +233,9 @@ namespace RENSALIN
         {
             if (bytecount == 4)
             {
-                int month = data[startbyte + 1] + ((data[startbyte + 0] << 3) & (3 << 8));
+                int month = data[startbyte + 1] + ((data[startbyte + 0] << 3) & (3 << 8)) - 1;
                 int year = month / 12 + 2000;
-                month %= 12;
+                month = month % 12 + 1;
                 int day = data[startbyte + 0] & 0x1F;
 
                 int secondsoftheday = data[startbyte + 2] + (data[startbyte + 3] << 8) + (((data[startbyte + 0] & 128) == 128) ? 43200 : 0);
@@ -300,7 +300,7 @@ namespace RENSALIN
                     res = (res << 8) + bytearray[startbyte + a - 1];
             }
             catch { }
-            int c = (int)Math.Pow(2.0, bytes * 8) / 2;
+            int c = (int)((long)Math.Pow(2.0, bytes * 8) / 2);
             if (AllowNegative && (res & c) != 0)
                 res |= ~(c - 1);
             return res;
@@ -416,7 +416,7 @@ namespace RENSALIN
 
             //calculate final BCC value
             byte sum2 = 0;
-            for (byte a = 0; a < BccIndex; a++)
+            for (uint a = 0; a < BccIndex; a++)
                 sum2 ^= buffer[a];
             buffer[BccIndex] += sum2;
 
@@ -430,7 +430,7 @@ namespace RENSALIN
         {
             byte[] lastbuffer =buffer.Clone()as byte[];
             byte originalbcc = 0;
-            byte b;
+            uint b;
             for (b = 0; b < BccIndex; b++)
                 originalbcc ^= buffer[b];
             if (buffer[BccIndex] == originalbcc)

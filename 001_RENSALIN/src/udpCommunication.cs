@@ -402,16 +402,16 @@ namespace RENSALIN
             public CardTransaction(byte[] data)
                 : base(udpCommunication.GetBytes(data, 0, 5))
             {
-                this.dValueOld = (decimal)(udpBuffer.GetValue(data, 5, 3, !IsChargeDirectionUp) / (IsMoneyType ? 1000 : 1));
-                this.dValueNew = (decimal)(udpBuffer.GetValue(data, 8, 3, !IsChargeDirectionUp) / (IsMoneyType ? 1000 : 1));
+                this.dValueOld = (decimal)udpBuffer.GetValue(data, 5, 3, !IsChargeDirectionUp) / (IsMoneyType ? 1000 : 1);
+                this.dValueNew = (decimal)udpBuffer.GetValue(data, 8, 3, !IsChargeDirectionUp) / (IsMoneyType ? 1000 : 1);
                 if (this.CardType == CardTypes.Kst || this.CardType == CardTypes.OnlineKST || this.CardType == CardTypes.idCard)
                 {
-                    this.CostCentre = (uint)udpBuffer.GetData(data, 8, 4);
+                    this.CostCentre = (uint)udpBuffer.GetData(data, 11, 4);
                 }
                 else
                 {
-                    this.dRemainOld = (decimal)(udpBuffer.GetValue(data, 11, 2, !IsChargeDirectionUp) / (IsMoneyType ? 1000 : 1));
-                    this.dRemainNew = (decimal)(udpBuffer.GetValue(data, 13, 2, !IsChargeDirectionUp) / (IsMoneyType ? 1000 : 1));
+                    this.dRemainOld = (decimal)udpBuffer.GetValue(data, 11, 2, !IsChargeDirectionUp) / (IsMoneyType ? 1000 : 1);
+                    this.dRemainNew = (decimal)udpBuffer.GetValue(data, 13, 2, !IsChargeDirectionUp) / (IsMoneyType ? 1000 : 1);
                 }
                 this.TransactionTime = udpBuffer.GetDateTime(data, 20, 4);
                 this.TransactionNo = (UInt32)(udpBuffer.GetData(data, 17, 3) & 0x1FFFF);
