@@ -77,6 +77,12 @@ namespace RENSALIN.Tests
         }
 
         [Fact]
+        public void CopiersWithoutConfigurationHaveNone()
+        {
+            Assert.Empty(new Copiers(Path.Combine(Path.GetTempPath(), "missing", "Clicks.ini")));
+        }
+
+        [Fact]
         public void DongleAnswersButTheLicenceCheckRefusesWithoutKeyFile()
         {
             IPAddress dongle = IPAddress.Parse("10.77.0.4");

@@ -91,6 +91,9 @@ namespace RENSALIN.Tests
             var p = new udpBuffer();
             p.SetCommand(udpCommand.READ, (ushort)0xE001);
             Assert.Equal(0xE001, p.GetCommand());
+            var u = new UDP();
+            u.SetCommand("READ", (ushort)0xE001);
+            Assert.Equal(new byte[] { 0xE0, 1 }, new[] { u.Group, u.Command });
         }
 
         [Fact]
@@ -109,6 +112,20 @@ namespace RENSALIN.Tests
             t = new udpCommunication.CardTransaction { CardType = udpCommunication.CardTypes.gMinus, No = 513, dValueOld = 1.5m, dValueNew = 1.25m };
             r = new udpCommunication.CardTransaction(t.Binary);
             Assert.Equal(new[] { 1.5m, 1.25m }, new[] { r.dValueOld, r.dValueNew });
+        }
+
+        [Fact]
+        public void UdpPacketValuesReadBackAndPostIsReported()
+        {
+            var u = new UDP(61100) { IP_Address = IPAddress.Loopback };
+            u.SetData(0, (ushort)0x1234);
+            Assert.Equal(0x1234, u.GetData(0, 2));
+            u.CardNumber32 = 0x18001;
+            Assert.Equal(0x18001, u.CardNumber32);
+            u.CardNumber32 = 0x8001;
+            u.FillCardData(ref u.Buffer);
+            Assert.Equal(0, u.Buffer[15]);
+            Assert.True(u.PostPacket());
         }
     }
 }

@@ -14,7 +14,7 @@ namespace RENSALIN
 {
 	public class Copiers: IEnumerable
 	{
-		public List<CopierData> CopArr = null;
+		public List<CopierData> CopArr = new List<CopierData>();
 		public PriceListsCollection prices;
 		public List<snmpCopier> CopierList = new List<snmpCopier>();
 		public Devices DeviceCollection = new Devices();
@@ -317,7 +317,7 @@ namespace RENSALIN
 		}
 
 		public Int16 CardNumber16 {get { return CardNo;} set {CardNo = value;}} 
-		public int CardNumber32	{get	{return (CardNo + (CardSC << 16));}
+		public int CardNumber32	{get	{return ((ushort)CardNo + (CardSC << 16));}
 								 set {CardNo = (short)(value & 0xFFFF); CardSC = (short)(value>>16 & 0xFFFF);}} 
 		public UInt16 Port {get {return PortNo;} set {PortNo = value;}}
 		public Int16 CardSiteCode {get {return CardSC;} set {CardSC = value;}} 
@@ -368,12 +368,12 @@ namespace RENSALIN
 		}
 		public void SetCommand(string command, bool encode, UInt16 com)
 		{
-			SetCommand(command, encode, Convert.ToByte(com), Convert.ToByte(com>>8));
+			SetCommand(command, encode, (byte)(com>>8), (byte)com);
 		}
 
 		public void SetCommand(string command, UInt16 com)
 		{
-			SetCommand(command, false, Convert.ToByte(com), Convert.ToByte(com>>8));
+			SetCommand(command, false, (byte)(com>>8), (byte)com);
 		}
 
 		public void SetCommand(string command, bool encode, byte grp, byte com)
@@ -447,7 +447,7 @@ namespace RENSALIN
 			int res = 0;
 			for (uint i=bytes; i>0; i--) 
 			{
-				res = (res << 8) + Buffer[11+startbyte+i];
+				res = (res << 8) + Buffer[11+startbyte+i-1];
 			}
 			return res;
 		}
@@ -501,7 +501,7 @@ namespace RENSALIN
 			btBuf[12] = (byte) (CardNo  & 0xFF);
 			btBuf[13] = (byte) (CardNo >> 8 & 0xFF);
 			btBuf[14] = (byte) (CardSC  & 0xFF);
-			btBuf[15] = (byte) (((CardSC >> 8) & 0x3F) + (((CardNo >> 16) & 0x03) << 6) & 0xFF);
+			btBuf[15] = (byte) (((CardSC >> 8) & 0x3F) + ((((ushort)CardNo >> 16) & 0x03) << 6) & 0xFF);
 		}
 		
 		//Sendet die Buffer-Daten zur angegeben Adresse und wartet bis Antwort eintrifft (oder timeout)
@@ -611,12 +611,12 @@ namespace RENSALIN
 
 			bool ok=false;
 			long ipx=(long) (btBuf[3]<<24 | btBuf[2]<<16 | btBuf[1]<<8 | btBuf[0]) & 0xFFFFFFFF;
-			IPEndPoint sender = new IPEndPoint(ipx,PortNo);
+			IPEndPoint sender = new IPEndPoint(ipx,60970);
 		
 			try
 			{
 				s.SendTo(btBuf, 4,32, SocketFlags.None, sender);
-	
+				ok=true;
 			}		
 			catch (SocketException ex)
 			{				
