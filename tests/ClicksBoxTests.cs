@@ -65,6 +65,8 @@ namespace RENSALIN.Tests
             Device d = Session();
             var seen = new BlockingCollection<string>();
             d.OnCardInserted += c => seen.Add("in " + c.No + " " + c.ValueAsInt32);
+            // A handler that fails does not stop the poll.
+            d.OnCardInserted += c => { throw new InvalidOperationException(); };
             d.OnCardValueChanged += c => seen.Add("value " + c.ValueAsInt32);
             d.OnCardRemoved += () => seen.Add("out");
             Func<string> next = () => { string s; return seen.TryTake(out s, 8000) ? s : "none"; };

@@ -170,65 +170,71 @@ namespace RENSALIN
 		{
             (sender as System.Timers.Timer).Stop();
 		
-			// Card polling starts only once initialisation is complete and at least one insert or
-			// remove handler is attached.
-			if (!CheckUnrequested() && ((OnCardInserted != null) || (OnCardRemoved != null)))
+			try
 			{
-				udpCommunication.CardInfo ci = GetCardInfo();
-				if (ci == null)
+				// Card polling starts only once initialisation is complete and at least one insert or
+				// remove handler is attached.
+				if (!CheckUnrequested() && ((OnCardInserted != null) || (OnCardRemoved != null)))
 				{
-					// CardInfoError counts down on each failed read and is reset to 3 on any
-					// answer. A removal is reported only after 3 failed polls in a row, so a
-					// single lost packet does not count as a removal.
-					if (CardInfoError > 0)
+					udpCommunication.CardInfo ci = GetCardInfo();
+					if (ci == null)
 					{
-						CardInfoError--;
-					}
-				}
-				else
-				{
-					CardInfoError = 3;
-				}
-
-				// Card numbers 0 and defaultCardNo mean that no card is present. A new number
-				// raises an insert event. The same number with a changed value raises a
-				// value-changed event.
-				if ((ci != null) && (ci.No > 0) && (ci.No != defaultCardNo))
-				{
-					if (ci.No != _lstCardNo)
-					{
-						_lstCardNo = ci.No;
-						_lstCardValue = ci.Value;
-						if (OnCardInserted != null)
+						// CardInfoError counts down on each failed read and is reset to 3 on any
+						// answer. A removal is reported only after 3 failed polls in a row, so a
+						// single lost packet does not count as a removal.
+						if (CardInfoError > 0)
 						{
-							OnCardInserted(ci);
+							CardInfoError--;
 						}
 					}
-					else if (_lstCardValue != ci.Value)
+					else
 					{
-						_lstCardValue = ci.Value;
-						if (OnCardValueChanged != null)
+						CardInfoError = 3;
+					}
+
+					// Card numbers 0 and defaultCardNo mean that no card is present. A new number
+					// raises an insert event. The same number with a changed value raises a
+					// value-changed event.
+					if ((ci != null) && (ci.No > 0) && (ci.No != defaultCardNo))
+					{
+						if (ci.No != _lstCardNo)
 						{
-							OnCardValueChanged(ci);
+							_lstCardNo = ci.No;
+							_lstCardValue = ci.Value;
+							if (OnCardInserted != null)
+							{
+								OnCardInserted(ci);
+							}
+						}
+						else if (_lstCardValue != ci.Value)
+						{
+							_lstCardValue = ci.Value;
+							if (OnCardValueChanged != null)
+							{
+								OnCardValueChanged(ci);
+							}
 						}
 					}
-				}
 
-				// A removal is reported once, either on an explicit empty answer or when the error
-				// budget is used up. After that, _lstCardNo is back at its default.
-				if ((CardInfoError == 0) || ((ci != null) && ((ci.No <= 0) || (ci.No == defaultCardNo))))
-				{
-					if (_lstCardNo > 0 && (_lstCardNo != defaultCardNo))
+					// A removal is reported once, either on an explicit empty answer or when the error
+					// budget is used up. After that, _lstCardNo is back at its default.
+					if ((CardInfoError == 0) || ((ci != null) && ((ci.No <= 0) || (ci.No == defaultCardNo))))
 					{
-						_lstCardNo = defaultCardNo;
-						if (OnCardRemoved != null)
+						if (_lstCardNo > 0 && (_lstCardNo != defaultCardNo))
 						{
-							OnCardRemoved();
+							_lstCardNo = defaultCardNo;
+							if (OnCardRemoved != null)
+							{
+								OnCardRemoved();
+							}
 						}
 					}
 				}
 			}
-			(sender as System.Timers.Timer).Start();
+			finally
+			{
+				(sender as System.Timers.Timer).Start();
+			}
 		}
 
 		private void _s_OnReceive(object sender, udpEventArgs e)
