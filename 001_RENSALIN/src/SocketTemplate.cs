@@ -23,7 +23,7 @@ namespace RENSALIN
 		
 		public void Close()
 		{
-			if(_s != null){ _s.Disconnect(false); _s.Close(); }
+			if(_s != null){ if(_s.Connected) _s.Disconnect(false); _s.Close(); }
 			_s = null;
 		}
 
@@ -71,7 +71,7 @@ namespace RENSALIN
 				catch (System.Exception error)
 				{
 					System.Console.Write(error.Message);
-					_s.Close();
+					Close();
 				}
 
 			}
