@@ -340,9 +340,8 @@ namespace RENSALIN
                 bld.Append("\"PrintA4-Color\":" + 0 + ",");
                 bld.Append("\"PrintA3-Color\":" + 0 + ",");
 
-                // This uses the root's Pricelist for every section, not the highest charge worked
-                // out above. It dereferences Pricelist whenever the bucket has print pages.
-                bld.Append("\"PrintCharge\":" + (c.Prints.TotalPages == 0 ? "0" :Pricelist.PrintCharge.ToString(Tools.InternalNumberFormat)) + ",");
+                // Every section with print pages shows the highest charge worked out above.
+                bld.Append("\"PrintCharge\":" + (c.Prints.TotalPages == 0 ? "0" :printCharge.ToString(Tools.InternalNumberFormat)) + ",");
                 bld.Append("\"cPrintCharge\":" + 0 + ",");
 
                 bld.Append("\"Fax\":" + c.Faxes + ",");
@@ -375,7 +374,7 @@ namespace RENSALIN
                 bld.Append("\"PrintA4-Color\":" + 0 + ",");
                 bld.Append("\"PrintA3-Color\":" + 0 + ",");
 
-                bld.Append("\"PrintCharge\":" + (sw_service.Prints.TotalPages == 0 ? "0" :Pricelist.PrintCharge.ToString(Tools.InternalNumberFormat))+ ",");
+                bld.Append("\"PrintCharge\":" + (sw_service.Prints.TotalPages == 0 ? "0" :printCharge.ToString(Tools.InternalNumberFormat))+ ",");
                 bld.Append("\"cPrintCharge\":" + 0 + ",");
 
 
@@ -409,7 +408,7 @@ namespace RENSALIN
                 bld.Append("\"PrintA3-Color\":" + sw.Prints.A3_Color + ",");
 
                 bld.Append("\"PrintCharge\":" + 0 + ",");
-                bld.Append("\"cPrintCharge\":" + (sw.Prints.TotalPages == 0 ? "0" :Pricelist.PrintCharge.ToString(Tools.InternalNumberFormat)) + ",");
+                bld.Append("\"cPrintCharge\":" + (sw.Prints.TotalPages == 0 ? "0" :printCharge.ToString(Tools.InternalNumberFormat)) + ",");
 
                 bld.Append("\"Fax\":" + 0 + ",");
                 bld.Append("\"cFax\":" + sw.Faxes + ",");
@@ -441,7 +440,7 @@ namespace RENSALIN
                 bld.Append("\"PrintA3-Color\":" + c_service.Prints.A3_Color + ",");
 
                 bld.Append("\"PrintCharge\":" + 0 + ",");
-                bld.Append("\"cPrintCharge\":" + (c_service.Prints.TotalPages == 0 ? "0" :Pricelist.PrintCharge.ToString(Tools.InternalNumberFormat)) + ",");
+                bld.Append("\"cPrintCharge\":" + (c_service.Prints.TotalPages == 0 ? "0" :printCharge.ToString(Tools.InternalNumberFormat)) + ",");
 
                 bld.Append("\"Fax\":" + 0 + ",");
                 bld.Append("\"cFax\":" + c_service.Faxes + ",");
@@ -507,8 +506,9 @@ namespace RENSALIN
                 bld.Append(";" + groupid + ".PrintA4-Color=" + customer.Counters.Prints.A4_Color);
                 bld.Append(";" + groupid + ".PrintA3-Color=" + customer.Counters.Prints.A3_Color);
 
-                bld.Append(";" + groupid + ".PrintCharge=" + ((customer.IsColorCopier || customer.Counters.Prints.TotalPages==0) ? "0" : customer.Pricelist.PrintCharge.ToString(Tools.InternalNumberFormat)));
-                bld.Append(";" + groupid + ".cPrintCharge=" + ((!customer.IsColorCopier || customer.Counters.Prints.TotalPages == 0) ? "0" : customer.Pricelist.PrintCharge.ToString(Tools.InternalNumberFormat)));
+                // A group without a price list has no print charge (as in PrintCharge).
+                bld.Append(";" + groupid + ".PrintCharge=" + ((customer.IsColorCopier || customer.Counters.Prints.TotalPages==0 || customer.Pricelist == null) ? "0" : customer.Pricelist.PrintCharge.ToString(Tools.InternalNumberFormat)));
+                bld.Append(";" + groupid + ".cPrintCharge=" + ((!customer.IsColorCopier || customer.Counters.Prints.TotalPages == 0 || customer.Pricelist == null) ? "0" : customer.Pricelist.PrintCharge.ToString(Tools.InternalNumberFormat)));
 
                 bld.Append(";" + groupid + ".Fax=" + (customer.IsColorCopier ? 0 : customer.Counters.Faxes));
                 bld.Append(";" + groupid + ".cFax=" + (customer.IsColorCopier ? customer.Counters.Faxes : 0));
@@ -789,10 +789,9 @@ namespace RENSALIN
                             if (copierdata.InUsage.Ticks != 0)
                             {
                                 // This uses the root's price list first and falls back to the
-                                // first other group whose list gives a non-zero price. A null root
-                                // Pricelist throws here, and the catch below swallows the throw,
-                                // so no usage charge is added.
-                                decimal za = this.Pricelist.GetUsagePrice((DateTime.Now - copierdata.InUsage).TotalSeconds);
+                                // first other group whose list gives a non-zero price, also when
+                                // the root has no price list.
+                                decimal za = this.Pricelist == null ? 0 : this.Pricelist.GetUsagePrice((DateTime.Now - copierdata.InUsage).TotalSeconds);
                                 foreach (Customer customer in this.OtherCounters)
                                 {
                                     if (za == 0 && customer.Pricelist != null)
