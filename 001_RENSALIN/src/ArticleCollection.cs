@@ -82,7 +82,7 @@ namespace RENSALIN{
 			// with quantity 5.
 			Article article = this[ArticleCode];
 			if(article == null) 
-				Add(new Article(Quantity, ArticleCode, Description, Prices));
+				Add(new Article(Quantity, ArticleCode, Description, Prices) { DatabaseIndex = DatabaseIndex });
 			else
 				article.Quantity += q;
 		}

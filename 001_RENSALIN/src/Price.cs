@@ -140,9 +140,12 @@ namespace RENSALIN
 		#region Constructor
 		public PriceSteps(ref string json) : base(new Price[] {})
 		{
-			// Only one Price is built from the JSON, so if the text holds several steps only the
-			// last pair survives.
-			Add(new Price(ref json));
+			// Each key:value pair of the JSON is one step.
+			foreach (JSON.JSON_Value v in RENSALIN.JSON.Parse(ref json))
+			{
+				string step = "{" + v.Key + ":" + v.Value + "}";
+				Add(new Price(ref step));
+			}
 		}
 		public PriceSteps(params Price[] prices) : base(new Price[] {})
 		{
@@ -162,7 +165,13 @@ namespace RENSALIN
 			Add(new Price(Quantity, ItemPrice));
 		}
 
-		public void Add(Price price)
+		public override void Add(params Price[] prices)
+		{
+			foreach (Price price in prices)
+				Add(price);
+		}
+
+		public override void Add(Price price)
 		{
 			bool replaced;
 			lock (lObj)

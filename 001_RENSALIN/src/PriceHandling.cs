@@ -598,6 +598,10 @@ namespace RENSALIN
 			if (prices == null) return -1;
 			if (prices.Length < 1) return -1;
 
+			foreach (PriceStepObject pso in Prices)
+			{
+				if (pso.no == pages) return -1;
+			}
 			PriceStepObject newobj = new PriceStepObject();
 			newobj.no = pages;
 			newobj.copy_sw_a4 = prices[0];
