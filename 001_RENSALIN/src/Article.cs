@@ -186,13 +186,12 @@ namespace RENSALIN{
 		}
 		
 		/// <summary>
-		/// Values are joined in as they are, without escaping, so a quote in a description ends up
-		/// in the output unchanged.
+		/// A '"' or '\' in the code or description is escaped with a '\', which JSON.Parse reads back.
 		/// </summary>
 		public string JSON {
 			get{
 				string ret = "";
-				ret = "{\"ArtNo\":\"" + ArticleCode + "\",\"Quantity\":\"" + Quantity + "\",\"Description\":\"" + Description + "\",\"Price\":" + Prices.JSON + "}";
+				ret = "{\"ArtNo\":\"" + ("" + ArticleCode).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",\"Quantity\":\"" + Quantity + "\",\"Description\":\"" + ("" + Description).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",\"Price\":" + Prices.JSON + "}";
 				return ret;
 			}
 		}

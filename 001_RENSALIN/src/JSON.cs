@@ -174,8 +174,9 @@ namespace RENSALIN
 				{
 					lock (lObj)
 					{
+						// Array elements have no key and match no name.
 						foreach (JSON_Value j in this.internalList)
-							if (j.Key.ToLower().Equals(keyname.ToLower()))
+							if (j.Key != null && j.Key.ToLower().Equals(keyname.ToLower()))
 								return j;
 					}
 					return null;
@@ -255,10 +256,10 @@ namespace RENSALIN
 					{
 						text = text.TrimStart();
 						// After a closing quote in a key (or an array's item), only ':', ',', '[',
-						// '{' or ']' may follow. After a closing quote in a value, only ',' or '}'
-						// may follow. A closing quote at the very end of the text makes text[0] throw.
+						// '{' or ']' may follow. After a closing quote in a value, only ',', '}' or
+						// ']' may follow. A closing quote at the very end of the text makes text[0] throw.
 						if ( Key && (text[0] != ':' && text[0] != ',' && text[0] != '[' && text[0] != '{' && text[0] != ']')
-							|| !Key &&(text[0] != ',' && text[0] != '}'))
+							|| !Key &&(text[0] != ',' && text[0] != '}' && text[0] != ']'))
 							throw new ArgumentException("Invalid JSON string");
 					}
 				}
@@ -303,8 +304,11 @@ namespace RENSALIN
 							if (!IsArray)
 								throw new ArgumentException("Invalid JSON string");
 							
+							// The last item has no trailing ',': a bare item or a key:value pair.
 							if (Key && key.Length > 0)
 								values.Add(new JSON_Value("" + (values.Count + 1), key));
+							else if (key.Length > 0)
+								values.Add(new JSON_Value(key, value));
 							return values;
 						}
 						else if (c == '{')
@@ -338,6 +342,12 @@ namespace RENSALIN
 								values.Add(new JSON_Value(key, value));
 							break;
 						}
+					}
+					else if (c == '\\' && text.Length > 0 && (text[0] == '\"' || text[0] == '\\'))
+					{
+						// Inside quotes, \" and \\ stand for " and \ (as Article.JSON writes them).
+						c = text[0];
+						text = text.Substring(1);
 					}
 
 					if (Key)
