@@ -11,7 +11,10 @@ namespace RENSALIN
         /// <summary>
         /// The result holds year, month, day, hour, minute, second and millisecond differences from
         /// Start. Before Start it is all zeros, and after End it gives field-wise End minus Start
-        /// without borrowing, so components can be negative.
+        /// without borrowing, so components can be negative. In between, the highest field that is
+        /// smaller than Start's borrows from the one above it (a day borrows the length of the month
+        /// before compareTime's), and the fields below it are plain differences, which can be
+        /// negative too.
         /// </summary>
         public int[] GetElapsedDuration(DateTime compareTime)
         {
@@ -44,9 +47,9 @@ namespace RENSALIN
                         case 12:
                             return 31;
                         case 2:
-                            // The leap-year test uses Start's year, not compareTime's. For 2000 it
+                            // The February borrowed from is in compareTime's year. For 2000 it
                             // gives 29, and for 1900 it gives 28.
-                            return ((this.Start.Year % 4 == 0) && (this.Start.Year % 100 != 0)) || (this.Start.Year % 400 == 0) ? 29 : 28;
+                            return ((compareTime.Year % 4 == 0) && (compareTime.Year % 100 != 0)) || (compareTime.Year % 400 == 0) ? 29 : 28;
                         default: return 30;
                     }
                 };
@@ -79,48 +82,53 @@ namespace RENSALIN
                             }
                             else
                             {
+                                result[4] = (compareTime.Minute - 1) - this.Start.Minute;
                                 result[5] = (compareTime.Second + 60) - this.Start.Second;
-                                result[6] = -(compareTime.Millisecond + 1000) - this.Start.Millisecond;
+                                result[6] = compareTime.Millisecond - this.Start.Millisecond;
                             }
                         }
                         else
                         {
-                            result[4] = (compareTime.Hour - 1) - this.Start.Hour;
-                            result[5] = -(compareTime.Second + 60) - this.Start.Second;
-                            result[6] = -(compareTime.Millisecond + 1000) - this.Start.Millisecond;
+                            result[3] = (compareTime.Hour - 1) - this.Start.Hour;
+                            result[4] = (compareTime.Minute + 60) - this.Start.Minute;
+                            result[5] = compareTime.Second - this.Start.Second;
+                            result[6] = compareTime.Millisecond - this.Start.Millisecond;
                         }
                     }
                     else
                     {
-                        result[3] = (compareTime.Day + getDaysOfMonths(compareTime.Month)) - this.Start.Day;
+                        result[2] = (compareTime.Day - 1) - this.Start.Day;
+                        result[3] = (compareTime.Hour + 24) - this.Start.Hour;
 
-                        result[4] = -(compareTime.Minute+60) - this.Start.Minute;
-                        result[5] = -(compareTime.Second + 60) - this.Start.Second;
-                        result[6] = -(compareTime.Millisecond + 1000) - this.Start.Millisecond;
+                        result[4] = compareTime.Minute - this.Start.Minute;
+                        result[5] = compareTime.Second - this.Start.Second;
+                        result[6] = compareTime.Millisecond - this.Start.Millisecond;
                     }
                 }
                 else
                 {
-                    result[2] = (getDaysOfMonths(compareTime.Month) + compareTime.Day) - this.Start.Day;
+                    result[1] = (compareTime.Month - 1) - this.Start.Month;
+                    result[2] = (getDaysOfMonths(compareTime.Month == 1 ? 12 : compareTime.Month - 1) + compareTime.Day) - this.Start.Day;
 
 
-                    result[3] = -(compareTime.Hour - 24) - this.Start.Hour;
-                    result[4] = -(compareTime.Minute + 60) - this.Start.Minute;
-                    result[5] = -(compareTime.Second + 60) - this.Start.Second;
-                    result[6] = -(compareTime.Millisecond + 1000) - this.Start.Millisecond;
+                    result[3] = compareTime.Hour - this.Start.Hour;
+                    result[4] = compareTime.Minute - this.Start.Minute;
+                    result[5] = compareTime.Second - this.Start.Second;
+                    result[6] = compareTime.Millisecond - this.Start.Millisecond;
                 }
             }
             else
             {
+                result[0] = (compareTime.Year - 1) - this.Start.Year;
                 result[1] = (12 + compareTime.Month) - this.Start.Month;
 
-                result[2] = (getDaysOfMonths(compareTime.Month - 1) + compareTime.Day) - this.Start.Day;
+                result[2] = compareTime.Day - this.Start.Day;
 
 
-                result[3] = -(compareTime.Hour - 24) - this.Start.Hour;
-                result[4] = -(compareTime.Minute + 60) - this.Start.Minute;
-                result[5] = -(compareTime.Second + 60) - this.Start.Second;
-                result[6] = -(compareTime.Millisecond + 1000) - this.Start.Millisecond;
+                result[3] = compareTime.Hour - this.Start.Hour;
+                result[4] = compareTime.Minute - this.Start.Minute;
+                result[5] = compareTime.Second - this.Start.Second;
+                result[6] = compareTime.Millisecond - this.Start.Millisecond;
             }
 
             return result;
