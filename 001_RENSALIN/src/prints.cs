@@ -126,23 +126,23 @@ namespace RENSALIN
             return ((this.A4_sw == cnt.A4_sw) && (this.A3_sw == cnt.A3_sw) && (this.A4_Color == cnt.A4_Color) && (this.A3_Color == cnt.A3_Color));
         }
         /// <summary>
-        /// Each call adds exactly one to the tally picked by size and colour.
+        /// Each call adds the pages to the tally picked by size and colour.
         /// </summary>
         public void Increment(UInt32 pages, bool LargePages, bool ColorPages)
         {
             if (ColorPages)
             {
                 if (LargePages)
-                    A3_Color += 1;
+                    A3_Color += pages;
                 else
-                    A4_Color += 1;
+                    A4_Color += pages;
             }
             else
             {
                 if (LargePages)
-                    A3_sw += 1;
+                    A3_sw += pages;
                 else
-                    A4_sw += 1;
+                    A4_sw += pages;
             }
         }
         /// <summary>
