@@ -135,6 +135,88 @@ namespace RENSALIN.Tests
             Assert.Equal(2.5M, a["8"].TotalCosts);
         }
 
+        // A root without a price list: the JSON bill shows the group's print charge, the INI
+        // string writes none for the root, and a running copier is charged by the group's list.
+        [Fact]
+        public void RootWithoutPriceListBillsTheGroupsPrintAndUsageCharges()
+        {
+            Copiers saved = Global.CopData;
+            try
+            {
+                Global.CopData = new Copiers("") { CopArr = new System.Collections.Generic.List<CopierData> { new CopierData { No = 3, InUsage = DateTime.Now.AddSeconds(-30) } } };
+                Customer c = Bill(null, List("B", 0, 0.5M));
+                c.UsageTimes = new UsageTimeCollection(0, 0);
+                c.CopierNo = 3;
+                c["B"].Pricelist.PrintCharge = 0.5M;
+                c["B"].Prints.A4_sw = 2;
+                string json = c.JSON(false);
+                Assert.Equal("0.5", JSON.Parse(ref json)["s/w-Geraete"].JSON_values["PrintCharge"].Value);
+                Assert.Contains("1.PrintCharge=0;", c.ToIniString());
+                // (10 * 0.50 + 0.50 print charge + 2 * 5 + 2.50 + 1 for the started usage) * 1.1
+                Assert.Equal(20.90M, c.All_ToPay);
+            }
+            finally { Global.CopData = saved; }
+        }
+
+        // Steps read from their own JSON, given unsorted, or added twice; an article keeps its index.
+        [Fact]
+        public void PriceStepsKeepEachStepOnceAndInOrder()
+        {
+            string json = new PriceSteps(new Price(10, 4.5M), new Price(1, 5M)).JSON;
+            Assert.Equal("{1:5,10:4.5}", json);
+            Assert.Equal(2, new PriceSteps(ref json).Count);
+            ArticleCollection a = new ArticleCollection();
+            a.Add(12, "7", "Toner", true, 42, new Price(10, 4.5M), new Price(1, 5M));
+            Assert.Equal(54M, a["7"].TotalCosts);
+            Assert.Equal(42, a["7"].DatabaseIndex);
+            PriceListObject p = List("P", 0.1M, 0);
+            Assert.Equal(-1, p.Add(1, new decimal[] { 0.2M }));
+            Counters c = new Counters();
+            c.Copies.A4_sw = 10;
+            Assert.Equal(1M, p.CalcSum(c));
+        }
+
+        // Quotes and backslashes in an article, a key:value pair last in an array, and a name
+        // looked up among keyless array elements.
+        [Fact]
+        public void JsonReadsEscapesArrayPairsAndKeylessElements()
+        {
+            ArticleCollection a = new ArticleCollection("{" + new ArticleCollection(new Article(1, "A\\1", "Rolle 12\" \\ 30 cm", new Price(1, 2M))).JSON + "}");
+            Assert.Equal("Rolle 12\" \\ 30 cm", a["A\\1"].Description);
+            string s = "{\"Liste\":[1,\"n\":\"2\"],\"Artikel\":[{\"a\":1},{\"b\":2}]}";
+            JSON.JSON_Values v = JSON.Parse(ref s);
+            Assert.Equal("2", v["Liste"].JSON_values["n"].Value);
+            Assert.Null(v["Artikel"].JSON_values["a"]);
+        }
+
+        // Start plus the elapsed fields gives the compare time, whichever field borrows.
+        [Fact]
+        public void ElapsedDurationBorrowsFromTheFieldAbove()
+        {
+            DateTime s = new DateTime(2023, 2, 20, 10, 30, 40, 500);
+            foreach (DateTime[] p in new[] {
+                new[] { s, new DateTime(2023, 2, 21, 11, 31, 20, 600) },     // second
+                new[] { s, new DateTime(2023, 2, 21, 11, 20, 50, 100) },     // minute
+                new[] { s, new DateTime(2023, 2, 21, 9, 40, 30, 600) },      // hour
+                new[] { s, new DateTime(2024, 3, 5, 8, 10, 20, 100) },       // day, from a leap February
+                new[] { s.AddMonths(-1), new DateTime(2024, 1, 5, 11, 40, 50, 600) }, // day, from December
+                new[] { s, new DateTime(2025, 1, 5, 8, 10, 20, 100) } })     // month
+            {
+                int[] r = new UsageTime { Start = p[0], End = p[1] }.GetElapsedDuration(p[1]);
+                Assert.Equal(p[1], p[0].AddYears(r[0]).AddMonths(r[1]).AddDays(r[2]).AddHours(r[3]).AddMinutes(r[4]).AddSeconds(r[5]).AddMilliseconds(r[6]));
+            }
+        }
+
+        [Fact]
+        public void PrintJobCountsAllItsPages()
+        {
+            prints p = new prints();
+            p.Increment(3, false, false);
+            p.Increment(2, true, true);
+            Assert.Equal(3u, p.A4_sw);
+            Assert.Equal(2u, p.A3_Color);
+        }
+
         [Fact]
         public void ListOfOneArticleReadsBack()
         {
