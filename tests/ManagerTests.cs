@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Clicks_Manager;
@@ -124,6 +125,29 @@ namespace RENSALIN.Tests
             Get<Button>("btDelete").PerformClick();
             Assert.Equal("Fehler", shown);
             Assert.Equal(new[] { "Default" }, Global.CopData.prices.Names);
+        }
+
+        // A key that picks another list, then leaving the box (in Windows' order: the key before
+        // the type-ahead), and Return in the box, then leaving it: each list keeps its name, its
+        // entry and its prices, the grid's edits included.
+        [Fact]
+        public void ListBoxKeysKeepEachListsNameAndPrices()
+        {
+            ComboBox lists = Get<ComboBox>("comPricelists");
+            DataGridView dgv = Get<DataGridView>("dgv");
+            dgv.Rows[0].Cells["TabA4"].Value = "0,12";
+            Call("comPricelists_KeyPress", lists, new KeyPressEventArgs('S'));
+            lists.SelectedIndex = 1;
+            Call("comPricelists_Leave", lists, EventArgs.Empty);
+            lists.SelectedIndex = 0;
+            dgv.Rows[0].Cells["TabA4"].Value = "0,15";
+            MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+            wndProc.Invoke(lists, new object[] { Message.Create(lists.Handle, 0x102, (IntPtr)13, IntPtr.Zero) });
+            Call("comPricelists_Leave", lists, EventArgs.Empty);
+            Assert.Equal(new object[] { "Service", "Default" }, lists.Items.Cast<object>());
+            Assert.Equal(new[] { "Default", "Service" }, Global.CopData.prices.Names);
+            Assert.Equal(0.15M, Global.CopData.prices["Default"].Prices[0].copy_sw_a4);
+            Assert.Equal(0M, Global.CopData.prices["Service"].Prices[0].copy_sw_a4);
         }
 
         [Fact]

@@ -405,6 +405,9 @@ namespace Clicks_Manager {
                     return;
                 }
                 int i = comPricelists.Items.IndexOf(comPricelists.Text);
+                // Keeps the index changes below from saving the deleted list's grid into the list
+                // that moves into its place.
+                lstIndex = -1;
                 if (i < 0) comPricelists.SelectedItem = comPricelists.Items[0];
                 else {
                     comPricelists.Items.RemoveAt(i);
@@ -460,10 +463,16 @@ namespace Clicks_Manager {
             switch (e.KeyChar) {
                 case (char)13: //Return
                     // Renames the list that was selected before typing, then swaps its combo box
-                    // entry for the new text.
-                    Global.CopData.prices[lstItem].name = comPricelists.Text;
+                    // entry for the new text. The grid is saved into that list first and lstIndex
+                    // reset, so the index changes save it into no other list; the name is kept
+                    // before removing the entry empties the box's text.
+                    string name = comPricelists.Text;
+                    SavePriceList(lstItem);
+                    lstIndex = -1;
+                    Global.CopData.prices[lstItem].name = name;
                     comPricelists.Items.RemoveAt(comPricelists.Items.IndexOf(lstItem));
-                    comPricelists.SelectedItem = comPricelists.Items[comPricelists.Items.Add(comPricelists.Text)];
+                    comPricelists.SelectedItem = comPricelists.Items[comPricelists.Items.Add(name)];
+                    lstItem = null;
                     break;
                 case (char)27: //ESC
                     comPricelists.SelectedItem = comPricelists.Items[comPricelists.Items.IndexOf(lstItem)];
@@ -474,9 +483,14 @@ namespace Clicks_Manager {
         private void comPricelists_Leave(object sender, EventArgs e) {
             if (lstItem != null) {
                 PricesChanged = true;
-                Global.CopData.prices[lstItem].name = comPricelists.Text;
+                // As on Return.
+                string name = comPricelists.Text;
+                SavePriceList(lstItem);
+                lstIndex = -1;
+                Global.CopData.prices[lstItem].name = name;
                 comPricelists.Items.RemoveAt(comPricelists.Items.IndexOf(lstItem));
-                comPricelists.SelectedItem = comPricelists.Items[comPricelists.Items.Add(comPricelists.Text)];
+                comPricelists.SelectedItem = comPricelists.Items[comPricelists.Items.Add(name)];
+                lstItem = null;
             }
         }
         private int lstIndex = -1;
@@ -486,12 +500,14 @@ namespace Clicks_Manager {
         string lstItem;
         /// <summary>
         /// Saves the previously selected list before the grid is reloaded with the newly selected
-        /// one, so switching lists keeps edits.
+        /// one, so switching lists keeps edits. A key that picked another list (type-ahead) names
+        /// no list to rename.
         /// </summary>
         private void comPricelists_SelectedIndexChanged(object sender, EventArgs e) {
             if (lstIndex >= 0 && lstIndex < comPricelists.Items.Count) {
                 SavePriceList(comPricelists.Items[lstIndex] as string);
             }
+            lstItem = null;
             lstIndex = comPricelists.SelectedIndex;
             LoadPriceList();
             CheckDoubleName();
