@@ -150,9 +150,15 @@ namespace RENSALIN
         /// <summary>
         /// An existing tier with the same quantity has only its price replaced. Otherwise the price
         /// is added, and the list is sorted by quantity after every add, which ItemPriceAtQuantity
-        /// relies on.
+        /// relies on. Several prices are added one by one in the same way.
         /// </summary>
-        public void Add(Price price)
+        public override void Add(params Price[] prices)
+        {
+            foreach (Price price in prices)
+                Add(price);
+        }
+
+        public override void Add(Price price)
         {
             lock (lObj)
             {

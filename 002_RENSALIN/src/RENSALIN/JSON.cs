@@ -109,12 +109,12 @@ namespace RENSALIN
             {
                 get
                 {
-                    // Compares keys case-insensitively, so "ArtNo" matches "artno". An entry with
-                    // a null key throws when it is reached.
+                    // Compares keys case-insensitively, so "ArtNo" matches "artno". Array
+                    // elements have no key and match no name.
                     lock (lObj)
                     {
                         foreach (JSON_Value item in internalList)
-                            if (item.Key.ToLower().Equals(keyname.ToLower()))
+                            if ((item.Key != null) && item.Key.ToLower().Equals(keyname.ToLower()))
                                 return item;
                     }
                     return null;
@@ -254,15 +254,15 @@ namespace RENSALIN
                     {
                         text = text.TrimStart(new char[] {});
                         // After a closing quote, a key (or an array's item) must be followed by
-                        // : , [ { or ], and a value by a comma or }. A closing quote at the end of
-                        // text raises IndexOutOfRangeException.
+                        // : , [ { or ], and a value by a comma, } or ]. A closing quote at the end
+                        // of text raises IndexOutOfRangeException.
                         if ((InValue && !(
                               (text[0] == ':') ||
                               (text[0] == ',') ||
                               (text[0] == '[') ||
                               (text[0] == '{') ||
                               (text[0] == ']'))) ||
-                            (!InValue && (text[0] != ',') && (text[0] != '}')))
+                            (!InValue && (text[0] != ',') && (text[0] != '}') && (text[0] != ']')))
                             throw new ArgumentException("Invalid JSON string");
                     }
                     continue; // Next char
@@ -307,10 +307,12 @@ namespace RENSALIN
                     {
                         if (!IsArray)
                             throw new ArgumentException("Invalid JSON string");
-                        // Stores a last bare item that was not followed by a comma, then returns
-                        // to the caller that handled the '['.
+                        // Stores a last bare item or key:value pair that was not followed by a
+                        // comma, then returns to the caller that handled the '['.
                         if (InValue && (aKey.Length > 0))
                             ret.Add(new JSON_Value((ret.Count + 1).ToString(), aKey));
+                        else if (aKey.Length > 0)
+                            ret.Add(new JSON_Value(aKey, aValue));
                         return ret;
                     }
                     if (c == '{')
