@@ -183,7 +183,7 @@ namespace RENSALIN.Tests
         {
             ArticleCollection a = new ArticleCollection("{" + new ArticleCollection(new Article(1, "A\\1", "Rolle 12\" \\ 30 cm", new Price(1, 2M))).JSON + "}");
             Assert.Equal("Rolle 12\" \\ 30 cm", a["A\\1"].Description);
-            string s = "{\"Liste\":[1,\"n\":\"2\"],\"Artikel\":[{\"a\":1},{\"b\":2}]}";
+            string s = "{\"Liste\":[1,\n\t\"n\":\"2\"],\"Artikel\":[{\"a\":1},{\"b\":2}]}";
             JSON.JSON_Values v = JSON.Parse(ref s);
             Assert.Equal("2", v["Liste"].JSON_values["n"].Value);
             Assert.Null(v["Artikel"].JSON_values["a"]);

@@ -267,7 +267,7 @@ namespace RENSALIN
 				{
 					if (!inQuote)
 					{
-						if (c == ' ')
+						if (char.IsWhiteSpace(c))
 							continue;
 						else if (c == '[')
 						{
