@@ -177,8 +177,11 @@ namespace RENSALIN
                 if (short.TryParse(text, out result))
                 {
                     // ToInteger returns 0 for values longer than 4 bytes. If two values end in the
-                    // same arc, Add throws.
-                    args.Data.Add((int)result, (long)value2.Value.ToInteger());
+                    // same arc ("12" and "12.5"), the first is kept.
+                    if (!args.Data.ContainsKey(result))
+                    {
+                        args.Data.Add((int)result, (long)value2.Value.ToInteger());
+                    }
                 }
             }
             if (OnCounterAnswer != null)
@@ -463,6 +466,7 @@ namespace RENSALIN
                 string[] tmp = null;
                 string requestCookies = null;
                 CanonEventArgs args = null;
+                int tries = 0;
                 while (true)
                 {
                     // The counter requests work on a copy, so their Set-Cookie does not replace
@@ -504,9 +508,9 @@ namespace RENSALIN
                             RequestType = RequestTypes.OldHTML;
                         }
                     }
-                    // The loop ends only when a helper returns non-null or the port is pinned.
-                    // Otherwise the port cycles 80 → 8080 → 8000 → 80.
-                    if ((tmp != null) || FixedPort)
+                    // The loop ends when a helper returns non-null, the port is pinned, or all
+                    // three ports went unanswered. Otherwise the port cycles 80 → 8080 → 8000 → 80.
+                    if ((tmp != null) || FixedPort || (++tries == 3))
                     {
                         break;
                     }
