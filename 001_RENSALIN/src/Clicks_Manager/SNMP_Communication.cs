@@ -86,7 +86,8 @@ namespace Clicks_Manager
                         string val = v.Value.Text;
                         if (first) 
                         { 
-                            _l.Add(oid_part, val); 
+                            // Two requested OIDs can share their next OID; it is kept once.
+                            _l[oid_part] = val; 
                         }
                         else
                         {
