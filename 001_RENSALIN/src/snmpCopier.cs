@@ -1183,10 +1183,10 @@ namespace RENSALIN
                         if (str == "toner")//if no color was given to the toner it is assumed that it is black, but if a waste container is present, whow...
                         {
                             // A toner with no colour is taken as black only if it is the first
-                            // supply found. The waste check below may add the same key a second
-                            // time.
+                            // supply found. A waste container is stored as waste, also when it
+                            // was first taken as black.
                             if (dicSupplDescr.Count == 0) dicSupplDescr.Add(sKey, arDefColors[0] + "-" + str);
-                            if (sValue.ToLower().Contains("waste")) dicSupplDescr.Add(sKey, "waste" + "-" + str);
+                            if (sValue.ToLower().Contains("waste")) dicSupplDescr[sKey] = "waste" + "-" + str;
                         }
                     }
                 }
