@@ -27,8 +27,9 @@ namespace RENSALIN
         }
 
         /// <summary>
-        /// Stores integer types as minimal big-endian bytes: 1 gives {0x01}, 300 gives {0x01,0x2C},
-        /// and 0 gives {0x00}. Other types keep the empty Value.
+        /// Stores integer types as minimal big-endian two's complement bytes: 1 gives {0x01}, 300
+        /// gives {0x01,0x2C}, 255 gives {0x00,0xFF} and 0 gives {0x00}. Other types keep the empty
+        /// Value.
         /// </summary>
         public ASN1Value(ASN_PUD type, int data)
         {
@@ -43,12 +44,13 @@ namespace RENSALIN
                         List<byte> list = new List<byte>();
                         do
                         {
-                            // A negative data value keeps its sign under >>, so the loop stops
-                            // after the first byte and only the low byte is stored.
+                            // Two's complement: bytes are added until the rest is only sign bits
+                            // and the top bit of the last byte matches the sign, so 128 gives
+                            // {0x00,0x80} and -129 gives {0xFF,0x7F}.
                             list.Add((byte)(data & 0xff));
                             data = data >> 8;
                         }
-                        while (data > 0);
+                        while ((data != 0 || list[list.Count - 1] > 0x7f) && (data != -1 || list[list.Count - 1] <= 0x7f));
                         list.Reverse();
                         this.Value = list.ToArray();
                         return;
