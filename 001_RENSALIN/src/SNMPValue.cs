@@ -57,18 +57,19 @@ namespace RENSALIN
                 if (data[0] == (int)ASN_PUD.OBJECT_IDENTIFIER)
                 {
                     // The single length byte written below uses the BER short form, which holds at
-                    // most 127.
-                    if (data.Length > 127) return;  // Length byte would have to be more than one byte
+                    // most 127 (the OID and a two-byte NULL value).
+                    if (data.Length > 125) return;  // Length byte would have to be more than one byte
 
                     // Add lenght byte for OID and create ASN1_Message
-                    byte[] temp = new byte[data.Length + 2];
+                    byte[] temp = new byte[data.Length + 4];
 
-                    // A bare OID is wrapped in a SEQUENCE header so the branch below parses it
-                    // like a full binding.
+                    // A bare OID is wrapped in a SEQUENCE header and given a NULL value (05 00),
+                    // so the branch below parses it like a full binding.
                     temp[0] = (byte)ASN_PUD.SEQUENCE;
-                    temp[1] = (byte)(data.Length);
+                    temp[1] = (byte)(data.Length + 2);
 
                     data.CopyTo(temp, 2);
+                    temp[data.Length + 2] = (byte)ASN_PUD.NULL;
 
                     data = temp;
                 }
@@ -116,7 +117,9 @@ namespace RENSALIN
         public bool IsAnswer(string oid)
         {
             string stroid = ASN1Value.OID2String(OID.Value);
-            if (!stroid.StartsWith(oid)) return false;
+            // The OID itself is an answer; a sibling that only shares the text (".4" and ".40")
+            // is not.
+            if (!stroid.StartsWith(oid + ".")) return stroid == oid;
             stroid = stroid.Substring(oid.Length + 1);
             if (stroid.Split('.').Length > 2) return false;
 
