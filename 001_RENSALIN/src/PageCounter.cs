@@ -244,9 +244,9 @@ namespace RENSALIN
 		{
 			if (sender != _s || e.Data == null) return;
 			SNMPMessage m = new SNMPMessage(e.Data);
-			// A shared socket may deliver replies meant for other requests; only the manufacturer
-			// probe reply is handled here.
-			if (m.RequestId != PrivateOIDsRequID) return;
+			// A shared socket may deliver replies meant for other requests or other devices; only
+			// this device's manufacturer probe reply is handled here.
+			if (m.RequestId != PrivateOIDsRequID || !_ip.Equals(e.ip)) return;
 			if (m.ErrorStatus == 0 && m.Values != null && m.Values.Count == 1)
 			{
 				Manufacturer = GetManufacturer(m.Values[0].OID.ToString());
@@ -448,16 +448,17 @@ namespace RENSALIN
 		}
 
 		/// <summary>
-		/// This reads the value after the first occurrence of the name, up to the next comma. A
-		/// missing key, "false", a value that is not a number, or one with no ':' gives 0, and
-		/// "true" gives 1. Any name that contains this one as a prefix, and appears earlier, is
-		/// matched first.
+		/// This reads the value after the first occurrence of the name, up to the next comma or
+		/// closing brace, or to the end. A missing key, "false", a value that is not a number, or
+		/// one with no ':' gives 0, and "true" gives 1. Any name that contains this one as a
+		/// prefix, and appears earlier, is matched first.
 		/// </summary>
 		uint Samsung_GetCounter(string jsondata, string name)
 		{
 			if (!jsondata.Contains(name)) return 0;
 			int i1 = jsondata.IndexOf(name) + name.Length;
-			int i2 = jsondata.IndexOf(',', i1);
+			int i2 = jsondata.IndexOfAny(new char[] { ',', '}' }, i1);
+			if (i2 < 0) i2 = jsondata.Length;
 			if (i1 == i2) return 0;
 			string ret = jsondata.Substring(i1, i2 - i1).Trim();
 			if (!ret.StartsWith(":")) return 0;
