@@ -232,7 +232,7 @@ namespace RENSALIN
             {
                 // A string of commas only counts as empty. CntSepA3 must be set in every case, and
                 // without SNMP or with a page counter it is the only condition.
-                if ((CntA3.Replace(",", "").Trim().Length > 0 || !SNMP || sockPageCounter != null) && CntSepA3)
+                if (((CntA3 != null && CntA3.Replace(",", "").Trim().Length > 0) || !SNMP || sockPageCounter != null) && CntSepA3)
                     return true;
                 return false;
             }
@@ -342,6 +342,8 @@ namespace RENSALIN
 	        cd.bColor							= this.bColor;
 	        cd.BackColor						= this.BackColor;
 	        cd.No								= this.No;
+	        cd.DeviceType						= this.DeviceType;
+	        cd.PcNo								= this.PcNo;
 	        cd.Model							= null;
 	        if (this.Model != null)  cd.Model	= this.Model.Clone() as String;
 	        cd.Group							= null;
@@ -406,15 +408,21 @@ namespace RENSALIN
 	        cd.Equ_1CL_SW						= this.Equ_1CL_SW;
 	        cd.PC								= this.PC;
 	        cd.Eco								= this.Eco;
+	        cd.UseEcoPricelist					= this.UseEcoPricelist;
 	        cd.Pricelist						= null;
 	        if (this.Pricelist != null)  cd.Pricelist					= this.Pricelist.Clone() as String;
 	        cd.Pricelist2						= null;
 	        if (this.Pricelist2 != null)  cd.Pricelist2					= this.Pricelist2.Clone() as String;
+	        cd.UsePricelist2					= this.UsePricelist2;
+	        cd.UsePC							= this.UsePC;
+	        cd.HideUserCounter					= this.HideUserCounter;
 	        cd.SNMP								= this.SNMP;
 	        cd.cbIP								= this.cbIP;
 	        cd.cbIF								= this.cbIF;
 	        cd.cbIF2							= this.cbIF2;
 	        cd.cbRelOn							= this.cbRelOn;
+	        cd.cbRelOnCredit					= this.cbRelOnCredit;
+	        cd.cbInputs							= this.cbInputs;
 	
 	        return cd;
         }
