@@ -34,6 +34,21 @@ namespace RENSALIN.Tests
             Assert.True(Until(() => states));
         }
 
+        // A waste toner container described first, with no colour: it is neither black toner nor a level.
+        [Fact]
+        public void WasteTonerDescribedFirst()
+        {
+            const string descr = "snmp/1.3.6.1.2.1.43.11.1.1.6.1.1";
+            Set(descr, "Waste Toner Box");
+            try
+            {
+                var c = new snmpCopier(Agent);
+                Assert.True(Until(() => c.InitFinished));
+                Assert.Equal(new[] { "cyan-toner", "magenta-toner", "yellow-toner" }, c.TonerLevel.Keys);
+            }
+            finally { Set(descr, "Black Toner"); }
+        }
+
         [Fact]
         public void StateTellsDeviceAndPrinterStatusApart()
         {
@@ -141,6 +156,13 @@ namespace RENSALIN.Tests
             Assert.Equal(5000, got.Data[101]);
             Assert.Equal(777, got.Data[301]);
             Assert.Equal(5, got.Data.Count);
+            // Counter 101 also read from column 4 ("101.4"): one value for the id.
+            CopierData twice = cd.Clone();
+            twice.CntTotal += ";101.4,1,0,0";
+            got = null;
+            canon.DoRequestSNMP(twice);
+            Assert.True(Until(() => got != null));
+            Assert.Equal(5000, got.Data[101]);
             var s = new snmpSocket();
             Assert.True(canon.EnableCopier(s, 7));
             Assert.True(Until(() => File.ReadAllText(State("canon/mes2")).Trim() == "Bitte Karte einstecken"));
@@ -176,6 +198,21 @@ namespace RENSALIN.Tests
             finally { Set("canon/lock", 1); Set("canon/mes1", ""); }
         }
 
+        // No web page answers on any port (80, 8080, 8000): the poll gives up without an answer.
+        [Fact]
+        public void CanonHttpPollEndsWithoutAnswer()
+        {
+            var cd = new CopierData();
+            var canon = new Canon(IPAddress.Parse("127.0.0.9"), cd, new string[0]);
+            bool answered = false;
+            canon.OnCounterAnswer += (s, e) => answered = true;
+            Thread.Sleep(2000);
+            var t = new Thread(() => canon.DoRequest(cd)) { IsBackground = true };
+            t.Start();
+            Assert.True(t.Join(10000));
+            Assert.False(answered);
+        }
+
         [Fact]
         public void SamsungCountersFromCountersJson()
         {
@@ -194,6 +231,45 @@ namespace RENSALIN.Tests
                 Assert.Equal(7u, diff.Copies.A4_sw);
             }
             finally { Set("samsung/GXI_BILLING_SIMPLEX_BW_COPY_CNT", 110); }
+        }
+
+        // The fax option read from the "options" block, where it is the last entry before '}'.
+        [Fact]
+        public void SamsungFaxFromTheOptionsBlock()
+        {
+            Set("samsung/GXI_INSTALL_OPTION_FAX", "false");
+            File.WriteAllText(State("samsung/options"), "{ COPY: true, FAX: true }");
+            try
+            {
+                var p = new PageCounter(IPAddress.Parse("127.0.0.5"));
+                Assert.True(Until(() => p.LastCounterRefresh.Ticks != 0));
+                Assert.True(p.FaxPossible);
+                Assert.Equal(6u, p.Counters.Faxes);
+            }
+            finally { File.Delete(State("samsung/options")); Set("samsung/GXI_INSTALL_OPTION_FAX", "true"); }
+        }
+
+        // Two counters on one socket: the one whose device does not answer takes no maker from the other's reply.
+        [Fact]
+        public void SharedSocketMakerFromOwnDevice()
+        {
+            var s = new snmpSocket();
+            var none = new PageCounter(s, IPAddress.Parse("127.0.0.9"));
+            var p = new PageCounter(s, IPAddress.Parse("127.0.0.5"));
+            Assert.True(Until(() => p.Manufacturer == PageCounter.ManufacturerOID.Samsung));
+            Assert.Equal(PageCounter.ManufacturerOID.Unknown, none.Manufacturer);
+        }
+
+        // A copier made in code (no CNT-A3) shows its A3 counter and keeps its settings when cloned.
+        [Fact]
+        public void CopierDataClonedWithItsSettings()
+        {
+            var cd = new CopierData { DeviceType = CopierData.DeviceTypes.Canon, UsePricelist2 = true, cbRelOnCredit = true, cbInputs = 2, CntSepA3 = true };
+            CopierData c = cd.Clone();
+            Assert.True(c.ShowA3Counter);
+            Assert.Equal(CopierData.DeviceTypes.Canon, c.DeviceType);
+            Assert.True(c.UsePricelist2 && c.cbRelOnCredit);
+            Assert.Equal(2, c.cbInputs);
         }
     }
 }

@@ -40,7 +40,8 @@ namespace RENSALIN.Tests
         [Fact]
         public void MessageBuiltAndParsedBack()
         {
-            var m = new SNMPMessage(ASN_PUD.SNMP_SetRequest, "1.3.6.1.4.1.1602.1.11.1.3.1.4.101", "3010060C2B060102012B0A02010401010500");
+            // OID text, a binding in hex, and a bare OID in hex (a CNT-* value), which gets a NULL value.
+            var m = new SNMPMessage(ASN_PUD.SNMP_SetRequest, "1.3.6.1.4.1.1602.1.11.1.3.1.4.101", "3010060C2B060102012B0A02010401010500", "060C2B060102012B0A0201040101");
             m.RequestId = 665048167;
             m.CommunityString = "canon_admin";
             m.Values[0].Value = new ASN1Value(ASN_PUD.OCTET_STRING, "Bitte Karte einstecken");
@@ -52,6 +53,16 @@ namespace RENSALIN.Tests
             Assert.Equal("Bitte Karte einstecken", p.Values[0].Value.Text);
             Assert.Equal("OID: 1.3.6.1.2.1.43.10.2.1.4.1.1", p.Values[1].OID.Text);
             Assert.Equal(ASN_PUD.NULL, p.Values[1].Value.Type);
+            Assert.Equal(p.Values[1].OID.Text, p.Values[2].OID.Text);
+            Assert.Equal(ASN_PUD.NULL, p.Values[2].Value.Type);
+        }
+
+        // An answer to the asked OID itself counts; one to a sibling sharing its text does not.
+        [Fact]
+        public void AnswerToTheOidItselfNotToASibling()
+        {
+            Assert.True(new SNMPValue("1.3.6.1.2.1.43.10.2.1.4").IsAnswer("1.3.6.1.2.1.43.10.2.1.4"));
+            Assert.False(new SNMPValue("1.3.6.1.2.1.43.10.2.1.40.1").IsAnswer("1.3.6.1.2.1.43.10.2.1.4"));
         }
 
         [Fact]
@@ -71,6 +82,14 @@ namespace RENSALIN.Tests
             Assert.Equal(n, new ASN1Value(ASN_PUD.Counter, Tools.ConvertToByteArray(agent)).ToInteger());
         }
 
+        // Own integers keep their sign for the agent: 128 is not -128, -129 is not 127.
+        [Fact]
+        public void OwnIntegersKeepTheirSign()
+        {
+            foreach (int n in new[] { 128, 55555, -1, -129, -70000 })
+                Assert.Equal(n, new ASN1Value(ASN_PUD.INTEGER, n).ToInteger());
+        }
+
         [Fact]
         public void SocketSendsAndRaisesTheAgentsReply()
         {
@@ -87,7 +106,8 @@ namespace RENSALIN.Tests
             Assert.Equal("Test MFP 123", reply.Values[0].Value.Text);
         }
 
-        // M2; the third request goes to an address where no agent answers: it ends after the timeout.
+        // M2; the third request asks two OIDs with the same next OID; the fourth goes to an address
+        // where no agent answers: it ends after the timeout.
         [Fact]
         public void RequestOidsGetGetNextAndTimeout()
         {
@@ -98,10 +118,12 @@ namespace RENSALIN.Tests
             var next = new Dictionary<string, string> { { "1.3.6.1.2.1.43.5.1.1.16", null } };
             c.RequestOIDs(Agent, next, true);
             Assert.Equal("Test MFP 123", next["1.3.6.1.2.1.43.5.1.1.16.1"]);
+            var twice = new Dictionary<string, string> { { "1.3.6.1.2.1.43.5.1.1.16", null }, { "1.3.6.1.2.1.43.5.1.1.16.0", null } };
             var none = new Dictionary<string, string> { { "1.3.6.1.2.1.1.1.0", null } };
-            var t = new Thread(() => c.RequestOIDs(IPAddress.Parse("127.0.0.9"), none, false)) { IsBackground = true };
+            var t = new Thread(() => { c.RequestOIDs(Agent, twice, true); c.RequestOIDs(IPAddress.Parse("127.0.0.9"), none, false); }) { IsBackground = true };
             t.Start();
             Assert.True(t.Join(3000));
+            Assert.Equal("Test MFP 123", twice["1.3.6.1.2.1.43.5.1.1.16.1"]);
             Assert.Null(none["1.3.6.1.2.1.1.1.0"]);
         }
     }
