@@ -438,6 +438,7 @@ namespace RENSALIN
 
             // Byteanzahl der vom Kopierer angegebenen Zähler bestimmen
             AnzA3 = 0;
+            AnzCP_1CL = 0;
             AnzCP_FCL = 0;
             AnzPrt_SW = 0;
             AnzPrt_FCL = 0;
@@ -464,9 +465,7 @@ namespace RENSALIN
 
             if (CntCP_1CL != null && CntCP_1CL.Trim().Length > 0)
             {
-                // First-colour copy counters are added into the full-colour count, so both share
-                // AnzCP_FCL.
-                AnzCP_FCL += (byte)CntCP_1CL.Split(new char[] { ',' }).Length;
+                AnzCP_1CL = (byte)CntCP_1CL.Split(new char[] { ',' }).Length;
                 Frg += CntCP_1CL;
             }
 
@@ -510,6 +509,7 @@ namespace RENSALIN
             {
                 Frg = "3010060C2B060102012B0A02010401010500";
                 AnzA3 = 0;
+                AnzCP_1CL = 0;
                 AnzCP_FCL = 0;
                 AnzPrt_SW = 0;
                 AnzPrt_FCL = 0;
