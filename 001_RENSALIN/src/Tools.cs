@@ -530,9 +530,7 @@ public class Tools
                 ms.Write(compressedbytes, 4, compressedbytes.Length - 4);
                 ms.Position = 0;
                 GZipStream gs = new GZipStream(ms, CompressionMode.Decompress);
-                int n = 0, r;
-                while (n < decompressed.Length && (r = gs.Read(decompressed, n, decompressed.Length - n)) > 0)
-                    n += r;
+                gs.Read(decompressed, 0, decompressed.Length);
                 return System.Text.Encoding.UTF8.GetString(decompressed);
             }
         }
