@@ -271,7 +271,6 @@ namespace RENSALIN
             private object lockObject = new Object();
             List<IP_Info> _l;
             List<IP_Info> _l2;
-            Ping _p;
             byte[] _msnmp;
             /// <summary>
             /// Each call rescans all local subnets and returns the hosts found, marked against the
@@ -291,7 +290,6 @@ namespace RENSALIN
                     _ss = new snmpSocket();
                     _ss.OnReceive += _ss_OnReceive;
                 }
-                if (_p == null) _p = new Ping(); 
 
                 // The last result is copied before _l is cleared, so it can be compared with the
                 // new scan below.
