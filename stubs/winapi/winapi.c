@@ -1,5 +1,5 @@
 /* Stand-in for the Windows DLLs that RENSALIN calls, for Mono on Linux (design.md §3). Built by
- * 001_RENSALIN/src/RENSALIN.csproj to libwinapi.so beside RENSALIN.dll, whose RENSALIN.dll.config
+ * src/RENSALIN/RENSALIN.csproj to libwinapi.so beside RENSALIN.dll, whose RENSALIN.dll.config
  * maps the DLL names to it. Only the called functions, each doing the real work:
  *   kernel32  GetPrivateProfileString, WritePrivateProfileString, GetPrivateProfileSectionNames
  *             (IniClass), LoadLibrary (Tools.LoadEmbeddedDLL)
