@@ -85,22 +85,22 @@ namespace Clicks_Report
 
             // Items appear in the order added: view selector, From label and picker, Until label
             // and picker, spacer, export button.
-            dtTScomponent = new ToolStripControlHost((Control)comboBox1);
+            dtTScomponent = new ToolStripControlHost(comboBox1);
             toolStrip1.Items.Add(dtTScomponent);
 
 
             this.toolStrip1.Items.Add("   " + lng["From"] + ": ");
-            dtTScomponent2 = new ToolStripControlHost((Control)dateTimePicker1);
+            dtTScomponent2 = new ToolStripControlHost(dateTimePicker1);
             this.toolStrip1.Items.Add(dtTScomponent2);
 
             this.toolStrip1.Items.Add("   " + lng["Until"] + ": ");
-            dtTScomponent4 = new ToolStripControlHost((Control)dateTimePicker2);
+            dtTScomponent4 = new ToolStripControlHost(dateTimePicker2);
             this.toolStrip1.Items.Add(dtTScomponent4);
 
 
             this.toolStrip1.Items.Add("  ");
 
-            dtTScomponent5 = new ToolStripControlHost((Control)button1);
+            dtTScomponent5 = new ToolStripControlHost(button1);
             this.toolStrip1.Items.Add(dtTScomponent5);
 
 
@@ -247,8 +247,7 @@ namespace Clicks_Report
                 // Each month has its own transaction file, named after DB_Filename with "-yyMM"
                 // put before the dot, i.e. "Clicks-yyMM.cdb". This only works while DB_Filename
                 // has exactly one dot.
-                string datBase2 = Global.CopData.ConfigDir + DB_Filename.Replace(".", "-" + tResult.ToString("yyMM") + ".");
-                DB_Transactions transactDB = new DB_Transactions(datBase2);
+                DB_Transactions transactDB = new DB_Transactions(Global.CopData.ConfigDir + DB_Filename.Replace(".", "-" + tResult.ToString("yyMM") + "."));
                 DataTable month = transactDB.GetTransactions(dateTimePicker1.Value, dateTimePicker2.Value);
 
 
@@ -492,8 +491,7 @@ namespace Clicks_Report
             {
                 dt = new DataTable();
 
-                string headerColumns = COUNTER_COLUMNS;
-                foreach (string column in headerColumns.Split(','))
+                foreach (string column in COUNTER_COLUMNS.Split(','))
                 {
                     string c = column.Split(' ')[0];
                     string h = lng[DB_Counters.GetColumnHeaderText(c)];
@@ -522,19 +520,16 @@ namespace Clicks_Report
             DataRow row = dt.NewRow();
 
             // fill the counter columns
-            string columns = COUNTER_COLUMNS;
-            foreach (string column in columns.Split(','))
+            foreach (string column in COUNTER_COLUMNS.Split(','))
             {
                 string c = column.Split(' ')[0];
                 string h = lng[DB_Counters.GetColumnHeaderText(c)];
                 // uint.MaxValue marks "no value yet". A column only gets a value from GetCount, or
                 // from the switch below when that value is still missing.
-                uint uiCounter = Convert.ToUInt32(uint.MaxValue);
-                string counter = uiCounter.ToString();
+                string counter = uint.MaxValue.ToString();
                 if (h.Length > 0)
                 {
-                    uint uiCnt = DB_Counters.GetCount(cnt, c);
-                    counter = uiCnt.ToString();     // give back count of SK
+                    counter = DB_Counters.GetCount(cnt, c).ToString();     // give back count of SK
                 }
 
                 if (counter == uint.MaxValue.ToString())
