@@ -27,10 +27,10 @@ namespace Clicks_Report
         /// </summary>
         public const string COUNTER_COLUMNS = "id INTEGER PRIMARY KEY AUTOINCREMENT,copier int,cnt_type VARCHAR(8),cop_info VARCHAR(64),date date,copy_a4_sw int8,copy_a3_sw int8,copy_a4_singlecolor int8,copy_a3_singlecolor int8,copy_a4_color int8,copy_a3_color int8,print_a4_sw int8,print_a3_sw int8,print_a4_color int8,print_a3_color int8,scan int8,fax int8";
 
-        ToolStripControlHost dtTScomponent;
-        ToolStripControlHost dtTScomponent2;
-        ToolStripControlHost dtTScomponent4;
-        ToolStripControlHost dtTScomponent5;
+        ToolStripControlHost viewSelectorHost;
+        ToolStripControlHost fromPickerHost;
+        ToolStripControlHost untilPickerHost;
+        ToolStripControlHost exportButtonHost;
         DataTable dt;
 
 
@@ -85,23 +85,23 @@ namespace Clicks_Report
 
             // Items appear in the order added: view selector, From label and picker, Until label
             // and picker, spacer, export button.
-            dtTScomponent = new ToolStripControlHost(comboBox1);
-            toolStrip1.Items.Add(dtTScomponent);
+            viewSelectorHost = new ToolStripControlHost(comboBox1);
+            toolStrip1.Items.Add(viewSelectorHost);
 
 
             this.toolStrip1.Items.Add("   " + lng["From"] + ": ");
-            dtTScomponent2 = new ToolStripControlHost(dateTimePicker1);
-            this.toolStrip1.Items.Add(dtTScomponent2);
+            fromPickerHost = new ToolStripControlHost(dateTimePicker1);
+            this.toolStrip1.Items.Add(fromPickerHost);
 
             this.toolStrip1.Items.Add("   " + lng["Until"] + ": ");
-            dtTScomponent4 = new ToolStripControlHost(dateTimePicker2);
-            this.toolStrip1.Items.Add(dtTScomponent4);
+            untilPickerHost = new ToolStripControlHost(dateTimePicker2);
+            this.toolStrip1.Items.Add(untilPickerHost);
 
 
             this.toolStrip1.Items.Add("  ");
 
-            dtTScomponent5 = new ToolStripControlHost(button1);
-            this.toolStrip1.Items.Add(dtTScomponent5);
+            exportButtonHost = new ToolStripControlHost(button1);
+            this.toolStrip1.Items.Add(exportButtonHost);
 
 
             // The top panel is sized to show only the tool strip.
@@ -453,10 +453,10 @@ namespace Clicks_Report
                 string sql_str = string.Format("SELECT {0} FROM '{1}' WHERE {2}='{3}' OR {2}='{4}' GROUP BY {5};", columns_str, "counters", "cnt_type"
                 , DB_Counters.GetCounterTypesString(DB_Counters.CounterTypes.Periode), DB_Counters.GetCounterTypesString(DB_Counters.CounterTypes.Total), "copier,cnt_type");
                 // load data from database
-                DataTable dtTest = db.GetSQLData(sql_str);
+                DataTable counterSums = db.GetSQLData(sql_str);
 
                 // merge it into our existing table
-                dt.Merge(dtTest, false);
+                dt.Merge(counterSums, false);
                 // GROUP BY copier already covers all copiers in one query, so one pass fills the
                 // table.
                 break;
