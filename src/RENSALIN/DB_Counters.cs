@@ -73,11 +73,10 @@ namespace RENSALIN
 
         public string[] GetAllCounterTypesStrings() {
             // The order is Day, Week, Periode, Total. All is left out on purpose.
-            string[] str = new string[] { GetCounterTypesString(CounterTypes.Day),
+            return new string[] { GetCounterTypesString(CounterTypes.Day),
             GetCounterTypesString(CounterTypes.Week),
             GetCounterTypesString(CounterTypes.Periode),
             GetCounterTypesString(CounterTypes.Total)};
-            return str;
         }
 
         /// <summary>
