@@ -190,9 +190,7 @@ namespace RENSALIN{
 		/// </summary>
 		public string JSON {
 			get{
-				string ret = "";
-				ret = "{\"ArtNo\":\"" + ("" + ArticleCode).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",\"Quantity\":\"" + Quantity + "\",\"Description\":\"" + ("" + Description).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",\"Price\":" + Prices.JSON + "}";
-				return ret;
+				return "{\"ArtNo\":\"" + ("" + ArticleCode).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",\"Quantity\":\"" + Quantity + "\",\"Description\":\"" + ("" + Description).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",\"Price\":" + Prices.JSON + "}";
 			}
 		}
 	}

@@ -332,7 +332,7 @@ namespace RENSALIN
         public static copies operator +(copies cnt1, copies cnt2)
         {
             copies result;
-            result = (copies)cnt1.Clone();
+            result = cnt1.Clone();
             result.A4_sw += cnt2.A4_sw;
             result.A3_sw += cnt2.A3_sw;
             result.A4_1C += cnt2.A4_1C;
@@ -349,7 +349,7 @@ namespace RENSALIN
         public static copies operator +(copies cnt1, prints cnt2)
         {
             copies result;
-            result = (copies)cnt1.Clone();
+            result = cnt1.Clone();
             result.A4_sw += cnt2.A4_sw;
             result.A3_sw += cnt2.A3_sw;
             result.A4_Color += cnt2.A4_Color;
@@ -361,7 +361,7 @@ namespace RENSALIN
         public static copies operator -(copies cnt1, CopyCounters cnt2)
         {
             copies result;
-            result = (copies)cnt1.Clone();
+            result = cnt1.Clone();
             result.A4_sw -= cnt2.A4_sw;
             result.A3_sw -= cnt2.A3_sw;
             result.A4_1C -= cnt2.A4_1C;
@@ -374,7 +374,7 @@ namespace RENSALIN
         public static copies operator -(copies cnt1, copies cnt2)
         {
             copies result;
-            result = (copies)cnt1.Clone();
+            result = cnt1.Clone();
             result.A4_sw -= cnt2.A4_sw;
             result.A3_sw -= cnt2.A3_sw;
             result.A4_1C -= cnt2.A4_1C;

@@ -238,7 +238,7 @@ namespace RENSALIN
                         // The clone is zeroed below to move black-and-white counts between
                         // buckets, so the stored counters stay untouched.
                         Customer fake = customer.Clone();
-                        arts.Add(((Article[])customer.Articles.ToArray()));
+                        arts.Add(customer.Articles.ToArray());
                         if (fake.Pricelist != null)
                         {
                             // The bucket depends only on the price-list name: names containing
@@ -286,7 +286,7 @@ namespace RENSALIN
             }
 
 
-            arts.Add(((Article[])this.Articles.ToArray()));
+            arts.Add(this.Articles.ToArray());
             if (IsColorCopier)
                 sw += this.Counters;
             else

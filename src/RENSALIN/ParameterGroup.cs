@@ -64,7 +64,7 @@ namespace RENSALIN
 				if (!Contains(key))
 					return;
 
-				string parm = (string)this[key];
+				string parm = this[key];
 				if (parm == null)
 					return;
 

@@ -438,9 +438,8 @@ namespace RENSALIN
 				{
 					if (fi.Name == pricename && fi.FieldType == typeof(decimal))
 					{
-						decimal tmp = (decimal)fi.GetValue(this.Prices[i]);
 						// Add throws if two steps share the same number.
-						ret.Add((int)this.Prices[i].no, tmp);
+						ret.Add((int)this.Prices[i].no, (decimal)fi.GetValue(this.Prices[i]));
 						break;
 					}
 				}
