@@ -266,19 +266,19 @@ namespace RENSALIN
                             {
                                 if (fake.Pricelist.name.EndsWith("-Eco") && fake.IsColorCopier)
                                 {
-                                    c.Copies.A4_sw += fake.Copies.A4_sw; fake.Copies.A4_sw = 0;
-                                    c.Copies.A3_sw += fake.Copies.A3_sw; fake.Copies.A3_sw = 0;
-                                    c.Prints.A4_sw += fake.Prints.A4_sw; fake.Prints.A4_sw = 0;
-                                    c.Prints.A3_sw += fake.Prints.A3_sw; fake.Prints.A3_sw = 0;
+                                    sw.Copies.A4_sw += fake.Copies.A4_sw; fake.Copies.A4_sw = 0;
+                                    sw.Copies.A3_sw += fake.Copies.A3_sw; fake.Copies.A3_sw = 0;
+                                    sw.Prints.A4_sw += fake.Prints.A4_sw; fake.Prints.A4_sw = 0;
+                                    sw.Prints.A3_sw += fake.Prints.A3_sw; fake.Prints.A3_sw = 0;
                                 }
                                 // Counters are routed here by IsColorCopier: colour groups land in
-                                // sw, which feeds "Farb-Geraete", and black-and-white groups land
-                                // in c, which feeds "s/w-Geraete". For this root, the parameter
+                                // c, which feeds "Farb-Geraete", and black-and-white groups land
+                                // in sw, which feeds "s/w-Geraete". For this root, the parameter
                                 // decides instead of the field.
                                 if (fake.IsColorCopier)
-                                    sw += fake.Counters;
-                                else
                                     c += fake.Counters;
+                                else
+                                    sw += fake.Counters;
                             }
                         }
                     }
@@ -288,15 +288,15 @@ namespace RENSALIN
 
             arts.Add(this.Articles.ToArray());
             if (IsColorCopier)
-                sw += this.Counters;
-            else
                 c += this.Counters;
+            else
+                sw += this.Counters;
 
             printCharge = printCharge < this.PrintCharge ? this.PrintCharge : printCharge;
 
             // With no print pages in any bucket, no print charge applies at all.
-            if (sw.Prints.TotalPages == 0 && c_service.Prints.TotalPages == 0 &&
-                c.Prints.TotalPages == 0 && sw_service.Prints.TotalPages == 0)
+            if (c.Prints.TotalPages == 0 && c_service.Prints.TotalPages == 0 &&
+                sw.Prints.TotalPages == 0 && sw_service.Prints.TotalPages == 0)
             {
                 printCharge = 0;
             }
@@ -304,12 +304,12 @@ namespace RENSALIN
 
             // Only colour and single-colour counts are moved across. Black-and-white counts stay
             // in their own section, so every colour count appears once, in the colour sections.
-            sw.Copies.A4_1C += c.Copies.A4_1C;
-            sw.Copies.A3_1C += c.Copies.A3_1C;
-            sw.Copies.A4_Color += c.Copies.A4_Color;
-            sw.Copies.A3_Color += c.Copies.A3_Color;
-            sw.Prints.A4_Color += c.Prints.A4_Color;
-            sw.Prints.A3_Color += c.Prints.A3_Color;
+            c.Copies.A4_1C += sw.Copies.A4_1C;
+            c.Copies.A3_1C += sw.Copies.A3_1C;
+            c.Copies.A4_Color += sw.Copies.A4_Color;
+            c.Copies.A3_Color += sw.Copies.A3_Color;
+            c.Prints.A4_Color += sw.Prints.A4_Color;
+            c.Prints.A3_Color += sw.Prints.A3_Color;
             
             c_service.Copies.A4_1C += sw_service.Copies.A4_1C;
             c_service.Copies.A3_1C += sw_service.Copies.A3_1C;
@@ -323,8 +323,8 @@ namespace RENSALIN
             StringBuilder bld = new StringBuilder();
             bld.Append("{\"s/w-Geraete\":{");
             {
-                bld.Append("\"CopyA4-bw\":" + c.Copies.A4_sw + ",");
-                bld.Append("\"CopyA3-bw\":" + c.Copies.A3_sw + ",");
+                bld.Append("\"CopyA4-bw\":" + sw.Copies.A4_sw + ",");
+                bld.Append("\"CopyA3-bw\":" + sw.Copies.A3_sw + ",");
                 bld.Append("\"cCopyA4-bw\":" + 0 + ",");
                 bld.Append("\"cCopyA3-bw\":" + 0 + ",");
 
@@ -333,21 +333,21 @@ namespace RENSALIN
                 bld.Append("\"CopyA4-Color\":" + 0 + ",");
                 bld.Append("\"CopyA3-Color\":" + 0 + ",");
 
-                bld.Append("\"PrintA4-bw\":" + c.Prints.A4_sw + ",");
-                bld.Append("\"PrintA3-bw\":" + c.Prints.A3_sw + ",");
+                bld.Append("\"PrintA4-bw\":" + sw.Prints.A4_sw + ",");
+                bld.Append("\"PrintA3-bw\":" + sw.Prints.A3_sw + ",");
                 bld.Append("\"cPrintA4-bw\":" + 0 + ",");
                 bld.Append("\"cPrintA3-bw\":" + 0 + ",");
                 bld.Append("\"PrintA4-Color\":" + 0 + ",");
                 bld.Append("\"PrintA3-Color\":" + 0 + ",");
 
                 // Every section with print pages shows the highest charge worked out above.
-                bld.Append("\"PrintCharge\":" + (c.Prints.TotalPages == 0 ? "0" :printCharge.ToString(Tools.InternalNumberFormat)) + ",");
+                bld.Append("\"PrintCharge\":" + (sw.Prints.TotalPages == 0 ? "0" :printCharge.ToString(Tools.InternalNumberFormat)) + ",");
                 bld.Append("\"cPrintCharge\":" + 0 + ",");
 
-                bld.Append("\"Fax\":" + c.Faxes + ",");
+                bld.Append("\"Fax\":" + sw.Faxes + ",");
                 bld.Append("\"cFax\":" + 0 + ",");
 
-                bld.Append("\"Scan\":" + c.Scans + ",");
+                bld.Append("\"Scan\":" + sw.Scans + ",");
                 bld.Append("\"cScan\":" + 0 + ",");
                 
                 bld.Append("\"Costs\":" + (0).ToString(Tools.InternalNumberFormat));
@@ -392,29 +392,29 @@ namespace RENSALIN
             {
                 bld.Append("\"CopyA4-bw\":" + 0 + ",");
                 bld.Append("\"CopyA3-bw\":" + 0 + ",");
-                bld.Append("\"cCopyA4-bw\":" + sw.Copies.A4_sw + ",");
-                bld.Append("\"cCopyA3-bw\":" + sw.Copies.A3_sw + ",");
+                bld.Append("\"cCopyA4-bw\":" + c.Copies.A4_sw + ",");
+                bld.Append("\"cCopyA3-bw\":" + c.Copies.A3_sw + ",");
 
-                bld.Append("\"CopyA4-1C\":" + sw.Copies.A4_1C + ",");
-                bld.Append("\"CopyA3-1C\":" + sw.Copies.A3_1C + ",");
-                bld.Append("\"CopyA4-Color\":" + sw.Copies.A4_Color + ",");
-                bld.Append("\"CopyA3-Color\":" + sw.Copies.A3_Color + ",");
+                bld.Append("\"CopyA4-1C\":" + c.Copies.A4_1C + ",");
+                bld.Append("\"CopyA3-1C\":" + c.Copies.A3_1C + ",");
+                bld.Append("\"CopyA4-Color\":" + c.Copies.A4_Color + ",");
+                bld.Append("\"CopyA3-Color\":" + c.Copies.A3_Color + ",");
 
                 bld.Append("\"PrintA4-bw\":" + 0 + ",");
                 bld.Append("\"PrintA3-bw\":" + 0 + ",");
-                bld.Append("\"cPrintA4-bw\":" + sw.Prints.A4_sw + ",");
-                bld.Append("\"cPrintA3-bw\":" + sw.Prints.A3_sw + ",");
-                bld.Append("\"PrintA4-Color\":" + sw.Prints.A4_Color + ",");
-                bld.Append("\"PrintA3-Color\":" + sw.Prints.A3_Color + ",");
+                bld.Append("\"cPrintA4-bw\":" + c.Prints.A4_sw + ",");
+                bld.Append("\"cPrintA3-bw\":" + c.Prints.A3_sw + ",");
+                bld.Append("\"PrintA4-Color\":" + c.Prints.A4_Color + ",");
+                bld.Append("\"PrintA3-Color\":" + c.Prints.A3_Color + ",");
 
                 bld.Append("\"PrintCharge\":" + 0 + ",");
-                bld.Append("\"cPrintCharge\":" + (sw.Prints.TotalPages == 0 ? "0" :printCharge.ToString(Tools.InternalNumberFormat)) + ",");
+                bld.Append("\"cPrintCharge\":" + (c.Prints.TotalPages == 0 ? "0" :printCharge.ToString(Tools.InternalNumberFormat)) + ",");
 
                 bld.Append("\"Fax\":" + 0 + ",");
-                bld.Append("\"cFax\":" + sw.Faxes + ",");
+                bld.Append("\"cFax\":" + c.Faxes + ",");
                 
                 bld.Append("\"Scan\":" + 0 + ",");
-                bld.Append("\"cScan\":" + sw.Scans + ",");
+                bld.Append("\"cScan\":" + c.Scans + ",");
                 
                 bld.Append("\"Costs\":" + (0).ToString(Tools.InternalNumberFormat));
             }
