@@ -8,7 +8,7 @@ namespace RENSALIN{
 		///<summary>Arikelnummer</summary>
 		public string ArticleCode {
 			get{return _ArticleCode;}
-			set{_ArticleCode = value; if(!SuspendChangeNotification && aq != null) aq(this);}
+			set{_ArticleCode = value; if(!SuspendChangeNotification && articleChanged != null) articleChanged(this);}
 		}
 		
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -16,7 +16,7 @@ namespace RENSALIN{
 		///<summary>Bezeichnung</summary>
 		public string Description {
 			get{return _Description;}
-			set{_Description = value; if(!SuspendChangeNotification && aq != null) aq(this);}
+			set{_Description = value; if(!SuspendChangeNotification && articleChanged != null) articleChanged(this);}
 		}
 		
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -24,7 +24,7 @@ namespace RENSALIN{
 		///<summary>Preisangabe</summary>
 		public PriceSteps Prices {
 			get{return _Prices;}
-			set{_Prices = value; if(!SuspendChangeNotification && aq != null) aq(this);}
+			set{_Prices = value; if(!SuspendChangeNotification && articleChanged != null) articleChanged(this);}
 		}
 		
 		///<summary>Anzahl</summary>
@@ -33,21 +33,21 @@ namespace RENSALIN{
 
 		public bool SuspendChangeNotification = false;
   		public delegate void ArticleChanged(object sender);
-  		private event ArticleChanged aq = null;
+  		private event ArticleChanged articleChanged = null;
   		public event ArticleChanged OnArticleChanged {
-    		add { aq += value; }
-    		remove { aq -= value; }
+    		add { articleChanged += value; }
+    		remove { articleChanged -= value; }
   		}
 
   		public int Quantity {
 			get{return _Quantity;}
-			set{_Quantity = value; if(!SuspendChangeNotification && aq != null) aq(this);}
+			set{_Quantity = value; if(!SuspendChangeNotification && articleChanged != null) articleChanged(this);}
 		}
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private long _DatabaseIndex = -1;
 		public long DatabaseIndex {
 			get{return _DatabaseIndex;}
-			set{_DatabaseIndex = value; if(!SuspendChangeNotification && aq != null) aq(this);}
+			set{_DatabaseIndex = value; if(!SuspendChangeNotification && articleChanged != null) articleChanged(this);}
 		}
 		
 		public Article(){}
