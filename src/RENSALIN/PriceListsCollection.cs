@@ -260,7 +260,7 @@ namespace RENSALIN
 
             // Number of the price entry the following rate elements belong to. It persists across
             // Price elements and lists until the next No is read, and 0 means rates are ignored.
-            uint press_call_no = 0;
+            uint price_no = 0;
 
             while (reader.Read())
             {
@@ -501,29 +501,29 @@ namespace RENSALIN
                                             // A missing, negative or non-numeric No yields 0. The
                                             // price entry is then skipped, along with every rate
                                             // that follows it.
-                                            press_call_no = Convert.ToUInt32(reader.Value);
+                                            price_no = Convert.ToUInt32(reader.Value);
                                         }
                                         catch
                                         {
-                                            press_call_no = 0;
+                                            price_no = 0;
                                         }
 
-                                        if (press_call_no > 0)
+                                        if (price_no > 0)
                                         {
                                             int i;
 
                                             for (i = 0; i < this[name].Prices.Count; i++)
                                             {
-                                                if (this[name].Prices[i].no == press_call_no)
+                                                if (this[name].Prices[i].no == price_no)
                                                     break;
                                             }
 
-                                            if (press_call_no > 0)
+                                            if (price_no > 0)
                                             {
                                                 // Add runs for every positive number. The entry the
                                                 // rates are written to is then the first one in
                                                 // Prices carrying that number.
-                                                this[name].Add(press_call_no);
+                                                this[name].Add(price_no);
                                             }
                                         }
 
@@ -545,7 +545,7 @@ namespace RENSALIN
                                         {
                                             // Rates are only stored once a positive No has been
                                             // read. A Price without one leaves its values unused.
-                                            if (press_call_no <= 0)
+                                            if (price_no <= 0)
                                                 break;
 
                                             decimal value;
@@ -570,7 +570,7 @@ namespace RENSALIN
                                             // entry.
                                             for (t = 0; t < this[name].Prices.Count; t++)
                                             {
-                                                if (this[name].Prices[t].no == press_call_no)
+                                                if (this[name].Prices[t].no == price_no)
                                                 {
                                                     switch (current_node)
                                                     {
