@@ -129,14 +129,14 @@ namespace RENSALIN
 				foreach (JSON_Value j in json_values)
 					this.Add(j);
 			}
-			public void Add(JSON_Value json_values)
+			public void Add(JSON_Value json_value)
 			{
 				// Keys are unique, compared case-insensitively through the indexer. Entries with a
 				// null key, such as array elements, are never checked for duplicates.
-				if (json_values.Key != null && this.Contains(json_values.Key))
+				if (json_value.Key != null && this.Contains(json_value.Key))
 					throw new Exception("JSON item with double key name");
 
-				this.internalList.Add(json_values);
+				this.internalList.Add(json_value);
 			}
 			#endregion
 			
