@@ -671,7 +671,7 @@ namespace Clicks_Manager {
             this.cbTenth.TabIndex = 13;
             this.cbTenth.Text = "TenthCent";
             this.cbTenth.UseVisualStyleBackColor = true;
-            this.cbTenth.CheckedChanged += new System.EventHandler(this.checkBox2_CheckedChanged);
+            this.cbTenth.CheckedChanged += new System.EventHandler(this.cbTenth_CheckedChanged);
             // 
             // dgv
             // 

@@ -231,7 +231,7 @@ namespace Clicks_Manager {
             ColumnViewChanged();
             PricesChanged = true;
         }
-        private void checkBox2_CheckedChanged(object sender, EventArgs e) {
+        private void cbTenth_CheckedChanged(object sender, EventArgs e) {
             EnableTenth(cbTenth.Checked);
             PricesChanged = true;
         }
@@ -261,8 +261,8 @@ namespace Clicks_Manager {
                     if (dgv.SelectedCells.Count < 2)
                         CalcDiscounts(MenuRowIndex, true);
                     else
-                        foreach (DataGridViewCell row in dgv.SelectedCells)
-                            CalcDiscounts(row.RowIndex, true);
+                        foreach (DataGridViewCell cell in dgv.SelectedCells)
+                            CalcDiscounts(cell.RowIndex, true);
                     break;
             }
             // Resetting to 0 means a later menu action without a fresh right click targets the
