@@ -32,7 +32,7 @@ namespace Clicks_Manager
         /// <summary>
         /// The list of oid values we're parsing
         /// </summary>
-        Dictionary<string, string> _l = new Dictionary<string, string>();
+        Dictionary<string, string> _oidValues = new Dictionary<string, string>();
         /// <summary>
         /// The id of the request 
         /// </summary>
@@ -44,7 +44,7 @@ namespace Clicks_Manager
         {
             _s = new snmpSocket();
             _s.OnReceive += new snmpSocket.EventDelegate(_s_OnReceive);
-            // After 200 ms with no matching reply, the wait ends and _l is returned as it stands.
+            // After 200 ms with no matching reply, the wait ends and _oidValues is returned as it stands.
             _t.Interval = 200;
             _t.Elapsed += new System.Timers.ElapsedEventHandler(_t_Tick);
         }
@@ -74,9 +74,9 @@ namespace Clicks_Manager
                 // now 6).
                 if (m.RequestId == requestid - 1 && m.ErrorStatus == 0)
                  {
-                    // For GetRequest, _l was seeded with the requested keys, so only those keys
-                    // get filled. For GetNext, _l starts empty and every returned OID is added.
-                    bool first = (_l.Count == 0);
+                    // For GetRequest, _oidValues was seeded with the requested keys, so only those keys
+                    // get filled. For GetNext, _oidValues starts empty and every returned OID is added.
+                    bool first = (_oidValues.Count == 0);
                     foreach (SNMPValue v in m.Values)
                     {
                         string oid_part = v.OID.Text;
@@ -87,13 +87,13 @@ namespace Clicks_Manager
                         if (first) 
                         { 
                             // Two requested OIDs can share their next OID; it is kept once.
-                            _l[oid_part] = val; 
+                            _oidValues[oid_part] = val; 
                         }
                         else
                         {
-                            if (_l.ContainsKey(oid_part)) 
+                            if (_oidValues.ContainsKey(oid_part)) 
                             {
-                                _l[oid_part] = val; 
+                                _oidValues[oid_part] = val; 
                             }
                         }
 
@@ -128,11 +128,11 @@ namespace Clicks_Manager
             snm.RequestId = requestid++;
             snm.Command = getnext ? ASN_PUD.SNMP_GetNextRequest : ASN_PUD.SNMP_GetRequest;
             // Cleared before sending, so results from an earlier request never come back.
-            _l.Clear();
+            _oidValues.Clear();
             foreach (var kv in oid_list )
             {
                 if(!getnext)
-                    _l.Add(kv.Key, null);
+                    _oidValues.Add(kv.Key, null);
                 SNMPValue v = new SNMPValue();
                 v.OID.Value = ASN1Value.String2OID(kv.Key);
                 snm.Values.Add(v);
@@ -148,7 +148,7 @@ namespace Clicks_Manager
             // The caller's dictionary is overwritten in place with the results. With GetNext, its
             // keys become the returned OIDs.
             oid_list.Clear();
-            foreach (var kvp in _l)
+            foreach (var kvp in _oidValues)
             {
                 oid_list.Add(kvp.Key, kvp.Value);
             }
