@@ -485,11 +485,11 @@ namespace RENSALIN
 		{
 			if (counter == 0) return 0M;
 
-			SortedDictionary<int, decimal> temp = this.GetPriceSteps(pricename, true);
-			if (temp == null || temp.Count == 0) return 0M;
-			KeyValuePair<int, decimal>[] steps = new KeyValuePair<int, decimal>[temp.Count];
+			SortedDictionary<int, decimal> price_steps = this.GetPriceSteps(pricename, true);
+			if (price_steps == null || price_steps.Count == 0) return 0M;
+			KeyValuePair<int, decimal>[] steps = new KeyValuePair<int, decimal>[price_steps.Count];
 			int li = 0;
-			foreach (KeyValuePair<int, decimal> kvp in temp) { steps[li++] = kvp; }
+			foreach (KeyValuePair<int, decimal> kvp in price_steps) { steps[li++] = kvp; }
 
 			decimal ret = 0;
 			for (int i = steps.Length - 1; i >= 0; i--)
