@@ -50,14 +50,14 @@ namespace RENSALIN
 		public class JSON_ValueEnum : IEnumerator
 		{
 			[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-			private JSON_Value[] _l;
+			private JSON_Value[] _values;
 			[System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
 			int position = -1;
 			
 			
 			public JSON_ValueEnum(JSON_Value[] array)
 			{
-				this._l = array;
+				this._values = array;
 			}
 			
 			/// <summary>
@@ -69,7 +69,7 @@ namespace RENSALIN
 			public bool MoveNext()
 			{
 				position++;
-				return (position < _l.Length);
+				return (position < _values.Length);
 			}
 			
 			public void Reset()
@@ -83,7 +83,7 @@ namespace RENSALIN
 				{
 					try
 					{
-						return _l[position];
+						return _values[position];
 					}
 					catch (IndexOutOfRangeException)
 					{
@@ -216,7 +216,7 @@ namespace RENSALIN
 			JSON_Values values = new JSON_Values();
 			bool inBrackets = false;
 			bool inQuote = false;
-			bool Key = true;
+			bool readingKey = true;
 			string key = "";
 			string value = "";
 
@@ -229,15 +229,15 @@ namespace RENSALIN
 
 				if (c == ':' && !inQuote)
 				{
-					if (!Key)
+					if (!readingKey)
 						throw new ArgumentException("Invalid JSON string");
-					Key = false;
+					readingKey = false;
 				}
 				else if (c == ',' && !inQuote)
 				{
 					// Inside arrays, bare items without ':' are given the keys "1", "2", … in
 					// order.
-					if (Key || key.Length == 0)
+					if (readingKey || key.Length == 0)
 					{
 						if (!IsArray || key.Length == 0)
 							throw new ArgumentException("Invalid JSON string");
@@ -245,7 +245,7 @@ namespace RENSALIN
 					}
 					else
 						values.Add(new JSON_Value(key, value));
-					Key = true;
+					readingKey = true;
 					key = "";
 					value = "";
 				}
@@ -258,8 +258,8 @@ namespace RENSALIN
 						// After a closing quote in a key (or an array's item), only ':', ',', '[',
 						// '{' or ']' may follow. After a closing quote in a value, only ',', '}' or
 						// ']' may follow. A closing quote at the very end of the text makes text[0] throw.
-						if ( Key && (text[0] != ':' && text[0] != ',' && text[0] != '[' && text[0] != '{' && text[0] != ']')
-							|| !Key &&(text[0] != ',' && text[0] != '}' && text[0] != ']'))
+						if ( readingKey && (text[0] != ':' && text[0] != ',' && text[0] != '[' && text[0] != '{' && text[0] != ']')
+							|| !readingKey &&(text[0] != ',' && text[0] != '}' && text[0] != ']'))
 							throw new ArgumentException("Invalid JSON string");
 					}
 				}
@@ -294,7 +294,7 @@ namespace RENSALIN
 								values.Add(new JSON_Value(key, array[0].JSON_values.ToArray()));
 							else
 								values.Add(new JSON_Value(key, array.ToArray()));
-							Key = true;
+							readingKey = true;
 							key = "";
 							value = "";
 							continue;
@@ -305,7 +305,7 @@ namespace RENSALIN
 								throw new ArgumentException("Invalid JSON string");
 							
 							// The last item has no trailing ',': a bare item or a key:value pair.
-							if (Key && key.Length > 0)
+							if (readingKey && key.Length > 0)
 								values.Add(new JSON_Value("" + (values.Count + 1), key));
 							else if (key.Length > 0)
 								values.Add(new JSON_Value(key, value));
@@ -320,11 +320,11 @@ namespace RENSALIN
 								inBrackets = true;
 								continue;
 							}
-							else if (Key || key.Length == 0)
+							else if (readingKey || key.Length == 0)
 								throw new ArgumentException("Invalid JSON string");
 							text = c + text;
 							values.Add(new JSON_Value(key, Parse(ref text)));
-							Key = true;
+							readingKey = true;
 							key = "";
 							value = "";
 							
@@ -350,7 +350,7 @@ namespace RENSALIN
 						text = text.Substring(1);
 					}
 
-					if (Key)
+					if (readingKey)
 						key += c;
 					else
 						value += c;
