@@ -438,9 +438,8 @@ namespace RENSALIN
 				{
 					if (fi.Name == pricename && fi.FieldType == typeof(decimal))
 					{
-						decimal tmp = (decimal)fi.GetValue(this.Prices[i]);
 						// Add throws if two steps share the same number.
-						ret.Add((int)this.Prices[i].no, tmp);
+						ret.Add((int)this.Prices[i].no, (decimal)fi.GetValue(this.Prices[i]));
 						break;
 					}
 				}
@@ -486,11 +485,11 @@ namespace RENSALIN
 		{
 			if (counter == 0) return 0M;
 
-			SortedDictionary<int, decimal> temp = this.GetPriceSteps(pricename, true);
-			if (temp == null || temp.Count == 0) return 0M;
-			KeyValuePair<int, decimal>[] steps = new KeyValuePair<int, decimal>[temp.Count];
+			SortedDictionary<int, decimal> price_steps = this.GetPriceSteps(pricename, true);
+			if (price_steps == null || price_steps.Count == 0) return 0M;
+			KeyValuePair<int, decimal>[] steps = new KeyValuePair<int, decimal>[price_steps.Count];
 			int li = 0;
-			foreach (KeyValuePair<int, decimal> kvp in temp) { steps[li++] = kvp; }
+			foreach (KeyValuePair<int, decimal> kvp in price_steps) { steps[li++] = kvp; }
 
 			decimal ret = 0;
 			for (int i = steps.Length - 1; i >= 0; i--)
