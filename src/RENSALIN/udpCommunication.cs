@@ -215,21 +215,21 @@ namespace RENSALIN
             {
                 get
                 {
-                    return Convert.ToInt32(this.Value * (IsMoneyType ? 1000 : 1));
+                    return Convert.ToInt32(this.Value * (IsMoneyType ? MoneyFactor : 1));
                 }
             }
             public int RemainingAsInt32
             {
                 get
                 {
-                    return Convert.ToInt32(this.Remaining * (IsMoneyType ? 1000 : 1));
+                    return Convert.ToInt32(this.Remaining * (IsMoneyType ? MoneyFactor : 1));
                 }
             }
             public int LimitAsInt32
             {
                 get
                 {
-                    return Convert.ToInt32(this.Limit * (IsMoneyType ? 1000 : 1));
+                    return Convert.ToInt32(this.Limit * (IsMoneyType ? MoneyFactor : 1));
                 }
             }
             public string PIN_Code = "";
@@ -402,16 +402,16 @@ namespace RENSALIN
             public CardTransaction(byte[] data)
                 : base(udpCommunication.GetBytes(data, 0, 5))
             {
-                this.dValueOld = (decimal)udpBuffer.GetValue(data, 5, 3, !IsChargeDirectionUp) / (IsMoneyType ? 1000 : 1);
-                this.dValueNew = (decimal)udpBuffer.GetValue(data, 8, 3, !IsChargeDirectionUp) / (IsMoneyType ? 1000 : 1);
+                this.dValueOld = (decimal)udpBuffer.GetValue(data, 5, 3, !IsChargeDirectionUp) / (IsMoneyType ? MoneyFactor : 1);
+                this.dValueNew = (decimal)udpBuffer.GetValue(data, 8, 3, !IsChargeDirectionUp) / (IsMoneyType ? MoneyFactor : 1);
                 if (this.CardType == CardTypes.Kst || this.CardType == CardTypes.OnlineKST || this.CardType == CardTypes.idCard)
                 {
                     this.CostCentre = (uint)udpBuffer.GetData(data, 11, 4);
                 }
                 else
                 {
-                    this.dRemainOld = (decimal)udpBuffer.GetValue(data, 11, 2, !IsChargeDirectionUp) / (IsMoneyType ? 1000 : 1);
-                    this.dRemainNew = (decimal)udpBuffer.GetValue(data, 13, 2, !IsChargeDirectionUp) / (IsMoneyType ? 1000 : 1);
+                    this.dRemainOld = (decimal)udpBuffer.GetValue(data, 11, 2, !IsChargeDirectionUp) / (IsMoneyType ? MoneyFactor : 1);
+                    this.dRemainNew = (decimal)udpBuffer.GetValue(data, 13, 2, !IsChargeDirectionUp) / (IsMoneyType ? MoneyFactor : 1);
                 }
                 this.TransactionTime = udpBuffer.GetDateTime(data, 20, 4);
                 this.TransactionNo = (UInt32)(udpBuffer.GetData(data, 17, 3) & 0x1FFFF);
@@ -427,11 +427,11 @@ namespace RENSALIN
                 {
                     byte[] bytes = new byte[24];
                     Array.Copy(base.Binary, bytes, 5);
-                    decimal i = this.dValueOld * (IsMoneyType ? 1000 : 1);
+                    decimal i = this.dValueOld * (IsMoneyType ? MoneyFactor : 1);
                     bytes[5] = ((byte)((uint)i & 255));
                     bytes[6] = ((byte)((uint)i >> 8 & 255));
                     bytes[7] = ((byte)((uint)i >> 16 & 255));
-                    i = this.dValueNew * (IsMoneyType ? 1000 : 1);
+                    i = this.dValueNew * (IsMoneyType ? MoneyFactor : 1);
                     bytes[8] = ((byte)((uint)i & 255));
                     bytes[9] = ((byte)((uint)i >> 8 & 255));
                     bytes[10] = ((byte)((uint)i >> 16 & 255));
@@ -444,10 +444,10 @@ namespace RENSALIN
                     }
                     else
                     {
-                        i = this.dRemainOld * (IsMoneyType ? 1000 : 1);
+                        i = this.dRemainOld * (IsMoneyType ? MoneyFactor : 1);
                         bytes[11] = ((byte)((uint)i & 255));
                         bytes[12] = ((byte)((uint)i >> 8 & 255));
-                        i = this.dRemainNew * (IsMoneyType ? 1000 : 1);
+                        i = this.dRemainNew * (IsMoneyType ? MoneyFactor : 1);
                         bytes[13] = ((byte)((uint)i & 255));
                         bytes[14] = ((byte)((uint)i >> 8 & 255));
                     }
