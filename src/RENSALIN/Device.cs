@@ -37,7 +37,7 @@ namespace RENSALIN
         private uint _lstCardNo = defaultCardNo;
         private decimal _lstCardValue = defaultValue;
         private byte _decPos = defaultDecimalPositions;
-        private byte _ProtoVrs = defaultProtocolVersion;
+        private byte _protocolVersion = defaultProtocolVersion;
         private byte[] _authRandom;
 
         public udpCommunication udpCom
@@ -53,7 +53,7 @@ namespace RENSALIN
         /// One price per group and slot, 4 groups of 4. defaultValue marks a slot that has not been
         /// read yet.
         /// </summary>
-        private decimal[] _prc = { defaultValue, defaultValue, defaultValue, defaultValue,
+        private decimal[] _prices = { defaultValue, defaultValue, defaultValue, defaultValue,
             defaultValue, defaultValue, defaultValue, defaultValue,
             defaultValue, defaultValue, defaultValue, defaultValue,
             defaultValue, defaultValue, defaultValue, defaultValue
@@ -275,7 +275,7 @@ namespace RENSALIN
 				case (int)udpCommand.READ_PROTOCOL_VERSION:
 					if (dl == 1)
 					{
-						_ProtoVrs = (byte)e.packetData.GetData(0, 1);
+						_protocolVersion = (byte)e.packetData.GetData(0, 1);
 					}
 					break;
 				case (int)udpCommand.READ_BASE_GROUP_COMPUTER_ADDRESS:
@@ -306,7 +306,7 @@ namespace RENSALIN
 								_lstAuth = DateTime.Now;
 								_authTries = 0;
 								_decPos = (byte)dai.DecimalPositions;
-								_ProtoVrs = (byte)dai.ProtocolVersion;
+								_protocolVersion = (byte)dai.ProtocolVersion;
 							}
 						}
 					}
@@ -331,13 +331,13 @@ namespace RENSALIN
 					{
 						// The slot is Command - 1, so the price commands must map to values 1 to
 						// 16 to stay inside the 16-entry array.
-						_prc[e.packetData.Command - 1] = (decimal)(ushort)e.packetData.GetData(0, 2);
+						_prices[e.packetData.Command - 1] = (decimal)(ushort)e.packetData.GetData(0, 2);
 					}
 					if (dl == 0)
 					{
 						// An empty reply stores -9999. This differs from defaultValue, so the slot
 						// counts as answered and is not requested again.
-						_prc[e.packetData.Command - 1] = (decimal)-9999;
+						_prices[e.packetData.Command - 1] = (decimal)-9999;
 					}
 					break;
 				case (int)udpCommand.READ_SITE_CODE:
@@ -419,9 +419,9 @@ namespace RENSALIN
 					return true;
 				}
 
-				for (int i = 0; i < _prc.Length; ++i)
+				for (int i = 0; i < _prices.Length; ++i)
 				{
-					if (_prc[i] == defaultValue)
+					if (_prices[i] == defaultValue)
 					{
 						// Each price is requested separately. The low command byte is offset by
 						// the slot index, so slot 5 asks for GROUP_1_PRICE_COMMUNICATION_1 + 5.
