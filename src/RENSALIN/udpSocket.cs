@@ -40,11 +40,11 @@ namespace RENSALIN
 		{
 			// Replies that arrive from one of this host's own addresses are dropped, so a
 			// broadcast is never matched with itself.
-			if((v != null) && (OwnIP == false))
+			if((receiveHandlers != null) && (OwnIP == false))
 			{
 				try
 				{
-					v.Invoke(this, new udpEventArgs(ep, packetdata));
+					receiveHandlers.Invoke(this, new udpEventArgs(ep, packetdata));
 				}
 				catch (System.Exception error)
 				{
@@ -55,7 +55,7 @@ namespace RENSALIN
 
 		public event OnReceiveEvent OnReceive
 		{
-			// A lock-free add: the combined delegate is swapped in only if v has not changed, and
+			// A lock-free add: the combined delegate is swapped in only if receiveHandlers has not changed, and
 			// the attempt repeats until that holds.
 			add
 			{
@@ -63,10 +63,10 @@ namespace RENSALIN
 				OnReceiveEvent _newValue;
 				do
 				{
-					_preValue = this.v;
+					_preValue = this.receiveHandlers;
 					_newValue = (OnReceiveEvent)Delegate.Combine(_preValue, value);
 				}
-				while (System.Threading.Interlocked.CompareExchange(ref this.v, _newValue, _preValue) != _preValue);
+				while (System.Threading.Interlocked.CompareExchange(ref this.receiveHandlers, _newValue, _preValue) != _preValue);
 			}
 			remove
 			{
@@ -74,13 +74,13 @@ namespace RENSALIN
 				OnReceiveEvent _newValue;
 				do
 				{
-					_preValue = this.v;
+					_preValue = this.receiveHandlers;
 					_newValue = (OnReceiveEvent)Delegate.Remove(_preValue, value);
 				}
-				while (System.Threading.Interlocked.CompareExchange(ref this.v, _newValue, _preValue) != _preValue);
+				while (System.Threading.Interlocked.CompareExchange(ref this.receiveHandlers, _newValue, _preValue) != _preValue);
 			}
 		}
-		private OnReceiveEvent v;
+		private OnReceiveEvent receiveHandlers;
 
 		private void OwnOnReceive(object sender, udpEventArgs e)
 		{
