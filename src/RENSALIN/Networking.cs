@@ -74,8 +74,8 @@ namespace RENSALIN
             public IP_Info[] DoSearch()
             {
                 // Wenn noch nicht initialisiert, Variablen anlegen
-                if (this._l == null)
-                    this._l = new List<IP_Info>();
+                if (this._found == null)
+                    this._found = new List<IP_Info>();
                 if (_us == null)
                 {
                     _us = new udpSocket();
@@ -92,17 +92,17 @@ namespace RENSALIN
                 {
                     // Snapshot of the previous scan's result, taken before the list is cleared, so
                     // new and vanished devices can be compared against it below.
-                    this._l2 = new List<IP_Info>(_l.ToArray());
+                    this._foundBefore = new List<IP_Info>(_found.ToArray());
                 }
-                _l.Clear();
+                _found.Clear();
 
                 // One GetNext request asking for three OIDs at once; every host that is not
                 // recognised by its MAC prefix is queried with this encoded message.
-                _msnmp = new SNMPMessage(ASN_PUD.SNMP_GetNextRequest, new string[] { "1.3.6.1.2.1.43.10.2.1.4", "1.3.6.1.2.1.1.1", "1.3.6.1.2.1.43.5.1.1.16" }).Binary;
+                _snmpRequest = new SNMPMessage(ASN_PUD.SNMP_GetNextRequest, new string[] { "1.3.6.1.2.1.43.10.2.1.4", "1.3.6.1.2.1.1.1", "1.3.6.1.2.1.43.5.1.1.16" }).Binary;
 
                 // Adapter zum Pingen durchsuchen
                 NetworkAdapterInfo.NetworkAdapterCollection adapter = NetworkAdapterInfo.GetInterfaces();
-                List<Thread> lT = new List<Thread>();
+                List<Thread> threads = new List<Thread>();
 
                 this.dtStart = DateTime.Now;
 
@@ -122,7 +122,7 @@ namespace RENSALIN
                         // Background threads do not keep the process alive if a ping is still
                         // pending when the application exits.
                         t.IsBackground = true;
-                        lT.Add(t);
+                        threads.Add(t);
                         t.Start(i);
                     }
                 }
@@ -132,7 +132,7 @@ namespace RENSALIN
                 for (tick = 1000; tick > 0; tick--)
                 {
                     bool timeout = true;
-                    foreach (Thread t in lT)
+                    foreach (Thread t in threads)
                     {
                         if (t.IsAlive)
                         {
@@ -144,12 +144,12 @@ namespace RENSALIN
                     // RENSALIN has no name yet, because its UDP name reply arrives asynchronously.
                     if (timeout)
                     {
-                        IP_Info[] l3;
+                        IP_Info[] snapshot;
                         lock (lockObject)
                         {
-                            l3 = this._l.ToArray();
+                            snapshot = this._found.ToArray();
                         }
-                        foreach (IP_Info value in l3)
+                        foreach (IP_Info value in snapshot)
                         {
                             if (value.deviceclass == DeviceClass.RENSALIN)
                             {
@@ -166,47 +166,47 @@ namespace RENSALIN
                     Thread.Sleep(10);
                 }
                 {
-                    IP_Info[] l3;
+                    IP_Info[] snapshot;
                     lock (lockObject)
                     {
-                        l3 = this._l.ToArray();
+                        snapshot = this._found.ToArray();
                     }
 
                     // A device of the previous scan that is found again loses its "new" flag; one
                     // that is not found again is kept in the result with RemovedIP set, so it
                     // shows '?' in FoundStatus.
-                    foreach (IP_Info v2 in this._l2)
+                    foreach (IP_Info v2 in this._foundBefore)
                     {
-                        bool no_found = false;
-                        foreach (IP_Info value in l3)
+                        bool foundAgain = false;
+                        foreach (IP_Info value in snapshot)
                         {
                             if (value.IP.Equals(v2.IP))
                             {
                                 value.NewAddedIP = false;
-                                no_found = true;
+                                foundAgain = true;
                                 break;
                             }
                         }
-                        if (no_found == false)
+                        if (foundAgain == false)
                         {
                             // A device already marked removed stays in the list on every later
-                            // scan, because it is carried forward from _l2 each time.
+                            // scan, because it is carried forward from _foundBefore each time.
                             v2.RemovedIP = true;
                             v2.NewAddedIP = false;
                             lock (lockObject)
                             {
-                                this._l.Add(v2);
+                                this._found.Add(v2);
                             }
                         }
                     }
                     {
                         lock (lockObject)
                         {
-                            l3 = this._l.ToArray();
+                            snapshot = this._found.ToArray();
                         }
                         // The result is ordered by address, byte by byte, with IP_Info.Compare.
-                        Array.Sort(l3, IP_Info.Compare);
-                        return l3;
+                        Array.Sort(snapshot, IP_Info.Compare);
+                        return snapshot;
                     }
                 }
             }
@@ -216,12 +216,12 @@ namespace RENSALIN
             private udpSocket _us = null;
             private snmpSocket _ss = null;
             // Gefundene Geräte
-            List<IP_Info> _l;
-            List<IP_Info> _l2;
+            List<IP_Info> _found;
+            List<IP_Info> _foundBefore;
             // Pingen der Geräte
             static byte[] PingBuffer = Encoding.Default.GetBytes("RENSALIN(R)FastHostDetectionPing");
 
-            byte[] _msnmp;
+            byte[] _snmpRequest;
             DateTime dtStart;
 
             /// <summary>
@@ -231,9 +231,9 @@ namespace RENSALIN
             /// </summary>
             void _us_OnReceive(object sender, udpEventArgs e)
             {
-                IP_Info[] l3;
-                lock (lockObject) l3 = this._l.ToArray();
-                foreach (IP_Info value in l3)
+                IP_Info[] snapshot;
+                lock (lockObject) snapshot = this._found.ToArray();
+                foreach (IP_Info value in snapshot)
                 {
                     if (value.IP.Equals(e.packetData.ip))
                     {
@@ -260,9 +260,9 @@ namespace RENSALIN
                     return;
                 if (snmp.ErrorIndex != 0)
                     return;
-                IP_Info[] l3;
-                lock (lockObject) l3 = this._l.ToArray();
-                foreach (IP_Info value in l3)
+                IP_Info[] snapshot;
+                lock (lockObject) snapshot = this._found.ToArray();
+                foreach (IP_Info value in snapshot)
                 {
                     if (value.IP.Equals(e.ip))
                     {
@@ -308,8 +308,8 @@ namespace RENSALIN
                             lock (lockObject)
                             {
                                 // The device is listed before the MAC lookup and the UDP or SNMP
-                                // query, so replies arriving for it can find it in _l.
-                                _l.Add(found);
+                                // query, so replies arriving for it can find it in _found.
+                                _found.Add(found);
                             }
 
                             long remote_mac = 0;
@@ -338,7 +338,7 @@ namespace RENSALIN
                             }
                             else if (_ss != null)
                             {
-                                _ss.SendPacket(found.IP, _msnmp);
+                                _ss.SendPacket(found.IP, _snmpRequest);
                             }
                             // break for (int i = 0; i < 5; i++)
                             break;
