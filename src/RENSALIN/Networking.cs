@@ -562,8 +562,7 @@ namespace RENSALIN
                 socket.Close();
             }
 
-            Comparison<IPAddress> cp = Compare;
-            existingIPs.Sort(cp);
+            existingIPs.Sort(Compare);
             // The computer's own adapter addresses are removed, leaving only remote hosts.
             foreach (NetworkAdapterInfo.NetworkAdapter value in NetworkAdapterInfo.GetInterfaces())
             {
