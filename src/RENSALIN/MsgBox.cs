@@ -377,30 +377,30 @@ namespace RENSALIN
             /// </summary>
             private void CheckSizes()
             {
-                int TopMost = this.pictureBox1.Top;
+                int margin = this.pictureBox1.Top;
                 // Without a symbol, the picture box is moved far to the right, out of view. Its
                 // Left position then serves as the "has icon" flag for the lines below.
-                this.pictureBox1.Left = this._symbol != null ? TopMost : 1000;
-                int fHeight = this.pictureBox1.Left == TopMost ? this.pictureBox1.Height + this.pictureBox1.Margin.Top + this.pictureBox1.Margin.Bottom : 0;
+                this.pictureBox1.Left = this._symbol != null ? margin : 1000;
+                int fHeight = this.pictureBox1.Left == margin ? this.pictureBox1.Height + this.pictureBox1.Margin.Top + this.pictureBox1.Margin.Bottom : 0;
                 // With the designer values (M=12, icon 48 wide), the text starts at 12+48+12=72.
                 // Without an icon it starts at 12.
-                this.textBox1.Left = TopMost + (this.pictureBox1.Left == TopMost ? this.pictureBox1.Width + TopMost : 0);
-                this.textBox1.Top = TopMost;
+                this.textBox1.Left = margin + (this.pictureBox1.Left == margin ? this.pictureBox1.Width + margin : 0);
+                this.textBox1.Top = margin;
                 fHeight = fHeight < this.textBox1.Height ? this.textBox1.Height : fHeight;
-                int fWidth = this.textBox1.Left + this.textBox1.Width + TopMost;
+                int fWidth = this.textBox1.Left + this.textBox1.Width + margin;
                 // For example, two 75-pixel buttons give a minimum width of 24+150+12=186.
-                int minWidth = 2 * TopMost;
+                int minWidth = 2 * margin;
                 if (this.btns != null)
                 {
                     foreach (Button b in this.btns)
                     {
-                        b.Top = 2 * TopMost + fHeight;
+                        b.Top = 2 * margin + fHeight;
                         minWidth += b.Width;
                     }
-                    minWidth += TopMost * (this.btns.Length - 1);
+                    minWidth += margin * (this.btns.Length - 1);
                     // This indexes btns[0], so every button set is assumed to have at least one
                     // button. All sets built above have one.
-                    fHeight += 3 * TopMost + this.btns[0].Height;
+                    fHeight += 3 * margin + this.btns[0].Height;
                 }
                 fWidth = fWidth < minWidth ? minWidth : fWidth;
                 ClientSize = new Size(fWidth, fHeight);
@@ -409,15 +409,15 @@ namespace RENSALIN
                     switch (this.btns.Length)
                     {
                         case 3:
-                            this.btns[0].Left = TopMost;
+                            this.btns[0].Left = margin;
                             // The middle button is centered using btns[0].Width, which is correct
                             // only when all buttons keep the same default width.
                             this.btns[1].Left = fWidth / 2 - this.btns[0].Width / 2;
-                            this.btns[2].Left = fWidth - this.btns[2].Width - TopMost;
+                            this.btns[2].Left = fWidth - this.btns[2].Width - margin;
                             break;
                         case 2:
-                            this.btns[0].Left = TopMost;
-                            this.btns[1].Left = fWidth - this.btns[1].Width - TopMost;
+                            this.btns[0].Left = margin;
+                            this.btns[1].Left = fWidth - this.btns[1].Width - margin;
                             break;
                         case 1:
                         default:
