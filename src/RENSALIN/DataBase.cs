@@ -453,10 +453,7 @@ namespace RENSALIN
             switch (this.dbType)
             {
                 case DataBaseType.SQLite:
-                    string strsl;
-
-                    strsl = "CREATE INDEX IF NOT EXISTS " + this.Quote(idxname) + " ON " + this.Quote(table) + "(" + idxcolumns + ");";
-                    this.SQL_DoCommand(strsl);
+                    this.SQL_DoCommand("CREATE INDEX IF NOT EXISTS " + this.Quote(idxname) + " ON " + this.Quote(table) + "(" + idxcolumns + ");");
                     break;
                 default:
                     string strms;
@@ -631,16 +628,16 @@ namespace RENSALIN
 
                         // Execute
                         SQLiteDataReader reader = SL_Command.ExecuteReader();
-                        DataTable AdaptedReturnCommand = new DataTable();
+                        DataTable SL_table = new DataTable();
 
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            string columnName = Convert.ToString(reader.GetName(i));
+                            string columnName = reader.GetName(i);
 
                             int tmp = 1;
-                            while (AdaptedReturnCommand.Columns.Contains(columnName))
+                            while (SL_table.Columns.Contains(columnName))
                             {
-                                if (!AdaptedReturnCommand.Columns.Contains(columnName + tmp))
+                                if (!SL_table.Columns.Contains(columnName + tmp))
                                 {
                                     columnName = columnName + tmp;
                                     break;
@@ -652,7 +649,7 @@ namespace RENSALIN
                             switch (datatype)
                             {
                                 case "double":
-                                    AdaptedReturnCommand.Columns.Add(columnName, typeof(double));
+                                    SL_table.Columns.Add(columnName, typeof(double));
                                     break;
                                 case "integer":
                                 case "int":
@@ -661,27 +658,27 @@ namespace RENSALIN
                                 case "int8":
                                 case "int32":
                                 case "int64":
-                                    AdaptedReturnCommand.Columns.Add(columnName, typeof(long));
+                                    SL_table.Columns.Add(columnName, typeof(long));
                                     break;
                                 case "float":
-                                    AdaptedReturnCommand.Columns.Add(columnName, typeof(float));
+                                    SL_table.Columns.Add(columnName, typeof(float));
                                     break;
                                 case "date":
                                 case "time":
-                                    AdaptedReturnCommand.Columns.Add(columnName, typeof(DateTime));
+                                    SL_table.Columns.Add(columnName, typeof(DateTime));
                                     break;
                                 case "varchar":
                                 case "char":
                                 case "string":
                                 case "text":
                                 default:
-                                    AdaptedReturnCommand.Columns.Add(columnName, typeof(string));
+                                    SL_table.Columns.Add(columnName, typeof(string));
                                     break;
                             }
                         }
                         while (reader.Read())
                         {
-                            DataRow row = AdaptedReturnCommand.NewRow();
+                            DataRow row = SL_table.NewRow();
 
                             string result = "";
                             string name = "";
@@ -691,7 +688,7 @@ namespace RENSALIN
                             {
                                 try
                                 {
-                                    name = AdaptedReturnCommand.Columns[i].ColumnName;
+                                    name = SL_table.Columns[i].ColumnName;
                                 }
                                 catch
                                 {
@@ -844,7 +841,7 @@ namespace RENSALIN
                                 }
                             }
 
-                            AdaptedReturnCommand.Rows.Add(row);
+                            SL_table.Rows.Add(row);
                         }
                         reader.Close();
 
@@ -852,7 +849,7 @@ namespace RENSALIN
                         SL_Command.Dispose();
                         conn.Close();
                         conn.Dispose();
-                        return AdaptedReturnCommand;
+                        return SL_table;
                     }
                     catch (Exception ex)
                     {
@@ -1005,20 +1002,20 @@ namespace RENSALIN
         /// </summary>
         protected void ColumnComparer(DataRow olddata, DataRow newdata, List<string> conditions, params ColumnDefinition[] columns)
         {
-            foreach (ColumnDefinition local in columns)
+            foreach (ColumnDefinition column in columns)
             {
-                if (olddata[local.Name].ToString() != newdata[local.Name].ToString())
+                if (olddata[column.Name].ToString() != newdata[column.Name].ToString())
                 {
-                    switch (local.Type)
+                    switch (column.Type)
                     {
                         case DataBase.ColumnType.Float:
                         case DataBase.ColumnType.Double:
                         case DataBase.ColumnType.Decimal:
                         case DataBase.ColumnType.Numeric:
-                            conditions.Add(local.Name + "=" + Convert.ToString(newdata[local.Name], Tools.InternalNumberFormat));
+                            conditions.Add(column.Name + "=" + Convert.ToString(newdata[column.Name], Tools.InternalNumberFormat));
                             break;
                         default: 
-                            conditions.Add(local.Name + "=" + newdata[local.Name]);
+                            conditions.Add(column.Name + "=" + newdata[column.Name]);
                             break;
                     }
                 }
@@ -1034,18 +1031,18 @@ namespace RENSALIN
         protected string[] GetValueStrings(DataRow r, params ColumnDefinition[] c)
         {
             List<string> retval = new List<string>();
-            foreach (ColumnDefinition local in c)
+            foreach (ColumnDefinition column in c)
             {
-                switch (local.Type)
+                switch (column.Type)
                 {
                     case DataBase.ColumnType.Float:
                     case DataBase.ColumnType.Double:
                     case DataBase.ColumnType.Decimal:
                     case DataBase.ColumnType.Numeric:
-                        retval.Add(local.Name + "=" + Convert.ToString(r[local.Name], Tools.InternalNumberFormat));
+                        retval.Add(column.Name + "=" + Convert.ToString(r[column.Name], Tools.InternalNumberFormat));
                         break;
                     default:
-                        retval.Add(local.Name + "=" + r[local.Name]);
+                        retval.Add(column.Name + "=" + r[column.Name]);
                         break;
                 }
             }
@@ -1275,33 +1272,33 @@ namespace RENSALIN
         }
         public string GetInsertString(string table, params string[] Values)
         {
-            string str = "";
-            string str2 = "";
-            foreach (string str3 in Values)
+            string columnList = "";
+            string valueList = "";
+            foreach (string entry in Values)
             {
-                string[] strArray = str3.Split(new char[] { '=' }, 2);
+                string[] strArray = entry.Split(new char[] { '=' }, 2);
                 if (strArray.Length == 2)
                 {
-                    if (str.Length > 0)
+                    if (columnList.Length > 0)
                     {
-                        str = str + ",";
+                        columnList = columnList + ",";
                     }
-                    if (str2.Length > 0)
+                    if (valueList.Length > 0)
                     {
-                        str2 = str2 + ",";
+                        valueList = valueList + ",";
                     }
-                    str = str + this.Quote(strArray[0]);
+                    columnList = columnList + this.Quote(strArray[0]);
                     if (ValueIsInteger(strArray[1]))
                     {
-                        str2 = str2 + strArray[1];
+                        valueList = valueList + strArray[1];
                     }
                     else
                     {
-                        str2 = str2 + "'" + strArray[1].Replace("'", "''") + "'";
+                        valueList = valueList + "'" + strArray[1].Replace("'", "''") + "'";
                     }
                 }
             }
-            return ("INSERT INTO " + this.Quote(table) + " (" + str + ") VALUES (" + str2 + ");");
+            return ("INSERT INTO " + this.Quote(table) + " (" + columnList + ") VALUES (" + valueList + ");");
         }
         /// <summary>
         /// Insert string in format db.type
@@ -1311,43 +1308,43 @@ namespace RENSALIN
         /// <returns>Insert String</returns>
         public string GetInsertString(string table, SqlValues Values)
         {
-            string DbColum = "";
-            string InsertStirng = "";
+            string DbColumns = "";
+            string InsertString = "";
             foreach (KeyValuePair<string, object> kvp in Values)
             {
                 if (string.IsNullOrEmpty(kvp.Key)) { continue; }
                 if (kvp.Value == null) { continue; }
-                if (DbColum.Length > 0) { DbColum += ","; }
-                if (InsertStirng.Length > 0) { InsertStirng += ","; }
-                DbColum += this.Quote(kvp.Key);
+                if (DbColumns.Length > 0) { DbColumns += ","; }
+                if (InsertString.Length > 0) { InsertString += ","; }
+                DbColumns += this.Quote(kvp.Key);
                 if (kvp.Value is int || kvp.Value is short || kvp.Value is Int32 || kvp.Value is Int64 || 
                     kvp.Value is uint || kvp.Value is ushort || kvp.Value is UInt32 || kvp.Value is UInt64)
                 {
-                    InsertStirng += kvp.Value.ToString();
+                    InsertString += kvp.Value.ToString();
                 }
                 else if (kvp.Value is decimal)
                 {
-                    InsertStirng += ((decimal)kvp.Value).ToString(Tools.InternalNumberFormat);
+                    InsertString += ((decimal)kvp.Value).ToString(Tools.InternalNumberFormat);
                 }
                 else if (kvp.Value is float)
                 {
-                    InsertStirng += ((float)kvp.Value).ToString(Tools.InternalNumberFormat);
+                    InsertString += ((float)kvp.Value).ToString(Tools.InternalNumberFormat);
                 }
                 else if (kvp.Value is double)
                 {
-                    InsertStirng += ((double)kvp.Value).ToString(Tools.InternalNumberFormat);
+                    InsertString += ((double)kvp.Value).ToString(Tools.InternalNumberFormat);
                 }
                 else
                 {
-                    InsertStirng += "'" + kvp.Value.ToString().Replace("'", "''") + "'";
+                    InsertString += "'" + kvp.Value.ToString().Replace("'", "''") + "'";
                 }
             }
-            return "INSERT INTO " + this.Quote(table) + " (" + DbColum + ") VALUES (" + InsertStirng + ");";
+            return "INSERT INTO " + this.Quote(table) + " (" + DbColumns + ") VALUES (" + InsertString + ");";
         }
         private static bool ValueIsInteger(string value)
         {
-            uint dummy;
-            return (value != null) && ((value.Trim().Length > 0) && (IsQuotedLiteral(value) || (uint.TryParse(value, out dummy) && dummy.ToString() == value)));
+            uint parsed;
+            return (value != null) && ((value.Trim().Length > 0) && (IsQuotedLiteral(value) || (uint.TryParse(value, out parsed) && parsed.ToString() == value)));
         }
         private static bool IsQuotedLiteral(string value)
         {
@@ -1363,27 +1360,27 @@ namespace RENSALIN
         }
         public string GetUpdateString(string table, string Conditions, params string[] Values)
         {
-            string str = "";
-            foreach (string str2 in Values)
+            string setList = "";
+            foreach (string entry in Values)
             {
-                string[] strArray = str2.Split(new char[] { '=' }, 2);
+                string[] strArray = entry.Split(new char[] { '=' }, 2);
                 if (strArray.Length == 2)
                 {
-                    if (str.Length > 0)
+                    if (setList.Length > 0)
                     {
-                        str = str + ",";
+                        setList = setList + ",";
                     }
                     if (ValueIsInteger(strArray[1]))
                     {
-                        str = str + this.Quote(strArray[0]) + "=" + strArray[1];
+                        setList = setList + this.Quote(strArray[0]) + "=" + strArray[1];
                     }
                     else
                     {
-                        str = str + this.Quote(strArray[0]) + "='" + strArray[1].Replace("'", "''") + "'";
+                        setList = setList + this.Quote(strArray[0]) + "='" + strArray[1].Replace("'", "''") + "'";
                     }
                 }
             }
-            return ("UPDATE " + this.Quote(table) + " SET " + str + " WHERE " + Conditions + ";");
+            return ("UPDATE " + this.Quote(table) + " SET " + setList + " WHERE " + Conditions + ";");
         }
         public string GetConditionsString(List<string> Conditions)
         {
@@ -1391,49 +1388,49 @@ namespace RENSALIN
         }
         public string GetConditionsString(List<string> Conditions, bool withoutWhere)
         {
-            string str = "";
+            string conditionList = "";
             if (Conditions.Count > 0)
             {
-                foreach (string str2 in Conditions)
+                foreach (string condition in Conditions)
                 {
-                    string[] strArray = str2.Split(new char[] { '=' }, 2);
+                    string[] strArray = condition.Split(new char[] { '=' }, 2);
                     if (strArray.Length == 2)
                     {
-                        if (str.Length > 0)
+                        if (conditionList.Length > 0)
                         {
-                            str = str + " AND ";
+                            conditionList = conditionList + " AND ";
                         }
                         if (IsQuotedLiteral(strArray[1]))
                         {
-                            str = str + str2;
+                            conditionList = conditionList + condition;
                         }
                         else
                         {
                             if (ValueIsInteger(strArray[1]))
                             {
-                                str = str + this.Quote(strArray[0]) + "=" + strArray[1];
+                                conditionList = conditionList + this.Quote(strArray[0]) + "=" + strArray[1];
                             }
                             else
                             {
-                                str = str + this.Quote(strArray[0]) + "='" + strArray[1].Replace("'", "''") + "'";
+                                conditionList = conditionList + this.Quote(strArray[0]) + "='" + strArray[1].Replace("'", "''") + "'";
                             }
                         }
                     }
                     else
                     {
-                        if (str.Length > 0)
+                        if (conditionList.Length > 0)
                         {
-                            str = str + " AND ";
+                            conditionList = conditionList + " AND ";
                         }
-                        str = str + str2;
+                        conditionList = conditionList + condition;
                     }
                 }
                 if (!withoutWhere)
                 {
-                    str = " WHERE " + str;
+                    conditionList = " WHERE " + conditionList;
                 }
             }
-            return str;
+            return conditionList;
         }
         #endregion
         #endregion
