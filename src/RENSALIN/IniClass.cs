@@ -76,12 +76,12 @@ namespace RENSALIN
 
             // The count includes the null after the last name but not the final one. Example:
             // sections A and B give "A\0B\0" (4 chars), trimmed to "A\0B", split into {"A","B"}.
-            string local = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(  pReturnedString,
-                                                                                    bytesReturned).ToString();
+            string sections = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(  pReturnedString,
+                                                                                    bytesReturned);
 
             System.Runtime.InteropServices.Marshal.FreeCoTaskMem(pReturnedString);
             //use of Substring below removes terminating null for split
-            SectionNames = local.Substring(0, local.Length - 1).Split('\0');
+            SectionNames = sections.Substring(0, sections.Length - 1).Split('\0');
             return SectionNames.Length;
         }
 
