@@ -41,20 +41,20 @@ namespace RENSALIN.Tests
         public void MessageBuiltAndParsedBack()
         {
             // OID text, a binding in hex, and a bare OID in hex (a CNT-* value), which gets a NULL value.
-            var m = new SNMPMessage(ASN_PUD.SNMP_SetRequest, "1.3.6.1.4.1.1602.1.11.1.3.1.4.101", "3010060C2B060102012B0A02010401010500", "060C2B060102012B0A0201040101");
+            var m = new SNMPMessage(ASN_PDU.SNMP_SetRequest, "1.3.6.1.4.1.1602.1.11.1.3.1.4.101", "3010060C2B060102012B0A02010401010500", "060C2B060102012B0A0201040101");
             m.RequestId = 665048167;
             m.CommunityString = "canon_admin";
-            m.Values[0].Value = new ASN1Value(ASN_PUD.OCTET_STRING, "Bitte Karte einstecken");
+            m.Values[0].Value = new ASN1Value(ASN_PDU.OCTET_STRING, "Bitte Karte einstecken");
             var p = new SNMPMessage(m.Binary);
             Assert.Equal(665048167, p.RequestId);
-            Assert.Equal(ASN_PUD.SNMP_SetRequest, p.Command);
+            Assert.Equal(ASN_PDU.SNMP_SetRequest, p.Command);
             Assert.Equal("canon_admin", p.CommunityString);
             Assert.Equal("OID: 1.3.6.1.4.1.1602.1.11.1.3.1.4.101", p.Values[0].OID.Text);
             Assert.Equal("Bitte Karte einstecken", p.Values[0].Value.Text);
             Assert.Equal("OID: 1.3.6.1.2.1.43.10.2.1.4.1.1", p.Values[1].OID.Text);
-            Assert.Equal(ASN_PUD.NULL, p.Values[1].Value.Type);
+            Assert.Equal(ASN_PDU.NULL, p.Values[1].Value.Type);
             Assert.Equal(p.Values[1].OID.Text, p.Values[2].OID.Text);
-            Assert.Equal(ASN_PUD.NULL, p.Values[2].Value.Type);
+            Assert.Equal(ASN_PDU.NULL, p.Values[2].Value.Type);
         }
 
         // An answer to the asked OID itself counts; one to a sibling sharing its text does not.
@@ -78,8 +78,8 @@ namespace RENSALIN.Tests
         [Theory, InlineData(127, "7F"), InlineData(128, "0080"), InlineData(255, "00FF"), InlineData(256, "0100"), InlineData(65536, "010000")]
         public void IntegersAcrossByteBoundaries(int n, string agent)
         {
-            Assert.Equal(n.ToString(), new ASN1Value(ASN_PUD.INTEGER, n).Text);
-            Assert.Equal(n, new ASN1Value(ASN_PUD.Counter, Tools.ConvertToByteArray(agent)).ToInteger());
+            Assert.Equal(n.ToString(), new ASN1Value(ASN_PDU.INTEGER, n).Text);
+            Assert.Equal(n, new ASN1Value(ASN_PDU.Counter, Tools.ConvertToByteArray(agent)).ToInteger());
         }
 
         // Own integers keep their sign for the agent: 128 is not -128, -129 is not 127.
@@ -87,7 +87,7 @@ namespace RENSALIN.Tests
         public void OwnIntegersKeepTheirSign()
         {
             foreach (int n in new[] { 128, 55555, -1, -129, -70000 })
-                Assert.Equal(n, new ASN1Value(ASN_PUD.INTEGER, n).ToInteger());
+                Assert.Equal(n, new ASN1Value(ASN_PDU.INTEGER, n).ToInteger());
         }
 
         [Fact]
@@ -97,11 +97,11 @@ namespace RENSALIN.Tests
             SNMPMessage reply = null;
             IPAddress from = null;
             s.OnReceive += (o, e) => { from = e.ip; reply = new SNMPMessage(e.Data); };
-            var m = new SNMPMessage(ASN_PUD.SNMP_GetRequest, "1.3.6.1.2.1.43.5.1.1.16.1") { RequestId = 4711 };
+            var m = new SNMPMessage(ASN_PDU.SNMP_GetRequest, "1.3.6.1.2.1.43.5.1.1.16.1") { RequestId = 4711 };
             Assert.True(s.SendPacket(Agent, m.Binary));
             Assert.True(Until(() => reply != null));
             Assert.Equal(Agent, from);
-            Assert.Equal(ASN_PUD.SNMP_GetResponse, reply.Command);
+            Assert.Equal(ASN_PDU.SNMP_GetResponse, reply.Command);
             Assert.Equal(4711, reply.RequestId);
             Assert.Equal("Test MFP 123", reply.Values[0].Value.Text);
         }

@@ -126,7 +126,7 @@ namespace Clicks_Manager
             SNMPMessage snm = new SNMPMessage();
             // The id is post-incremented; the receive handler compares against requestid - 1.
             snm.RequestId = requestid++;
-            snm.Command = getnext ? ASN_PUD.SNMP_GetNextRequest : ASN_PUD.SNMP_GetRequest;
+            snm.Command = getnext ? ASN_PDU.SNMP_GetNextRequest : ASN_PDU.SNMP_GetRequest;
             // Cleared before sending, so results from an earlier request never come back.
             _l.Clear();
             foreach (var kv in oid_list )

@@ -10,7 +10,7 @@ namespace RENSALIN
 ///-------------------------------------------------------------------------------------------
 public class ASN1Message
 {   ///inhalt einer ASN Message
-    public ASN_PUD Type;
+    public ASN_PDU Type;
     public List<ASN1Value> Values = new List<ASN1Value>();
     //----------------------------------
     public ASN1Message() {}
@@ -20,11 +20,11 @@ public class ASN1Message
         if (data == null || data.Length < 2) return;
         int i = 1 + ASN1Value.GetLengthBytes(data, 1).Length;
         if (data.Length != i + ASN1Value.GetLength(data, 1)) throw new ArgumentException("data enthält ungültige Daten");
-        Type = (ASN_PUD)data[0];
+        Type = (ASN_PDU)data[0];
         while (i < data.Length)
         {
             ASN1Value v = new ASN1Value();
-            v.Type = (ASN_PUD)data[i++];
+            v.Type = (ASN_PDU)data[i++];
             byte[] lenbuf = ASN1Value.GetLengthBytes(data, i);
             int len = ASN1Value.GetLength(data, i);
             v.Value = new byte[len];

@@ -10,7 +10,7 @@ namespace RENSALIN
     /// </summary>
     public class ASN1Value
     {
-        public ASN_PUD Type = ASN_PUD.NULL;
+        public ASN_PDU Type = ASN_PDU.NULL;
         public byte[] Value = new byte[0];
 
         public ASN1Value()
@@ -20,7 +20,7 @@ namespace RENSALIN
         /// <summary>
         /// Copies the array, so later changes to the caller's bytes do not reach this value.
         /// </summary>
-        public ASN1Value(ASN_PUD type, params byte[] data)
+        public ASN1Value(ASN_PDU type, params byte[] data)
         {
             this.Type = type;
             this.Value = data.Clone() as byte[];
@@ -31,15 +31,15 @@ namespace RENSALIN
         /// gives {0x01,0x2C}, 255 gives {0x00,0xFF} and 0 gives {0x00}. Other types keep the empty
         /// Value.
         /// </summary>
-        public ASN1Value(ASN_PUD type, int data)
+        public ASN1Value(ASN_PDU type, int data)
         {
             this.Type = type;
             switch (this.Type)
             {
-                case ASN_PUD.INTEGER:
-                case ASN_PUD.Counter:
-                case ASN_PUD.Gauge:
-                case ASN_PUD.Counter64:
+                case ASN_PDU.INTEGER:
+                case ASN_PDU.Counter:
+                case ASN_PDU.Gauge:
+                case ASN_PDU.Counter64:
                     {
                         List<byte> list = new List<byte>();
                         do
@@ -85,7 +85,7 @@ namespace RENSALIN
         /// A null or empty string gives a single zero byte. For OCTET_STRING, each char is cut to
         /// its low byte.
         /// </summary>
-        public ASN1Value(ASN_PUD type, string data)
+        public ASN1Value(ASN_PDU type, string data)
         {
             this.Type = type;
             if ((data == null) || (data.Length == 0))
@@ -95,7 +95,7 @@ namespace RENSALIN
             else
             {
                 int num;
-                if ((this.Type == ASN_PUD.OCTET_STRING) || (this.Type == ASN_PUD.OBJECT_IDENTIFIER))
+                if ((this.Type == ASN_PDU.OCTET_STRING) || (this.Type == ASN_PDU.OBJECT_IDENTIFIER))
                 {
                     this.Value = new byte[data.Length];
                     for (num = 0; num < this.Value.Length; num++)
@@ -103,7 +103,7 @@ namespace RENSALIN
                         this.Value[num] = (byte)data[num];
                     }
                 }
-                if (this.Type == ASN_PUD.OBJECT_IDENTIFIER)
+                if (this.Type == ASN_PDU.OBJECT_IDENTIFIER)
                 {
                     this.Value = String2OID(data);
                 }
@@ -159,10 +159,10 @@ namespace RENSALIN
                 string str = "";
                 switch (this.Type)
                 {
-                    case ASN_PUD.INTEGER:
-                    case ASN_PUD.Counter:
-                    case ASN_PUD.Gauge:
-                    case ASN_PUD.Counter64:
+                    case ASN_PDU.INTEGER:
+                    case ASN_PDU.Counter:
+                    case ASN_PDU.Gauge:
+                    case ASN_PDU.Counter64:
                         {
                             // Unlike ToInteger, bytes are read here as unsigned: {0xFF} gives
                             // "255", not -1.
@@ -173,7 +173,7 @@ namespace RENSALIN
                             long num2 = Convert.ToInt64(str, 0x10);
                             return num2.ToString();
                         }
-                    case ASN_PUD.OCTET_STRING:
+                    case ASN_PDU.OCTET_STRING:
                         {
                             byte[] valueOcted = this.Value;
                             for (int i = 0; i < valueOcted.Length; i++)
@@ -200,7 +200,7 @@ namespace RENSALIN
                             }
                             return str;
                         }
-                    case ASN_PUD.OBJECT_IDENTIFIER:
+                    case ASN_PDU.OBJECT_IDENTIFIER:
                         {
                             int index = 0;
                             try
@@ -213,47 +213,47 @@ namespace RENSALIN
                                 return "";
                             }
                         }
-                    case ASN_PUD.SEQUENCE:
+                    case ASN_PDU.SEQUENCE:
                         return "Sequence";
 
-                    case ASN_PUD.IpAddress:
+                    case ASN_PDU.IpAddress:
                         if ((this.Value == null) || (this.Value.Length < 4))
                         {
                             return "";
                         }
                         return new IPAddress(new byte[] { this.Value[0], this.Value[1], this.Value[2], this.Value[3] }).ToString();
 
-                    case ASN_PUD.TimeTicks:
+                    case ASN_PDU.TimeTicks:
                         return "TimeTicks";
 
-                    case ASN_PUD.Opaque:
+                    case ASN_PDU.Opaque:
                         return "Opaque";
 
-                    case ASN_PUD.NsapAddress:
+                    case ASN_PDU.NsapAddress:
                         return "NsapAddress";
 
-                    case ASN_PUD.SNMP_GetRequest:
+                    case ASN_PDU.SNMP_GetRequest:
                         return "GetRequest";
 
-                    case ASN_PUD.SNMP_GetNextRequest:
+                    case ASN_PDU.SNMP_GetNextRequest:
                         return "GetNextRequest";
 
-                    case ASN_PUD.SNMP_GetResponse:
+                    case ASN_PDU.SNMP_GetResponse:
                         return "GetResponse (in SNMPv 2)";
 
-                    case ASN_PUD.SNMP_SetRequest:
+                    case ASN_PDU.SNMP_SetRequest:
                         return "SetRequest";
 
-                    case ASN_PUD.SNMP_Trap:
+                    case ASN_PDU.SNMP_Trap:
                         return "Trap (obsolete in SNMPv 2)";
 
-                    case ASN_PUD.SNMP_GetBulkRequest:
+                    case ASN_PDU.SNMP_GetBulkRequest:
                         return "GetBulkRequest (added in SNMPv 2)";
 
-                    case ASN_PUD.SNMP_InformRequest:
+                    case ASN_PDU.SNMP_InformRequest:
                         return "InformRequest (added in SNMPv 2)";
 
-                    case ASN_PUD.SNMP_SNMPv2_Trap:
+                    case ASN_PDU.SNMP_SNMPv2_Trap:
                         return "SNMPv2-Trap (added in SNMPv 2)";
                 }
                 return null;

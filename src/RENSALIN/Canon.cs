@@ -98,7 +98,7 @@ namespace RENSALIN
             // GetNext on the counter OID, with id 665048162. The reply's OID starts with this
             // prefix only if the device has entries below it; so_OnReceive checks that.
             SNMPMessage snmpMessage = new SNMPMessage();
-            snmpMessage.Command = ASN_PUD.SNMP_GetNextRequest;
+            snmpMessage.Command = ASN_PDU.SNMP_GetNextRequest;
             snmpMessage.RequestId = 665048162;
             snmpMessage.Values.Add(new SNMPValue("1.3.6.1.4.1.1602.1.11.1.4.1.4"));
             this.so.SendPacket(this.ip, snmpMessage.Binary);
@@ -670,13 +670,13 @@ namespace RENSALIN
             SNMPMessage snmpMessage = new SNMPMessage();
             snmpMessage.Version = SNMPMessage.SNMP_Version.Version_1;
             snmpMessage.CommunityString = "canon_admin";
-            snmpMessage.Command = ASN_PUD.SNMP_GetRequest;
+            snmpMessage.Command = ASN_PDU.SNMP_GetRequest;
             snmpMessage.RequestId = requestid;
             snmpMessage.ErrorStatus = 0;
             snmpMessage.ErrorIndex = 0;
             SNMPValue item = new SNMPValue();
             item.OID.Value = ASN1Value.String2OID("1.3.6.1.4.1.1602.1.4.3.4.3.1.2.1.1");
-            item.Value = new ASN1Value(ASN_PUD.NULL, 0);
+            item.Value = new ASN1Value(ASN_PDU.NULL, 0);
             snmpMessage.Values.Add(item);
             s.SendPacket(this.ip, snmpMessage.Binary);
         }
@@ -699,14 +699,14 @@ namespace RENSALIN
             SNMPMessage snmpMessage = new SNMPMessage();
             snmpMessage.Version = SNMPMessage.SNMP_Version.Version_1;
             snmpMessage.CommunityString = "canon_admin";
-            snmpMessage.Command = ASN_PUD.SNMP_SetRequest;
+            snmpMessage.Command = ASN_PDU.SNMP_SetRequest;
             snmpMessage.RequestId = requestid;
             snmpMessage.ErrorStatus = 0;
             snmpMessage.ErrorIndex = 0;
             SNMPValue item = new SNMPValue();
             item.OID.Value = ASN1Value.String2OID("1.3.6.1.4.1.1602.1.4.3.4.3.1.2.1.1");
             // 1 when enabling, 3 otherwise.
-            item.Value = new ASN1Value(ASN_PUD.INTEGER, SetEnable ? 1 : 3);
+            item.Value = new ASN1Value(ASN_PDU.INTEGER, SetEnable ? 1 : 3);
             snmpMessage.Values.Add(item);
             for (int i = 0; i <= 3; i++)
             {
@@ -716,11 +716,11 @@ namespace RENSALIN
                 {
                     // Enabling always clears the lines. An empty string is sent as one zero byte,
                     // per the ASN1Value string constructor.
-                    value3.Value = new ASN1Value(ASN_PUD.OCTET_STRING, "");
+                    value3.Value = new ASN1Value(ASN_PDU.OCTET_STRING, "");
                 }
                 else
                 {
-                    value3.Value = new ASN1Value(ASN_PUD.OCTET_STRING, mes[i]);
+                    value3.Value = new ASN1Value(ASN_PDU.OCTET_STRING, mes[i]);
                 }
                 snmpMessage.Values.Add(value3);
             }

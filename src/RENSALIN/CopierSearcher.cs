@@ -76,10 +76,10 @@ namespace RENSALIN
         protected void SendRequest(IPAddress ip)
         {
             SNMPMessage req = new SNMPMessage();
-            req.Command = ASN_PUD.SNMP_GetNextRequest;
+            req.Command = ASN_PDU.SNMP_GetNextRequest;
             SNMPValue val = new SNMPValue();
-            val.OID = new ASN1Value(ASN_PUD.OBJECT_IDENTIFIER, ASN1Value.String2OID("1.3.6.1.2.1.43.10.2.1.4"));
-            val.Value = new ASN1Value(ASN_PUD.NULL, 0);
+            val.OID = new ASN1Value(ASN_PDU.OBJECT_IDENTIFIER, ASN1Value.String2OID("1.3.6.1.2.1.43.10.2.1.4"));
+            val.Value = new ASN1Value(ASN_PDU.NULL, 0);
 
             req.Values.Add(val);
             req.RequestId = 234;

@@ -98,7 +98,7 @@ namespace RENSALIN
 
                 // One GetNext request asking for three OIDs at once; every host that is not
                 // recognised by its MAC prefix is queried with this encoded message.
-                _msnmp = new SNMPMessage(ASN_PUD.SNMP_GetNextRequest, new string[] { "1.3.6.1.2.1.43.10.2.1.4", "1.3.6.1.2.1.1.1", "1.3.6.1.2.1.43.5.1.1.16" }).Binary;
+                _msnmp = new SNMPMessage(ASN_PDU.SNMP_GetNextRequest, new string[] { "1.3.6.1.2.1.43.10.2.1.4", "1.3.6.1.2.1.1.1", "1.3.6.1.2.1.43.5.1.1.16" }).Binary;
 
                 // Adapter zum Pingen durchsuchen
                 NetworkAdapterInfo.NetworkAdapterCollection adapter = NetworkAdapterInfo.GetInterfaces();

@@ -231,7 +231,7 @@ namespace RENSALIN
 				// With no OID given, the maker is found by a GetNext on the private enterprise
 				// subtree. The reply is matched by this request id in _s_OnReceive, which then
 				// sets Manufacturer.
-				SNMPMessage.RequestOID(_s, _ip, PrivateOIDs.TrimEnd(new char[] { '.' }), ASN_PUD.SNMP_GetNextRequest, PrivateOIDsRequID);
+				SNMPMessage.RequestOID(_s, _ip, PrivateOIDs.TrimEnd(new char[] { '.' }), ASN_PDU.SNMP_GetNextRequest, PrivateOIDsRequID);
 			}
 		}
 

@@ -5,7 +5,7 @@ namespace RENSALIN{
 	/// BER tag values; some names share a value, e.g. Counter and Counter32 are both 0x41, so a
 	/// value converted back yields only one of them.
 	/// </summary>
-	public enum ASN_PUD
+	public enum ASN_PDU
 	{
 		INTEGER = 0x02,
 		BIT_STRING = 0x03,

@@ -14,7 +14,7 @@ namespace RENSALIN
 
         public SNMPValue()
         {
-            this.OID.Type = ASN_PUD.OBJECT_IDENTIFIER;
+            this.OID.Type = ASN_PDU.OBJECT_IDENTIFIER;
         }
 
         public static bool IsHex(char c)
@@ -32,7 +32,7 @@ namespace RENSALIN
         /// </summary>
         public SNMPValue(string oidstring)
         {
-            this.OID.Type = ASN_PUD.OBJECT_IDENTIFIER;
+            this.OID.Type = ASN_PDU.OBJECT_IDENTIFIER;
 
             // A string of only digits passes both tests; the hex branch is checked first, so the
             // dotted branch is then skipped.
@@ -54,7 +54,7 @@ namespace RENSALIN
                 // Gives up unless every two characters produced exactly one byte.
                 if (data.Length * 2 != oidstring.Trim().Length) return; // unsuccessful conversion
 
-                if (data[0] == (int)ASN_PUD.OBJECT_IDENTIFIER)
+                if (data[0] == (int)ASN_PDU.OBJECT_IDENTIFIER)
                 {
                     // The single length byte written below uses the BER short form, which holds at
                     // most 127 (the OID and a two-byte NULL value).
@@ -65,16 +65,16 @@ namespace RENSALIN
 
                     // A bare OID is wrapped in a SEQUENCE header and given a NULL value (05 00),
                     // so the branch below parses it like a full binding.
-                    temp[0] = (byte)ASN_PUD.SEQUENCE;
+                    temp[0] = (byte)ASN_PDU.SEQUENCE;
                     temp[1] = (byte)(data.Length + 2);
 
                     data.CopyTo(temp, 2);
-                    temp[data.Length + 2] = (byte)ASN_PUD.NULL;
+                    temp[data.Length + 2] = (byte)ASN_PDU.NULL;
 
                     data = temp;
                 }
 
-                if (data[0] == (int)ASN_PUD.SEQUENCE)
+                if (data[0] == (int)ASN_PDU.SEQUENCE)
                 {
                     ASN1Message message = new ASN1Message(data);
                     this.OID = message.Values[0];
@@ -92,7 +92,7 @@ namespace RENSALIN
                     index + "1.3.6.".Length);
 
                 this.OID = new ASN1Value(
-                  ASN_PUD.OBJECT_IDENTIFIER, "1.3.6." +
+                  ASN_PDU.OBJECT_IDENTIFIER, "1.3.6." +
                   oidstring.Substring(
                     index + "1.3.6.".Length));
 
@@ -104,7 +104,7 @@ namespace RENSALIN
         {
             return new ASN1Message()
             {
-                Type = ASN_PUD.SEQUENCE,
+                Type = ASN_PDU.SEQUENCE,
                 Values = { OID, Value }
             }.ToASN1Value();
         }
@@ -247,39 +247,39 @@ namespace RENSALIN
         public SNMP_Version Version;
         public string CommunityString = "public";
 
-        public ASN_PUD Command = ASN_PUD.SNMP_GetRequest;
+        public ASN_PDU Command = ASN_PDU.SNMP_GetRequest;
         public int RequestId;
         public int ErrorStatus;
         public int ErrorIndex;
 
-        public static void RequestOID(snmpSocket s, System.Net.IPAddress ip, string OID, ASN_PUD RequestType)
+        public static void RequestOID(snmpSocket s, System.Net.IPAddress ip, string OID, ASN_PDU RequestType)
         {
             RequestOID(s, ip, OID, RequestType, SNMP_OIDs.IndexOf(OID));
         }
 
-        public static void RequestOID(snmpSocket s, System.Net.IPAddress ip, string OID, ASN_PUD RequestType, int requestid)
+        public static void RequestOID(snmpSocket s, System.Net.IPAddress ip, string OID, ASN_PDU RequestType, int requestid)
         {
             RequestOID(s, ip, new string[] { OID }, RequestType, requestid);
         }
 
-        public static void RequestOID(snmpSocket s, System.Net.IPAddress ip, List<string> OIDlist, ASN_PUD RequestType)
+        public static void RequestOID(snmpSocket s, System.Net.IPAddress ip, List<string> OIDlist, ASN_PDU RequestType)
         {
             // The id comes from the first OID only, so a whole list is answered under that OID's
             // id.
             RequestOID(s, ip, OIDlist, RequestType, SNMP_OIDs.IndexOf(OIDlist[0])); // use the first oid in the oidlist to indicate request id number // or SNMP_OIDs.ID_General
         }
 
-        public static void RequestOID(snmpSocket s, System.Net.IPAddress ip, List<string> OIDlist, ASN_PUD RequestType, int requestid)
+        public static void RequestOID(snmpSocket s, System.Net.IPAddress ip, List<string> OIDlist, ASN_PDU RequestType, int requestid)
         {
             RequestOID(s, ip, OIDlist.ToArray(), RequestType, requestid);
         }
 
-        public static void RequestOID(snmpSocket s, System.Net.IPAddress ip, string[] OIDlist, ASN_PUD RequestType)
+        public static void RequestOID(snmpSocket s, System.Net.IPAddress ip, string[] OIDlist, ASN_PDU RequestType)
         {
             RequestOID(s, ip, OIDlist, RequestType, SNMP_OIDs.IndexOf(OIDlist[0])); // use the first oid in the oidlist to indicate request id number // or SNMP_OIDs.ID_General
         }
 
-        public static void RequestOID(snmpSocket s, System.Net.IPAddress ip, string[] OIDlist, ASN_PUD RequestType, int requestid)
+        public static void RequestOID(snmpSocket s, System.Net.IPAddress ip, string[] OIDlist, ASN_PDU RequestType, int requestid)
         {
             // A null or empty list sends nothing.
             if (OIDlist == null || OIDlist.Length == 0) { return; }
@@ -296,7 +296,7 @@ namespace RENSALIN
                 SNMPValue snmpOIDName = new SNMPValue();
                 snmpOIDName.OID.Value = ASN1Value.String2OID(oid);
                 // Get requests carry a NULL value in each binding as a placeholder.
-                snmpOIDName.Value.Type = ASN_PUD.NULL;
+                snmpOIDName.Value.Type = ASN_PDU.NULL;
                 snmpInfo.Values.Add(snmpOIDName);
             }
             s.SendPacket(ip, snmpInfo.Binary);
@@ -306,7 +306,7 @@ namespace RENSALIN
         public SNMPMessage()
         {
         }
-        public SNMPMessage(ASN_PUD requesttype, params string[] oids)
+        public SNMPMessage(ASN_PDU requesttype, params string[] oids)
         {
             Command = requesttype;
             foreach (string oid in oids)
@@ -321,33 +321,33 @@ namespace RENSALIN
         public SNMPMessage(params byte[] data)
         {
             ASN1Message message = new ASN1Message(data);
-            if (message.Type != ASN_PUD.SEQUENCE) return;
+            if (message.Type != ASN_PDU.SEQUENCE) return;
             // must be version, community string and a command
             if (message.Values.Count != 3) return;
 
             int i = 0;
             // The version must be a one-byte INTEGER.
-            if (message.Values[i].Type != ASN_PUD.INTEGER ||
+            if (message.Values[i].Type != ASN_PDU.INTEGER ||
               message.Values[i].Value.Length != 1)
                 return;
             Version = (SNMP_Version)message.Values[i].Value[0];
 
             i = 1;
-            if (message.Values[i].Type != ASN_PUD.OCTET_STRING) return;
+            if (message.Values[i].Type != ASN_PDU.OCTET_STRING) return;
             CommunityString = message.Values[i].Text;
 
             i = 2;
             Command = message.Values[i].Type;
             switch (Command)
             {
-                case ASN_PUD.SNMP_GetRequest:
-                case ASN_PUD.SNMP_GetNextRequest:
-                case ASN_PUD.SNMP_GetResponse:
-                case ASN_PUD.SNMP_SetRequest:
-                case ASN_PUD.SNMP_Trap:
-                case ASN_PUD.SNMP_GetBulkRequest:
-                case ASN_PUD.SNMP_InformRequest:
-                case ASN_PUD.SNMP_SNMPv2_Trap:
+                case ASN_PDU.SNMP_GetRequest:
+                case ASN_PDU.SNMP_GetNextRequest:
+                case ASN_PDU.SNMP_GetResponse:
+                case ASN_PDU.SNMP_SetRequest:
+                case ASN_PDU.SNMP_Trap:
+                case ASN_PDU.SNMP_GetBulkRequest:
+                case ASN_PDU.SNMP_InformRequest:
+                case ASN_PDU.SNMP_SNMPv2_Trap:
                     // The PDU body must be, in order, request id, error status, error index and
                     // the binding list.
                     if (message.Values[i].Value.Length == 0) return;
@@ -357,32 +357,32 @@ namespace RENSALIN
                     if (request.Values.Count != 4) return;
 
                     int j = 0;
-                    if (request.Values[j].Type != ASN_PUD.INTEGER) return;
+                    if (request.Values[j].Type != ASN_PDU.INTEGER) return;
                     RequestId = Convert.ToInt32(request.Values[j].Text);
-                    j = 1; if (request.Values[j].Type != ASN_PUD.INTEGER) return;
+                    j = 1; if (request.Values[j].Type != ASN_PDU.INTEGER) return;
                     ErrorStatus = Convert.ToInt32(request.Values[j].Text.ToString());
-                    j = 2; if (request.Values[j].Type != ASN_PUD.INTEGER) return;
+                    j = 2; if (request.Values[j].Type != ASN_PDU.INTEGER) return;
                     ErrorIndex = Convert.ToInt32(request.Values[j].Text.ToString());
 
                     j = 3;
-                    if (request.Values[j].Type != ASN_PUD.SEQUENCE ||
+                    if (request.Values[j].Type != ASN_PDU.SEQUENCE ||
                       request.Values[j].Value.Length == 0) return;
                     ASN1Message messageValues = new ASN1Message(
                       request.Values[j].Binary);
 
-                    if (messageValues.Type != ASN_PUD.SEQUENCE) return;
+                    if (messageValues.Type != ASN_PDU.SEQUENCE) return;
                     foreach (ASN1Value av in messageValues.Values)
                     {
                         // Bindings that are not an OID plus one value are skipped, so Values may
                         // hold fewer entries than were requested.
-                        if (av.Type == ASN_PUD.SEQUENCE)
+                        if (av.Type == ASN_PDU.SEQUENCE)
                         {
                             ASN1Message nv = new ASN1Message(av.Binary);
                             // expect string name (OBJECT_ID) and value (depends)
-                            if (nv.Values.Count == 2 && nv.Values[0].Type == ASN_PUD.OBJECT_IDENTIFIER)
+                            if (nv.Values.Count == 2 && nv.Values[0].Type == ASN_PDU.OBJECT_IDENTIFIER)
                             {
                                 SNMPValue v = new SNMPValue();
-                                v.OID.Type = ASN_PUD.OBJECT_IDENTIFIER;
+                                v.OID.Type = ASN_PDU.OBJECT_IDENTIFIER;
                                 v.OID.Value = nv.Values[0].Value;
 
                                 v.Value.Type = nv.Values[1].Type;
@@ -406,22 +406,22 @@ namespace RENSALIN
                 // Builds SEQUENCE{version, community, PDU{request id, error status, error index,
                 // SEQUENCE{bindings}}}, the v1 field order.
                 ASN1Message values = new ASN1Message();
-                values.Type = ASN_PUD.SEQUENCE;
+                values.Type = ASN_PDU.SEQUENCE;
                 foreach (SNMPValue v in this.Values)
                 {
                     values.Values.Add(v.ToASN1Value());
                 }
                 ASN1Message request = new ASN1Message();
                 request.Type = this.Command;
-                request.Values.Add(new ASN1Value(ASN_PUD.INTEGER, this.RequestId));
-                request.Values.Add(new ASN1Value(ASN_PUD.INTEGER, this.ErrorStatus));
-                request.Values.Add(new ASN1Value(ASN_PUD.INTEGER, this.ErrorIndex));
+                request.Values.Add(new ASN1Value(ASN_PDU.INTEGER, this.RequestId));
+                request.Values.Add(new ASN1Value(ASN_PDU.INTEGER, this.ErrorStatus));
+                request.Values.Add(new ASN1Value(ASN_PDU.INTEGER, this.ErrorIndex));
                 request.Values.Add(values.ToASN1Value());
 
                 ASN1Message packet = new ASN1Message();
-                packet.Type = ASN_PUD.SEQUENCE;
-                packet.Values.Add(new ASN1Value(ASN_PUD.INTEGER, new byte[] { (byte)this.Version }));
-                packet.Values.Add(new ASN1Value(ASN_PUD.OCTET_STRING, this.CommunityString));
+                packet.Type = ASN_PDU.SEQUENCE;
+                packet.Values.Add(new ASN1Value(ASN_PDU.INTEGER, new byte[] { (byte)this.Version }));
+                packet.Values.Add(new ASN1Value(ASN_PDU.OCTET_STRING, this.CommunityString));
 
                 byte[] header = packet.Binary;
                 // The PDU must follow version and community, so it is added last.

@@ -292,7 +292,7 @@ namespace RENSALIN
         {
             SNMPMessage message = new SNMPMessage();
             message.RequestId = SNMPSTATEREQUESTID;
-            message.Command = ASN_PUD.SNMP_GetNextRequest;
+            message.Command = ASN_PDU.SNMP_GetNextRequest;
             // GetNext is used on table column OIDs, so the answer holds the first row of each
             // column.
             message.Values.Add(new SNMPValue("1.3.6.1.2.1.25.3.2.1.5"));
@@ -363,7 +363,7 @@ namespace RENSALIN
             // touching the stored baseline.
             foreach (SNMPValue item in packet.Values)
             {
-                if (item.Value.Type == ASN_PUD.NULL) return;
+                if (item.Value.Type == ASN_PDU.NULL) return;
             }
             // The first answer, or one whose OID count differs from the stored set, only becomes
             // the new baseline. Deltas need two matching readings, so nothing is counted on this
@@ -610,7 +610,7 @@ namespace RENSALIN
         public SNMPMessage GetCounterMessage(int id)
         {
             SNMPMessage message = new SNMPMessage();
-            message.Command = ASN_PUD.SNMP_GetRequest;
+            message.Command = ASN_PDU.SNMP_GetRequest;
             message.RequestId = id;
 
             // The OIDs are sent in CntTypeArray order. EvaluateCounterAnswer matches answers by
@@ -679,7 +679,7 @@ namespace RENSALIN
         {
             slRequestedOIDs.Clear();
             boCoverFinished = false;
-            SNMPMessage.RequestOID(_s, _ip, liCoverStateOIDs, ASN_PUD.SNMP_GetRequest, 61);
+            SNMPMessage.RequestOID(_s, _ip, liCoverStateOIDs, ASN_PDU.SNMP_GetRequest, 61);
         }
 
         //=========================================================
@@ -745,8 +745,8 @@ namespace RENSALIN
             RequestInitOIDs();
             // Request id 199 is not handled in s_OnReceive's switch. These answers are only stored
             // in RxOIDs, where IsSamsung and IsXerox look for them.
-            SNMPMessage.RequestOID(_s, _ip, OID_DetectSamsung, ASN_PUD.SNMP_GetRequest, 199);
-            SNMPMessage.RequestOID(_s, _ip, OID_DetectXerox, ASN_PUD.SNMP_GetRequest, 199);
+            SNMPMessage.RequestOID(_s, _ip, OID_DetectSamsung, ASN_PDU.SNMP_GetRequest, 199);
+            SNMPMessage.RequestOID(_s, _ip, OID_DetectXerox, ASN_PDU.SNMP_GetRequest, 199);
         }
 
         /// <summary>
@@ -839,7 +839,7 @@ namespace RENSALIN
             // Clearing the list lets answers to earlier OIDs be evaluated again in this round.
             slRequestedOIDs.Clear();
             boTonerFinished = false;
-            SNMPMessage.RequestOID(_s, _ip, liMarkerSuppliesLevelOIDs, ASN_PUD.SNMP_GetRequest, 41);
+            SNMPMessage.RequestOID(_s, _ip, liMarkerSuppliesLevelOIDs, ASN_PDU.SNMP_GetRequest, 41);
         }
 
         /// <summary>
@@ -884,11 +884,11 @@ namespace RENSALIN
 
             // Request id 21 sends the answers to General, 31 (the page counter column) to Counter,
             // and 41, 51 and 61 start the walks over the toner, paper and cover columns.
-            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral, ASN_PUD.SNMP_GetNextRequest, 21);
-            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral[5], ASN_PUD.SNMP_GetNextRequest, 31);
-            SNMPMessage.RequestOID(_s, _ip, slOIDsToner, ASN_PUD.SNMP_GetNextRequest, 41);
-            SNMPMessage.RequestOID(_s, _ip, slOIDsPaper, ASN_PUD.SNMP_GetNextRequest, 51);
-            SNMPMessage.RequestOID(_s, _ip, slOIDsCover, ASN_PUD.SNMP_GetNextRequest, 61);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral, ASN_PDU.SNMP_GetNextRequest, 21);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral[5], ASN_PDU.SNMP_GetNextRequest, 31);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsToner, ASN_PDU.SNMP_GetNextRequest, 41);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsPaper, ASN_PDU.SNMP_GetNextRequest, 51);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsCover, ASN_PDU.SNMP_GetNextRequest, 61);
         }
 
         /// <summary>
@@ -953,7 +953,7 @@ namespace RENSALIN
                     if (!sOID.StartsWith(prefix + "."))
                         _macaddress = "NoMAC";
                     else
-                        SNMPMessage.RequestOID(_s, IP, "1.3.6.1.2.1.2.2.1.3", ASN_PUD.SNMP_GetNextRequest);
+                        SNMPMessage.RequestOID(_s, IP, "1.3.6.1.2.1.2.2.1.3", ASN_PDU.SNMP_GetNextRequest);
                 }
                 else if (requestId == SNMP_OIDs.IndexOf(prefix = "1.3.6.1.2.1.2.2.1.3"))
                 {
@@ -966,7 +966,7 @@ namespace RENSALIN
                         //request the physical address of the first suitable interface
                         SNMPMessage macRequest = new SNMPMessage();
                         macRequest.RequestId = SNMP_OIDs.IndexOf("1.3.6.1.2.1.2.2.1.6");
-                        macRequest.Command = ASN_PUD.SNMP_GetNextRequest;
+                        macRequest.Command = ASN_PDU.SNMP_GetNextRequest;
                         for (int y = 0; y < packet.Values.Count; y++)
                         {
                             int ifType = packet.Values[y].Value.ToInteger();
@@ -974,10 +974,10 @@ namespace RENSALIN
                             {
                                 SNMPValue macValue = new SNMPValue();
                                 if (y == 0)
-                                    macValue.OID = new ASN1Value(ASN_PUD.OBJECT_IDENTIFIER, ASN1Value.String2OID("1.3.6.1.2.1.2.2.1.6"));
+                                    macValue.OID = new ASN1Value(ASN_PDU.OBJECT_IDENTIFIER, ASN1Value.String2OID("1.3.6.1.2.1.2.2.1.6"));
                                 else
-                                    macValue.OID = new ASN1Value(ASN_PUD.OBJECT_IDENTIFIER, ASN1Value.String2OID("1.3.6.1.2.1.2.2.1.6." + (y - 1)));
-                                macValue.Value = new ASN1Value(ASN_PUD.NULL, 0);
+                                    macValue.OID = new ASN1Value(ASN_PDU.OBJECT_IDENTIFIER, ASN1Value.String2OID("1.3.6.1.2.1.2.2.1.6." + (y - 1)));
+                                macValue.Value = new ASN1Value(ASN_PDU.NULL, 0);
                                 macRequest.Values.Add(macValue);
                                 break;
                             }
@@ -1018,7 +1018,7 @@ namespace RENSALIN
             // A phase counts as finished once one of its answers yields no further OID to walk.
             if (nextOIDs.Count > 0)
             {
-                SNMPMessage.RequestOID(_s, e.ip, nextOIDs, ASN_PUD.SNMP_GetNextRequest, packet.RequestId);
+                SNMPMessage.RequestOID(_s, e.ip, nextOIDs, ASN_PDU.SNMP_GetNextRequest, packet.RequestId);
             }
             else
             {
