@@ -99,8 +99,8 @@ namespace RENSALIN
             // prefix only if the device has entries below it; so_OnReceive checks that.
             SNMPMessage snmpMessage = new SNMPMessage();
             snmpMessage.Command = ASN_PDU.SNMP_GetNextRequest;
-            snmpMessage.RequestId = 665048162;
-            snmpMessage.Values.Add(new SNMPValue("1.3.6.1.4.1.1602.1.11.1.4.1.4"));
+            snmpMessage.RequestId = snmpCntID;
+            snmpMessage.Values.Add(new SNMPValue(snmpCntOID));
             this.so.SendPacket(this.ip, snmpMessage.Binary);
         }
 
@@ -128,7 +128,7 @@ namespace RENSALIN
             {
                 snmpLock = true;
             }
-            if (((m.RequestId == 665048162) && (m.Values.Count == 1)) && m.Values[0].OID.Text.StartsWith("OID: 1.3.6.1.4.1.1602.1.11.1.4.1.4."))
+            if (((m.RequestId == snmpCntID) && (m.Values.Count == 1)) && m.Values[0].OID.Text.StartsWith("OID: " + snmpCntOID + "."))
             {
                 // Each counter field holds entries separated by ';', each of the form "a,b,c,d".
                 // An entry whose fourth part is "8080" or "8000" pins that HTTP port and switches

@@ -679,7 +679,7 @@ namespace RENSALIN
         {
             slRequestedOIDs.Clear();
             boCoverFinished = false;
-            SNMPMessage.RequestOID(_s, _ip, liCoverStateOIDs, ASN_PDU.SNMP_GetRequest, 61);
+            SNMPMessage.RequestOID(_s, _ip, liCoverStateOIDs, ASN_PDU.SNMP_GetRequest, SNMP_OIDs.ID_Cover);
         }
 
         //=========================================================
@@ -745,8 +745,8 @@ namespace RENSALIN
             RequestInitOIDs();
             // Request id 199 is not handled in s_OnReceive's switch. These answers are only stored
             // in RxOIDs, where IsSamsung and IsXerox look for them.
-            SNMPMessage.RequestOID(_s, _ip, OID_DetectSamsung, ASN_PDU.SNMP_GetRequest, 199);
-            SNMPMessage.RequestOID(_s, _ip, OID_DetectXerox, ASN_PDU.SNMP_GetRequest, 199);
+            SNMPMessage.RequestOID(_s, _ip, OID_DetectSamsung, ASN_PDU.SNMP_GetRequest, SNMP_OIDs.ID_ModelDetect);
+            SNMPMessage.RequestOID(_s, _ip, OID_DetectXerox, ASN_PDU.SNMP_GetRequest, SNMP_OIDs.ID_ModelDetect);
         }
 
         /// <summary>
@@ -839,7 +839,7 @@ namespace RENSALIN
             // Clearing the list lets answers to earlier OIDs be evaluated again in this round.
             slRequestedOIDs.Clear();
             boTonerFinished = false;
-            SNMPMessage.RequestOID(_s, _ip, liMarkerSuppliesLevelOIDs, ASN_PDU.SNMP_GetRequest, 41);
+            SNMPMessage.RequestOID(_s, _ip, liMarkerSuppliesLevelOIDs, ASN_PDU.SNMP_GetRequest, SNMP_OIDs.ID_Toner);
         }
 
         /// <summary>
@@ -884,11 +884,11 @@ namespace RENSALIN
 
             // Request id 21 sends the answers to General, 31 (the page counter column) to Counter,
             // and 41, 51 and 61 start the walks over the toner, paper and cover columns.
-            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral, ASN_PDU.SNMP_GetNextRequest, 21);
-            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral[5], ASN_PDU.SNMP_GetNextRequest, 31);
-            SNMPMessage.RequestOID(_s, _ip, slOIDsToner, ASN_PDU.SNMP_GetNextRequest, 41);
-            SNMPMessage.RequestOID(_s, _ip, slOIDsPaper, ASN_PDU.SNMP_GetNextRequest, 51);
-            SNMPMessage.RequestOID(_s, _ip, slOIDsCover, ASN_PDU.SNMP_GetNextRequest, 61);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral, ASN_PDU.SNMP_GetNextRequest, SNMP_OIDs.ID_General);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral[5], ASN_PDU.SNMP_GetNextRequest, SNMP_OIDs.ID_Counter);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsToner, ASN_PDU.SNMP_GetNextRequest, SNMP_OIDs.ID_Toner);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsPaper, ASN_PDU.SNMP_GetNextRequest, SNMP_OIDs.ID_Paper);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsCover, ASN_PDU.SNMP_GetNextRequest, SNMP_OIDs.ID_Cover);
         }
 
         /// <summary>
@@ -993,22 +993,22 @@ namespace RENSALIN
                     slRequestedOIDs.Add(sOID);
                     switch (requestId)
                     {
-                        case 21:
+                        case SNMP_OIDs.ID_General:
                             General(sOID, sValue);
                             break;
-                        case 31:
+                        case SNMP_OIDs.ID_Counter:
                             // During initialisation, a handled OID is fed back as the next GetNext
                             // start point, which walks the table. After initialisation, only the
                             // known OIDs are read.
                             if (Counter(sOID, sValue) && !_bInitFinished) nextOIDs.Add(sOID);
                             break;
-                        case 41:
+                        case SNMP_OIDs.ID_Toner:
                             if (Toner(sOID, sValue) && !_bInitFinished) nextOIDs.Add(sOID);
                             break;
-                        case 51:
+                        case SNMP_OIDs.ID_Paper:
                             if (Paper(sOID, sValue) && !_bInitFinished) nextOIDs.Add(sOID);
                             break;
-                        case 61:
+                        case SNMP_OIDs.ID_Cover:
                             if (Cover(sOID, sValue) && !_bInitFinished) nextOIDs.Add(sOID);
                             break;
                     }
@@ -1024,11 +1024,11 @@ namespace RENSALIN
             {
                 switch (packet.RequestId)
                 {
-                    case 21: boGeneralFinished = true; break;
-                    case 31: boCounterFinished = true; break;
-                    case 41: boTonerFinished = true; break;
-                    case 51: boPaperFinished = true; break;
-                    case 61: boCoverFinished = true; break;
+                    case SNMP_OIDs.ID_General: boGeneralFinished = true; break;
+                    case SNMP_OIDs.ID_Counter: boCounterFinished = true; break;
+                    case SNMP_OIDs.ID_Toner: boTonerFinished = true; break;
+                    case SNMP_OIDs.ID_Paper: boPaperFinished = true; break;
+                    case SNMP_OIDs.ID_Cover: boCoverFinished = true; break;
                 }
             }
 
