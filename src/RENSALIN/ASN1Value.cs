@@ -170,8 +170,7 @@ namespace RENSALIN
                             {
                                 str = str + num.ToString("X02");
                             }
-                            long num2 = Convert.ToInt64(str, 0x10);
-                            return num2.ToString();
+                            return Convert.ToInt64(str, 0x10).ToString();
                         }
                     case ASN_PDU.OCTET_STRING:
                         {

@@ -371,10 +371,9 @@ namespace RENSALIN
                                 Regex regex = new Regex(regex_filter, RegexOptions.IgnoreCase);
                                 if (regex.IsMatch(str2))
                                 {
-                                    Match match2 = regex.Match(str2);
                                     // With "write_value[^;]+;", only the matched part of a line is
                                     // kept, up to and including the first ';'.
-                                    list.Add(match2.Value);
+                                    list.Add(regex.Match(str2).Value);
                                 }
                             }
                         }
@@ -641,15 +640,13 @@ namespace RENSALIN
                     }
                     // Fetches the root to obtain a fresh session cookie before the next attempt.
                     DoRequest_Helper(address, ref this.cookies_lock, "");
-                    DateTime time2 = DateTime.Now;
                     // Gives up 5 s after the first attempt without touching cbRelOn.
-                    if (time2.Ticks > now.AddSeconds(5.0).Ticks)
+                    if (DateTime.Now.Ticks > now.AddSeconds(5.0).Ticks)
                     {
                         return;
                     }
                 }
-                CopierData data = sender as CopierData;
-                data.cbRelOn = this.SetEnable;
+                (sender as CopierData).cbRelOn = this.SetEnable;
             }
         }
 

@@ -188,8 +188,7 @@ namespace RENSALIN
                             }
                         }
                     }
-                    DateTime end = DateTime.Now;
-                    Console.WriteLine(new TimeSpan(end.Ticks - begin.Ticks).TotalMilliseconds);
+                    Console.WriteLine(new TimeSpan(DateTime.Now.Ticks - begin.Ticks).TotalMilliseconds);
                 }
                 catch
                 {

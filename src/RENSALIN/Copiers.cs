@@ -150,7 +150,7 @@ namespace RENSALIN
 
 			if (cops == null) return;
 			ArrayList c = new ArrayList();
-			c.InsertRange(0, (ICollection) cops);
+			c.InsertRange(0, cops);
 			c.Remove("Clicks");
 			uint col;
 			for (int i=0; i<c.Count; i++)
@@ -173,15 +173,15 @@ namespace RENSALIN
 				cop.SNMP = configFile.GetIniBool(c[i].ToString(), "SNMP", true);
 				cop.PlusView = configFile.GetIniBool(c[i].ToString(), "PLUSVIEW", false);
 				cop.AltViewPos = Convert.ToByte(cop.PlusView);
-				try {cop.Model = (String) configFile.GetIniValue(c[i].ToString(), "Model");}
+				try {cop.Model = configFile.GetIniValue(c[i].ToString(), "Model");}
 				catch {cop.Model = "Modell "+(byte)(i+1);}
-				try {cop.PcAdminName = (String) configFile.GetIniValue(c[i].ToString(), "PcAdminName");}
+				try {cop.PcAdminName = configFile.GetIniValue(c[i].ToString(), "PcAdminName");}
 				catch {cop.PcAdminName = "";}
-				try {cop.Group = (String) configFile.GetIniValue(c[i].ToString(), "Group");}
+				try {cop.Group = configFile.GetIniValue(c[i].ToString(), "Group");}
 				catch {cop.Group = "";}
-				try {cop.Pricelist = (String) configFile.GetIniValue(c[i].ToString(), "PRICELIST");}
+				try {cop.Pricelist = configFile.GetIniValue(c[i].ToString(), "PRICELIST");}
 				catch {cop.Pricelist = "";}
-				try {cop.Pricelist2 = (String) configFile.GetIniValue(c[i].ToString(), "PRICELIST2");}
+				try {cop.Pricelist2 = configFile.GetIniValue(c[i].ToString(), "PRICELIST2");}
 				catch {cop.Pricelist2 = "";}
 				try{s = configFile.GetIniValue(c[i].ToString(), "DEVICETYPE");}
 				catch {s = "";}

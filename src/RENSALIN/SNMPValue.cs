@@ -87,10 +87,6 @@ namespace RENSALIN
                 // "1.3.6.1.2.1.1.1".
                 int index = oidstring.IndexOf("1.3.6.");
 
-                string prefix =
-                  oidstring.Substring(
-                    index + "1.3.6.".Length);
-
                 this.OID = new ASN1Value(
                   ASN_PDU.OBJECT_IDENTIFIER, "1.3.6." +
                   oidstring.Substring(
@@ -423,7 +419,6 @@ namespace RENSALIN
                 packet.Values.Add(new ASN1Value(ASN_PDU.INTEGER, new byte[] { (byte)this.Version }));
                 packet.Values.Add(new ASN1Value(ASN_PDU.OCTET_STRING, this.CommunityString));
 
-                byte[] header = packet.Binary;
                 // The PDU must follow version and community, so it is added last.
                 packet.Values.Add(request.ToASN1Value());
 

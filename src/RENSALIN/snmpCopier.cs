@@ -438,9 +438,9 @@ namespace RENSALIN
                 // Total at the end end up as black-and-white A4 copies. Math.Max keeps each
                 // remainder at zero or above.
                 dicCnt[CntOIDTyp.Total] = Math.Max(0,
-                    (int)(dicCnt[CntOIDTyp.Total] - ((uint)val * iMultiClic)));
-                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - (uint)(val)));
-                dicCnt[CntOIDTyp.prtFCl] = Math.Max(0, (int)(dicCnt[CntOIDTyp.prtFCl] - ((uint)val * iMultiClic)));
+                    (int)(dicCnt[CntOIDTyp.Total] - (val * iMultiClic)));
+                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - val));
+                dicCnt[CntOIDTyp.prtFCl] = Math.Max(0, (int)(dicCnt[CntOIDTyp.prtFCl] - (val * iMultiClic)));
 
                 // The clicks left in this counter after the A3 share are counted as A4 pages, one
                 // click each.
@@ -454,9 +454,9 @@ namespace RENSALIN
                 uint val = (uint)Math.Min((long)dicCnt[CntOIDTyp.A3], (long)(uint)(dicCnt[CntOIDTyp.prtSW] / iMultiClic));
 
                 cnt.Prints.A3_sw += val;
-                dicCnt[CntOIDTyp.Total] = Math.Max(0, (int)(dicCnt[CntOIDTyp.Total] - ((uint)val * iMultiClic)));
-                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - (uint)(val)));
-                dicCnt[CntOIDTyp.prtSW] = Math.Max(0, (int)(dicCnt[CntOIDTyp.prtSW] - ((uint)val * iMultiClic)));
+                dicCnt[CntOIDTyp.Total] = Math.Max(0, (int)(dicCnt[CntOIDTyp.Total] - (val * iMultiClic)));
+                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - val));
+                dicCnt[CntOIDTyp.prtSW] = Math.Max(0, (int)(dicCnt[CntOIDTyp.prtSW] - (val * iMultiClic)));
 
                 cnt.Prints.A4_sw += (uint)dicCnt[CntOIDTyp.prtSW];
                 dicCnt[CntOIDTyp.Total] = Math.Max(0, dicCnt[CntOIDTyp.Total] - dicCnt[CntOIDTyp.prtSW]);
@@ -470,9 +470,9 @@ namespace RENSALIN
 
                 cnt.Copies.A3_Color += val;
                 dicCnt[CntOIDTyp.Total] = Math.Max(0,
-                    (int)(dicCnt[CntOIDTyp.Total] - ((uint)val * iMultiClic)));
-                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - (uint)(val)));
-                dicCnt[CntOIDTyp.cpFCl] = Math.Max(0, (int)(dicCnt[CntOIDTyp.cpFCl] - ((uint)val * iMultiClic)));
+                    (int)(dicCnt[CntOIDTyp.Total] - (val * iMultiClic)));
+                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - val));
+                dicCnt[CntOIDTyp.cpFCl] = Math.Max(0, (int)(dicCnt[CntOIDTyp.cpFCl] - (val * iMultiClic)));
 
                 cnt.Copies.A4_Color += (uint)dicCnt[CntOIDTyp.cpFCl];
                 dicCnt[CntOIDTyp.Total] = Math.Max(0, dicCnt[CntOIDTyp.Total] - dicCnt[CntOIDTyp.cpFCl]);
@@ -485,9 +485,9 @@ namespace RENSALIN
 
                 cnt.Copies.A3_1C += val;
                 dicCnt[CntOIDTyp.Total] = Math.Max(0,
-                    (int)(dicCnt[CntOIDTyp.Total] - ((uint)val * iMultiClic)));
-                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - (uint)(val)));
-                dicCnt[CntOIDTyp.cp1Cl] = Math.Max(0, (int)(dicCnt[CntOIDTyp.cp1Cl] - ((uint)val * iMultiClic)));
+                    (int)(dicCnt[CntOIDTyp.Total] - (val * iMultiClic)));
+                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - val));
+                dicCnt[CntOIDTyp.cp1Cl] = Math.Max(0, (int)(dicCnt[CntOIDTyp.cp1Cl] - (val * iMultiClic)));
 
                 cnt.Copies.A4_1C += (uint)dicCnt[CntOIDTyp.cp1Cl];
                 dicCnt[CntOIDTyp.Total] = Math.Max(0, dicCnt[CntOIDTyp.Total] - dicCnt[CntOIDTyp.cp1Cl]);
