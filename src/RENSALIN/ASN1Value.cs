@@ -174,16 +174,16 @@ namespace RENSALIN
                         }
                     case ASN_PDU.OCTET_STRING:
                         {
-                            byte[] valueOcted = this.Value;
-                            for (int i = 0; i < valueOcted.Length; i++)
+                            byte[] octets = this.Value;
+                            for (int i = 0; i < octets.Length; i++)
                             {
-                                byte num4 = valueOcted[i];
-                                str = str + ((char)num4);
+                                byte octet = octets[i];
+                                str = str + ((char)octet);
                                 // Printable ASCII, CR and LF give text. Any other byte makes the
                                 // whole value come back as hex, e.g. {0x00,0x41} gives "0041".
-                                if ((num4 < 0x20) || (num4 > 0x7e))
+                                if ((octet < 0x20) || (octet > 0x7e))
                                 {
-                                    switch (num4)
+                                    switch (octet)
                                     {
                                         case 10:
                                             {

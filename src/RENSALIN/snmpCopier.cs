@@ -704,7 +704,7 @@ namespace RENSALIN
         /// <summary>
         /// Stores the last message received time stamp
         /// </summary>
-        private DateTime _bIsOnline = new DateTime(0);
+        private DateTime _lastReceived = new DateTime(0);
 
         /// <summary>
         /// Stores the answered OIDs and the Values
@@ -770,7 +770,7 @@ namespace RENSALIN
         /// <summary>
         /// true, if the device answered within the last 5 seconds
         /// </summary>
-        public bool IsOnline { get { return (DateTime.Now - _bIsOnline).TotalSeconds < 5; } }
+        public bool IsOnline { get { return (DateTime.Now - _lastReceived).TotalSeconds < 5; } }
 
         public int TotalCounter { get { return _totalcounter; } }
 
@@ -901,7 +901,7 @@ namespace RENSALIN
         /// Handles the Received Packages
         /// </summary>
         /// <param name="sender">the snmpSocket that received the packet - not needed</param>
-        /// <param name="e">contains the snmp packet in it's Withinsubclass snmpEventargs.Data</param>
+        /// <param name="e">contains the snmp packet in it's Withinsubclass snmpEventArgs.Data</param>
         private void s_OnReceive(object sender, snmpEventArgs e)
         {
             SNMPMessage packet = new SNMPMessage(e.Data);
@@ -938,7 +938,7 @@ namespace RENSALIN
 
                 int requestId = packet.RequestId;
                 string prefix = "";
-                _bIsOnline = DateTime.Now;
+                _lastReceived = DateTime.Now;
 
                 if (requestId == SNMPCOUNTERREQUESTID)
                 {

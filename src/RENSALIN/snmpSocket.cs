@@ -14,7 +14,7 @@ namespace RENSALIN
         /// <summary>
         /// Stores the delegate behind OnReceive. PacketReceived reads this field directly.
         /// </summary>
-        private EventDelegate evROH;
+        private EventDelegate receiveHandler;
 
         /// <summary>
         /// Конструктор.
@@ -44,13 +44,13 @@ namespace RENSALIN
         {
             // Packets sent by this host are dropped, and nothing happens when there are no
             // subscribers.
-            if ((evROH != null) && (!OwnIP))
+            if ((receiveHandler != null) && (!OwnIP))
             {
                 // Any exception thrown by a handler is swallowed here, so a failing subscriber
                 // never reaches the base receive path. It also means handler errors go unseen.
                 try
                 {
-                    evROH(this, new snmpEventArgs(ep, packetdata));
+                    receiveHandler(this, new snmpEventArgs(ep, packetdata));
                 }
                 catch (Exception) { }
             }
@@ -59,7 +59,7 @@ namespace RENSALIN
         /// <summary>
         /// Событие. Вызывается при получении данных.
         /// </summary>
-        public event EventDelegate OnReceive { add { evROH += value; } remove { evROH -= value; } }
+        public event EventDelegate OnReceive { add { receiveHandler += value; } remove { receiveHandler -= value; } }
 
         /// <summary>
         /// Метод для отправки пакетов на заданный сервер по порту 161.
