@@ -212,15 +212,15 @@ namespace RENSALIN
                         // the value also parses where ',' is the decimal mark.
                         if (decimal.TryParse(str2.Split(new char[] { ',' })[0].Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out num))
                         {
-                            int num2 = (int)num;
-                            int num3 = (int)((num - num2) * 10M);
-                            if (num3 > 0)
+                            int row = (int)num;
+                            int column = (int)((num - row) * 10M);
+                            if (column > 0)
                             {
-                                snmpMessage.Values.Add(new SNMPValue("1.3.6.1.4.1.1602.1.11.1." + num3 + ".1.4." + num2));
+                                snmpMessage.Values.Add(new SNMPValue("1.3.6.1.4.1.1602.1.11.1." + column + ".1.4." + row));
                             }
                             else
                             {
-                                snmpMessage.Values.Add(new SNMPValue("1.3.6.1.4.1.1602.1.11.1.3.1.4." + num2));
+                                snmpMessage.Values.Add(new SNMPValue("1.3.6.1.4.1.1602.1.11.1.3.1.4." + row));
                             }
                         }
                     }
