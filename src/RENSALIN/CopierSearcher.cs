@@ -78,7 +78,7 @@ namespace RENSALIN
             SNMPMessage req = new SNMPMessage();
             req.Command = ASN_PDU.SNMP_GetNextRequest;
             SNMPValue val = new SNMPValue();
-            val.OID = new ASN1Value(ASN_PDU.OBJECT_IDENTIFIER, ASN1Value.String2OID("1.3.6.1.2.1.43.10.2.1.4"));
+            val.OID = new ASN1Value(ASN_PDU.OBJECT_IDENTIFIER, ASN1Value.String2OID(SNMP_OIDs.OID_prtMarkerLifeCount));
             val.Value = new ASN1Value(ASN_PDU.NULL, 0);
 
             req.Values.Add(val);
@@ -294,7 +294,7 @@ namespace RENSALIN
 
                 }
 
-                if (_r.StartsWith("1.3.6.1.2.1.43.10.2.1.4."))
+                if (_r.StartsWith(SNMP_OIDs.OID_prtMarkerLifeCount + "."))
                 {
                     lock (KnownIPs)
                     {

@@ -295,9 +295,9 @@ namespace RENSALIN
             message.Command = ASN_PDU.SNMP_GetNextRequest;
             // GetNext is used on table column OIDs, so the answer holds the first row of each
             // column.
-            message.Values.Add(new SNMPValue("1.3.6.1.2.1.25.3.2.1.5"));
-            message.Values.Add(new SNMPValue("1.3.6.1.2.1.25.3.5.1.1"));
-            message.Values.Add(new SNMPValue("1.3.6.1.2.1.25.3.5.1.2"));
+            message.Values.Add(new SNMPValue(SNMP_OIDs.OID_hrDeviceStatus));
+            message.Values.Add(new SNMPValue(SNMP_OIDs.OID_hrPrinterStatus));
+            message.Values.Add(new SNMPValue(SNMP_OIDs.OID_hrPrinterDetectedErrorState));
             SendPacket(message.Binary);
         }
 
