@@ -98,9 +98,9 @@ namespace RENSALIN
             // GetNext on the counter OID, with id 665048162. The reply's OID starts with this
             // prefix only if the device has entries below it; so_OnReceive checks that.
             SNMPMessage snmpMessage = new SNMPMessage();
-            snmpMessage.Command = ASN_PUD.SNMP_GetNextRequest;
-            snmpMessage.RequestId = 665048162;
-            snmpMessage.Values.Add(new SNMPValue("1.3.6.1.4.1.1602.1.11.1.4.1.4"));
+            snmpMessage.Command = ASN_PDU.SNMP_GetNextRequest;
+            snmpMessage.RequestId = snmpCntID;
+            snmpMessage.Values.Add(new SNMPValue(snmpCntOID));
             this.so.SendPacket(this.ip, snmpMessage.Binary);
         }
 
@@ -128,7 +128,7 @@ namespace RENSALIN
             {
                 snmpLock = true;
             }
-            if (((m.RequestId == 665048162) && (m.Values.Count == 1)) && m.Values[0].OID.Text.StartsWith("OID: 1.3.6.1.4.1.1602.1.11.1.4.1.4."))
+            if (((m.RequestId == snmpCntID) && (m.Values.Count == 1)) && m.Values[0].OID.Text.StartsWith("OID: " + snmpCntOID + "."))
             {
                 // Each counter field holds entries separated by ';', each of the form "a,b,c,d".
                 // An entry whose fourth part is "8080" or "8000" pins that HTTP port and switches
@@ -212,15 +212,15 @@ namespace RENSALIN
                         // the value also parses where ',' is the decimal mark.
                         if (decimal.TryParse(str2.Split(new char[] { ',' })[0].Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator), out num))
                         {
-                            int num2 = (int)num;
-                            int num3 = (int)((num - num2) * 10M);
-                            if (num3 > 0)
+                            int row = (int)num;
+                            int column = (int)((num - row) * 10M);
+                            if (column > 0)
                             {
-                                snmpMessage.Values.Add(new SNMPValue("1.3.6.1.4.1.1602.1.11.1." + num3 + ".1.4." + num2));
+                                snmpMessage.Values.Add(new SNMPValue("1.3.6.1.4.1.1602.1.11.1." + column + ".1.4." + row));
                             }
                             else
                             {
-                                snmpMessage.Values.Add(new SNMPValue("1.3.6.1.4.1.1602.1.11.1.3.1.4." + num2));
+                                snmpMessage.Values.Add(new SNMPValue("1.3.6.1.4.1.1602.1.11.1.3.1.4." + row));
                             }
                         }
                     }
@@ -371,10 +371,9 @@ namespace RENSALIN
                                 Regex regex = new Regex(regex_filter, RegexOptions.IgnoreCase);
                                 if (regex.IsMatch(str2))
                                 {
-                                    Match match2 = regex.Match(str2);
                                     // With "write_value[^;]+;", only the matched part of a line is
                                     // kept, up to and including the first ';'.
-                                    list.Add(match2.Value);
+                                    list.Add(regex.Match(str2).Value);
                                 }
                             }
                         }
@@ -641,15 +640,13 @@ namespace RENSALIN
                     }
                     // Fetches the root to obtain a fresh session cookie before the next attempt.
                     DoRequest_Helper(address, ref this.cookies_lock, "");
-                    DateTime time2 = DateTime.Now;
                     // Gives up 5 s after the first attempt without touching cbRelOn.
-                    if (time2.Ticks > now.AddSeconds(5.0).Ticks)
+                    if (DateTime.Now.Ticks > now.AddSeconds(5.0).Ticks)
                     {
                         return;
                     }
                 }
-                CopierData data = sender as CopierData;
-                data.cbRelOn = this.SetEnable;
+                (sender as CopierData).cbRelOn = this.SetEnable;
             }
         }
 
@@ -670,13 +667,13 @@ namespace RENSALIN
             SNMPMessage snmpMessage = new SNMPMessage();
             snmpMessage.Version = SNMPMessage.SNMP_Version.Version_1;
             snmpMessage.CommunityString = "canon_admin";
-            snmpMessage.Command = ASN_PUD.SNMP_GetRequest;
+            snmpMessage.Command = ASN_PDU.SNMP_GetRequest;
             snmpMessage.RequestId = requestid;
             snmpMessage.ErrorStatus = 0;
             snmpMessage.ErrorIndex = 0;
             SNMPValue item = new SNMPValue();
             item.OID.Value = ASN1Value.String2OID("1.3.6.1.4.1.1602.1.4.3.4.3.1.2.1.1");
-            item.Value = new ASN1Value(ASN_PUD.NULL, 0);
+            item.Value = new ASN1Value(ASN_PDU.NULL, 0);
             snmpMessage.Values.Add(item);
             s.SendPacket(this.ip, snmpMessage.Binary);
         }
@@ -699,14 +696,14 @@ namespace RENSALIN
             SNMPMessage snmpMessage = new SNMPMessage();
             snmpMessage.Version = SNMPMessage.SNMP_Version.Version_1;
             snmpMessage.CommunityString = "canon_admin";
-            snmpMessage.Command = ASN_PUD.SNMP_SetRequest;
+            snmpMessage.Command = ASN_PDU.SNMP_SetRequest;
             snmpMessage.RequestId = requestid;
             snmpMessage.ErrorStatus = 0;
             snmpMessage.ErrorIndex = 0;
             SNMPValue item = new SNMPValue();
             item.OID.Value = ASN1Value.String2OID("1.3.6.1.4.1.1602.1.4.3.4.3.1.2.1.1");
             // 1 when enabling, 3 otherwise.
-            item.Value = new ASN1Value(ASN_PUD.INTEGER, SetEnable ? 1 : 3);
+            item.Value = new ASN1Value(ASN_PDU.INTEGER, SetEnable ? 1 : 3);
             snmpMessage.Values.Add(item);
             for (int i = 0; i <= 3; i++)
             {
@@ -716,11 +713,11 @@ namespace RENSALIN
                 {
                     // Enabling always clears the lines. An empty string is sent as one zero byte,
                     // per the ASN1Value string constructor.
-                    value3.Value = new ASN1Value(ASN_PUD.OCTET_STRING, "");
+                    value3.Value = new ASN1Value(ASN_PDU.OCTET_STRING, "");
                 }
                 else
                 {
-                    value3.Value = new ASN1Value(ASN_PUD.OCTET_STRING, mes[i]);
+                    value3.Value = new ASN1Value(ASN_PDU.OCTET_STRING, mes[i]);
                 }
                 snmpMessage.Values.Add(value3);
             }

@@ -292,12 +292,12 @@ namespace RENSALIN
         {
             SNMPMessage message = new SNMPMessage();
             message.RequestId = SNMPSTATEREQUESTID;
-            message.Command = ASN_PUD.SNMP_GetNextRequest;
+            message.Command = ASN_PDU.SNMP_GetNextRequest;
             // GetNext is used on table column OIDs, so the answer holds the first row of each
             // column.
-            message.Values.Add(new SNMPValue("1.3.6.1.2.1.25.3.2.1.5"));
-            message.Values.Add(new SNMPValue("1.3.6.1.2.1.25.3.5.1.1"));
-            message.Values.Add(new SNMPValue("1.3.6.1.2.1.25.3.5.1.2"));
+            message.Values.Add(new SNMPValue(SNMP_OIDs.OID_hrDeviceStatus));
+            message.Values.Add(new SNMPValue(SNMP_OIDs.OID_hrPrinterStatus));
+            message.Values.Add(new SNMPValue(SNMP_OIDs.OID_hrPrinterDetectedErrorState));
             SendPacket(message.Binary);
         }
 
@@ -363,7 +363,7 @@ namespace RENSALIN
             // touching the stored baseline.
             foreach (SNMPValue item in packet.Values)
             {
-                if (item.Value.Type == ASN_PUD.NULL) return;
+                if (item.Value.Type == ASN_PDU.NULL) return;
             }
             // The first answer, or one whose OID count differs from the stored set, only becomes
             // the new baseline. Deltas need two matching readings, so nothing is counted on this
@@ -438,9 +438,9 @@ namespace RENSALIN
                 // Total at the end end up as black-and-white A4 copies. Math.Max keeps each
                 // remainder at zero or above.
                 dicCnt[CntOIDTyp.Total] = Math.Max(0,
-                    (int)(dicCnt[CntOIDTyp.Total] - ((uint)val * iMultiClic)));
-                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - (uint)(val)));
-                dicCnt[CntOIDTyp.prtFCl] = Math.Max(0, (int)(dicCnt[CntOIDTyp.prtFCl] - ((uint)val * iMultiClic)));
+                    (int)(dicCnt[CntOIDTyp.Total] - (val * iMultiClic)));
+                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - val));
+                dicCnt[CntOIDTyp.prtFCl] = Math.Max(0, (int)(dicCnt[CntOIDTyp.prtFCl] - (val * iMultiClic)));
 
                 // The clicks left in this counter after the A3 share are counted as A4 pages, one
                 // click each.
@@ -454,9 +454,9 @@ namespace RENSALIN
                 uint val = (uint)Math.Min((long)dicCnt[CntOIDTyp.A3], (long)(uint)(dicCnt[CntOIDTyp.prtSW] / iMultiClic));
 
                 cnt.Prints.A3_sw += val;
-                dicCnt[CntOIDTyp.Total] = Math.Max(0, (int)(dicCnt[CntOIDTyp.Total] - ((uint)val * iMultiClic)));
-                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - (uint)(val)));
-                dicCnt[CntOIDTyp.prtSW] = Math.Max(0, (int)(dicCnt[CntOIDTyp.prtSW] - ((uint)val * iMultiClic)));
+                dicCnt[CntOIDTyp.Total] = Math.Max(0, (int)(dicCnt[CntOIDTyp.Total] - (val * iMultiClic)));
+                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - val));
+                dicCnt[CntOIDTyp.prtSW] = Math.Max(0, (int)(dicCnt[CntOIDTyp.prtSW] - (val * iMultiClic)));
 
                 cnt.Prints.A4_sw += (uint)dicCnt[CntOIDTyp.prtSW];
                 dicCnt[CntOIDTyp.Total] = Math.Max(0, dicCnt[CntOIDTyp.Total] - dicCnt[CntOIDTyp.prtSW]);
@@ -470,9 +470,9 @@ namespace RENSALIN
 
                 cnt.Copies.A3_Color += val;
                 dicCnt[CntOIDTyp.Total] = Math.Max(0,
-                    (int)(dicCnt[CntOIDTyp.Total] - ((uint)val * iMultiClic)));
-                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - (uint)(val)));
-                dicCnt[CntOIDTyp.cpFCl] = Math.Max(0, (int)(dicCnt[CntOIDTyp.cpFCl] - ((uint)val * iMultiClic)));
+                    (int)(dicCnt[CntOIDTyp.Total] - (val * iMultiClic)));
+                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - val));
+                dicCnt[CntOIDTyp.cpFCl] = Math.Max(0, (int)(dicCnt[CntOIDTyp.cpFCl] - (val * iMultiClic)));
 
                 cnt.Copies.A4_Color += (uint)dicCnt[CntOIDTyp.cpFCl];
                 dicCnt[CntOIDTyp.Total] = Math.Max(0, dicCnt[CntOIDTyp.Total] - dicCnt[CntOIDTyp.cpFCl]);
@@ -485,9 +485,9 @@ namespace RENSALIN
 
                 cnt.Copies.A3_1C += val;
                 dicCnt[CntOIDTyp.Total] = Math.Max(0,
-                    (int)(dicCnt[CntOIDTyp.Total] - ((uint)val * iMultiClic)));
-                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - (uint)(val)));
-                dicCnt[CntOIDTyp.cp1Cl] = Math.Max(0, (int)(dicCnt[CntOIDTyp.cp1Cl] - ((uint)val * iMultiClic)));
+                    (int)(dicCnt[CntOIDTyp.Total] - (val * iMultiClic)));
+                dicCnt[CntOIDTyp.A3] = Math.Max(0, (int)(dicCnt[CntOIDTyp.A3] - val));
+                dicCnt[CntOIDTyp.cp1Cl] = Math.Max(0, (int)(dicCnt[CntOIDTyp.cp1Cl] - (val * iMultiClic)));
 
                 cnt.Copies.A4_1C += (uint)dicCnt[CntOIDTyp.cp1Cl];
                 dicCnt[CntOIDTyp.Total] = Math.Max(0, dicCnt[CntOIDTyp.Total] - dicCnt[CntOIDTyp.cp1Cl]);
@@ -610,7 +610,7 @@ namespace RENSALIN
         public SNMPMessage GetCounterMessage(int id)
         {
             SNMPMessage message = new SNMPMessage();
-            message.Command = ASN_PUD.SNMP_GetRequest;
+            message.Command = ASN_PDU.SNMP_GetRequest;
             message.RequestId = id;
 
             // The OIDs are sent in CntTypeArray order. EvaluateCounterAnswer matches answers by
@@ -679,7 +679,7 @@ namespace RENSALIN
         {
             slRequestedOIDs.Clear();
             boCoverFinished = false;
-            SNMPMessage.RequestOID(_s, _ip, liCoverStateOIDs, ASN_PUD.SNMP_GetRequest, 61);
+            SNMPMessage.RequestOID(_s, _ip, liCoverStateOIDs, ASN_PDU.SNMP_GetRequest, SNMP_OIDs.ID_Cover);
         }
 
         //=========================================================
@@ -704,7 +704,7 @@ namespace RENSALIN
         /// <summary>
         /// Stores the last message received time stamp
         /// </summary>
-        private DateTime _bIsOnline = new DateTime(0);
+        private DateTime _lastReceived = new DateTime(0);
 
         /// <summary>
         /// Stores the answered OIDs and the Values
@@ -745,8 +745,8 @@ namespace RENSALIN
             RequestInitOIDs();
             // Request id 199 is not handled in s_OnReceive's switch. These answers are only stored
             // in RxOIDs, where IsSamsung and IsXerox look for them.
-            SNMPMessage.RequestOID(_s, _ip, OID_DetectSamsung, ASN_PUD.SNMP_GetRequest, 199);
-            SNMPMessage.RequestOID(_s, _ip, OID_DetectXerox, ASN_PUD.SNMP_GetRequest, 199);
+            SNMPMessage.RequestOID(_s, _ip, OID_DetectSamsung, ASN_PDU.SNMP_GetRequest, SNMP_OIDs.ID_ModelDetect);
+            SNMPMessage.RequestOID(_s, _ip, OID_DetectXerox, ASN_PDU.SNMP_GetRequest, SNMP_OIDs.ID_ModelDetect);
         }
 
         /// <summary>
@@ -770,7 +770,7 @@ namespace RENSALIN
         /// <summary>
         /// true, if the device answered within the last 5 seconds
         /// </summary>
-        public bool IsOnline { get { return (DateTime.Now - _bIsOnline).TotalSeconds < 5; } }
+        public bool IsOnline { get { return (DateTime.Now - _lastReceived).TotalSeconds < 5; } }
 
         public int TotalCounter { get { return _totalcounter; } }
 
@@ -839,7 +839,7 @@ namespace RENSALIN
             // Clearing the list lets answers to earlier OIDs be evaluated again in this round.
             slRequestedOIDs.Clear();
             boTonerFinished = false;
-            SNMPMessage.RequestOID(_s, _ip, liMarkerSuppliesLevelOIDs, ASN_PUD.SNMP_GetRequest, 41);
+            SNMPMessage.RequestOID(_s, _ip, liMarkerSuppliesLevelOIDs, ASN_PDU.SNMP_GetRequest, SNMP_OIDs.ID_Toner);
         }
 
         /// <summary>
@@ -884,11 +884,11 @@ namespace RENSALIN
 
             // Request id 21 sends the answers to General, 31 (the page counter column) to Counter,
             // and 41, 51 and 61 start the walks over the toner, paper and cover columns.
-            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral, ASN_PUD.SNMP_GetNextRequest, 21);
-            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral[5], ASN_PUD.SNMP_GetNextRequest, 31);
-            SNMPMessage.RequestOID(_s, _ip, slOIDsToner, ASN_PUD.SNMP_GetNextRequest, 41);
-            SNMPMessage.RequestOID(_s, _ip, slOIDsPaper, ASN_PUD.SNMP_GetNextRequest, 51);
-            SNMPMessage.RequestOID(_s, _ip, slOIDsCover, ASN_PUD.SNMP_GetNextRequest, 61);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral, ASN_PDU.SNMP_GetNextRequest, SNMP_OIDs.ID_General);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsGeneral[5], ASN_PDU.SNMP_GetNextRequest, SNMP_OIDs.ID_Counter);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsToner, ASN_PDU.SNMP_GetNextRequest, SNMP_OIDs.ID_Toner);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsPaper, ASN_PDU.SNMP_GetNextRequest, SNMP_OIDs.ID_Paper);
+            SNMPMessage.RequestOID(_s, _ip, slOIDsCover, ASN_PDU.SNMP_GetNextRequest, SNMP_OIDs.ID_Cover);
         }
 
         /// <summary>
@@ -901,7 +901,7 @@ namespace RENSALIN
         /// Handles the Received Packages
         /// </summary>
         /// <param name="sender">the snmpSocket that received the packet - not needed</param>
-        /// <param name="e">contains the snmp packet in it's Withinsubclass snmpEventargs.Data</param>
+        /// <param name="e">contains the snmp packet in it's Withinsubclass snmpEventArgs.Data</param>
         private void s_OnReceive(object sender, snmpEventArgs e)
         {
             SNMPMessage packet = new SNMPMessage(e.Data);
@@ -938,7 +938,7 @@ namespace RENSALIN
 
                 int requestId = packet.RequestId;
                 string prefix = "";
-                _bIsOnline = DateTime.Now;
+                _lastReceived = DateTime.Now;
 
                 if (requestId == SNMPCOUNTERREQUESTID)
                 {
@@ -953,7 +953,7 @@ namespace RENSALIN
                     if (!sOID.StartsWith(prefix + "."))
                         _macaddress = "NoMAC";
                     else
-                        SNMPMessage.RequestOID(_s, IP, "1.3.6.1.2.1.2.2.1.3", ASN_PUD.SNMP_GetNextRequest);
+                        SNMPMessage.RequestOID(_s, IP, "1.3.6.1.2.1.2.2.1.3", ASN_PDU.SNMP_GetNextRequest);
                 }
                 else if (requestId == SNMP_OIDs.IndexOf(prefix = "1.3.6.1.2.1.2.2.1.3"))
                 {
@@ -966,7 +966,7 @@ namespace RENSALIN
                         //request the physical address of the first suitable interface
                         SNMPMessage macRequest = new SNMPMessage();
                         macRequest.RequestId = SNMP_OIDs.IndexOf("1.3.6.1.2.1.2.2.1.6");
-                        macRequest.Command = ASN_PUD.SNMP_GetNextRequest;
+                        macRequest.Command = ASN_PDU.SNMP_GetNextRequest;
                         for (int y = 0; y < packet.Values.Count; y++)
                         {
                             int ifType = packet.Values[y].Value.ToInteger();
@@ -974,10 +974,10 @@ namespace RENSALIN
                             {
                                 SNMPValue macValue = new SNMPValue();
                                 if (y == 0)
-                                    macValue.OID = new ASN1Value(ASN_PUD.OBJECT_IDENTIFIER, ASN1Value.String2OID("1.3.6.1.2.1.2.2.1.6"));
+                                    macValue.OID = new ASN1Value(ASN_PDU.OBJECT_IDENTIFIER, ASN1Value.String2OID("1.3.6.1.2.1.2.2.1.6"));
                                 else
-                                    macValue.OID = new ASN1Value(ASN_PUD.OBJECT_IDENTIFIER, ASN1Value.String2OID("1.3.6.1.2.1.2.2.1.6." + (y - 1)));
-                                macValue.Value = new ASN1Value(ASN_PUD.NULL, 0);
+                                    macValue.OID = new ASN1Value(ASN_PDU.OBJECT_IDENTIFIER, ASN1Value.String2OID("1.3.6.1.2.1.2.2.1.6." + (y - 1)));
+                                macValue.Value = new ASN1Value(ASN_PDU.NULL, 0);
                                 macRequest.Values.Add(macValue);
                                 break;
                             }
@@ -993,22 +993,22 @@ namespace RENSALIN
                     slRequestedOIDs.Add(sOID);
                     switch (requestId)
                     {
-                        case 21:
+                        case SNMP_OIDs.ID_General:
                             General(sOID, sValue);
                             break;
-                        case 31:
+                        case SNMP_OIDs.ID_Counter:
                             // During initialisation, a handled OID is fed back as the next GetNext
                             // start point, which walks the table. After initialisation, only the
                             // known OIDs are read.
                             if (Counter(sOID, sValue) && !_bInitFinished) nextOIDs.Add(sOID);
                             break;
-                        case 41:
+                        case SNMP_OIDs.ID_Toner:
                             if (Toner(sOID, sValue) && !_bInitFinished) nextOIDs.Add(sOID);
                             break;
-                        case 51:
+                        case SNMP_OIDs.ID_Paper:
                             if (Paper(sOID, sValue) && !_bInitFinished) nextOIDs.Add(sOID);
                             break;
-                        case 61:
+                        case SNMP_OIDs.ID_Cover:
                             if (Cover(sOID, sValue) && !_bInitFinished) nextOIDs.Add(sOID);
                             break;
                     }
@@ -1018,17 +1018,17 @@ namespace RENSALIN
             // A phase counts as finished once one of its answers yields no further OID to walk.
             if (nextOIDs.Count > 0)
             {
-                SNMPMessage.RequestOID(_s, e.ip, nextOIDs, ASN_PUD.SNMP_GetNextRequest, packet.RequestId);
+                SNMPMessage.RequestOID(_s, e.ip, nextOIDs, ASN_PDU.SNMP_GetNextRequest, packet.RequestId);
             }
             else
             {
                 switch (packet.RequestId)
                 {
-                    case 21: boGeneralFinished = true; break;
-                    case 31: boCounterFinished = true; break;
-                    case 41: boTonerFinished = true; break;
-                    case 51: boPaperFinished = true; break;
-                    case 61: boCoverFinished = true; break;
+                    case SNMP_OIDs.ID_General: boGeneralFinished = true; break;
+                    case SNMP_OIDs.ID_Counter: boCounterFinished = true; break;
+                    case SNMP_OIDs.ID_Toner: boTonerFinished = true; break;
+                    case SNMP_OIDs.ID_Paper: boPaperFinished = true; break;
+                    case SNMP_OIDs.ID_Cover: boCoverFinished = true; break;
                 }
             }
 
