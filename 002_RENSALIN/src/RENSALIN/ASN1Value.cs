@@ -7,11 +7,11 @@ namespace RENSALIN {
 	/// Holds one ASN.1 element: the tag in Type and the raw content bytes in Value.
 	/// </summary>
 	public class ASN1Value {
-		public ASN_PUD Type = ASN_PUD.NULL;
+		public ASN_PDU Type = ASN_PDU.NULL;
 		public byte[] Value = new byte[0];
 
 		public ASN1Value() {; }
-		public ASN1Value(ASN_PUD type, params byte[] data) {
+		public ASN1Value(ASN_PDU type, params byte[] data) {
 			this.Type = type;
 			// The data is copied, so later changes to the caller's array do not reach this value.
 			Value = data.Clone() as byte[];
@@ -22,13 +22,13 @@ namespace RENSALIN {
 		/// 300 gives {0x01,0x2C}, 200 gives {0x00,0xC8} and 0 gives {0x00}. A negative input stops
 		/// after its lowest byte.
 		/// </summary>
-		public ASN1Value(ASN_PUD type, int data) {
+		public ASN1Value(ASN_PDU type, int data) {
 			this.Type = type;
 			switch(Type) {
-				case ASN_PUD.INTEGER:
-				case ASN_PUD.Counter:
-				case ASN_PUD.Gauge:
-				case ASN_PUD.Counter64:
+				case ASN_PDU.INTEGER:
+				case ASN_PDU.Counter:
+				case ASN_PDU.Gauge:
+				case ASN_PDU.Counter64:
 					List<byte> bytes = new List<byte>();
 					do {
 						bytes.Add((byte)(data & 0xFF));
@@ -72,7 +72,7 @@ namespace RENSALIN {
 		/// Null or empty data gives one zero byte. Each char keeps only its low byte. Types other
 		/// than OCTET_STRING and OBJECT_IDENTIFIER keep an empty Value.
 		/// </summary>
-		public ASN1Value(ASN_PUD type, string data) {
+		public ASN1Value(ASN_PDU type, string data) {
 			this.Type = type;
 
 			if(data == null || data.Length == 0) {
@@ -81,12 +81,12 @@ namespace RENSALIN {
 			}
 
 
-			if(Type == ASN_PUD.OCTET_STRING || Type == ASN_PUD.OBJECT_IDENTIFIER) {
+			if(Type == ASN_PDU.OCTET_STRING || Type == ASN_PDU.OBJECT_IDENTIFIER) {
 				Value = new byte[data.Length];
 				for(int i=0; i < Value.Length; Value[i]=(byte)data[i++]);
 			}
 			
-			if(Type == ASN_PUD.OBJECT_IDENTIFIER)
+			if(Type == ASN_PDU.OBJECT_IDENTIFIER)
 				Value = ASN1Value.String2OID(data);
 		}
 
@@ -131,7 +131,7 @@ namespace RENSALIN {
 			get {
 				string buffer = "";
 				switch(Type) {
-					case ASN_PUD.OCTET_STRING:
+					case ASN_PDU.OCTET_STRING:
 						foreach(byte b in Value) {
 							if((b >=32 && b <= 126) || b == 0x0A || b == 0x0D)
 								buffer += (char)b;
@@ -139,15 +139,15 @@ namespace RENSALIN {
 								return BitConverter.ToString(Value).Replace("-", "");
 						}
 						return buffer;
-					case ASN_PUD.INTEGER:
-					case ASN_PUD.Counter:
-					case ASN_PUD.Gauge:
-					case ASN_PUD.Counter64:
+					case ASN_PDU.INTEGER:
+					case ASN_PDU.Counter:
+					case ASN_PDU.Gauge:
+					case ASN_PDU.Counter64:
 						foreach(byte b in Value)
 							buffer += b.ToString("X02");
 						return Convert.ToInt64(buffer, 16).ToString();
 
-					case ASN_PUD.OBJECT_IDENTIFIER:
+					case ASN_PDU.OBJECT_IDENTIFIER:
 						int index = 0;
 						try {
 							return "OID: " + ASN1Value.OID2String(Value, ref index, Value.Length);
@@ -155,36 +155,36 @@ namespace RENSALIN {
 							return "";
 						}
 
-					case ASN_PUD.SEQUENCE:
+					case ASN_PDU.SEQUENCE:
 						return "Sequence";
-					case ASN_PUD.IpAddress:
+					case ASN_PDU.IpAddress:
 						if(Value == null || Value.Length < 4)
 							return "";
 						IPAddress address = new IPAddress(new byte[] { Value[0], Value[1], Value[2], Value[3] });
 						return address.ToString();
-					case ASN_PUD.TimeTicks:
+					case ASN_PDU.TimeTicks:
 						return "TimeTicks";
-					case ASN_PUD.Opaque:
+					case ASN_PDU.Opaque:
 						return "Opaque";
-					case ASN_PUD.NsapAddress:
+					case ASN_PDU.NsapAddress:
 						return "NsapAddress";
 
 
-					case ASN_PUD.SNMP_GetRequest:
+					case ASN_PDU.SNMP_GetRequest:
 						return "GetRequest";
-					case ASN_PUD.SNMP_GetNextRequest:
+					case ASN_PDU.SNMP_GetNextRequest:
 						return "GetNextRequest";
-					case ASN_PUD.SNMP_GetResponse:
+					case ASN_PDU.SNMP_GetResponse:
 						return "GetResponse (in SNMPv 2)";
-					case ASN_PUD.SNMP_SetRequest:
+					case ASN_PDU.SNMP_SetRequest:
 						return "SetRequest";
-					case ASN_PUD.SNMP_Trap:
+					case ASN_PDU.SNMP_Trap:
 						return "Trap (obsolete in SNMPv 2)";
-					case ASN_PUD.SNMP_GetBulkRequest:
+					case ASN_PDU.SNMP_GetBulkRequest:
 						return "GetBulkRequest (added in SNMPv 2)";
-					case ASN_PUD.SNMP_InformRequest:
+					case ASN_PDU.SNMP_InformRequest:
 						return "InformRequest (added in SNMPv 2)";
-					case ASN_PUD.SNMP_SNMPv2_Trap:
+					case ASN_PDU.SNMP_SNMPv2_Trap:
 						return "SNMPv2-Trap (added in SNMPv 2)";
 
 					default:

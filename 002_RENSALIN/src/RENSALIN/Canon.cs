@@ -90,7 +90,7 @@ namespace RENSALIN {
 			// The reply to this GetNext is handled in so_OnReceive. It decides whether the web
 			// port is fixed or whether counters are read over SNMP.
 			SNMPMessage msg = new SNMPMessage();
-			msg.Command = ASN_PUD.SNMP_GetNextRequest;
+			msg.Command = ASN_PDU.SNMP_GetNextRequest;
 			msg.RequestId = snmpCntID;
 			msg.Values.Add(new SNMPValue(snmpCntOID));
 			so.SendPacket(ip, msg.Binary);
@@ -553,14 +553,14 @@ namespace RENSALIN {
 			SNMPMessage msg = new SNMPMessage();
 			msg.Version = SNMPMessage.SNMP_Version.Version_1;
 			msg.CommunityString = "canon_admin";
-			msg.Command = ASN_PUD.SNMP_GetRequest;
+			msg.Command = ASN_PDU.SNMP_GetRequest;
 			msg.RequestId = requestid;
 			msg.ErrorStatus = 0;
 			msg.ErrorIndex = 0;
 
 			SNMPValue v = new SNMPValue();
 			v.OID.Value = ASN1Value.String2OID("1.3.6.1.4.1.1602.1.4.3.4.3.1.2.1.1");
-			v.Value = new ASN1Value(ASN_PUD.NULL, 0);
+			v.Value = new ASN1Value(ASN_PDU.NULL, 0);
 			msg.Values.Add(v);
 
 			s.SendPacket(ip, msg.Binary);
@@ -580,14 +580,14 @@ namespace RENSALIN {
 			SNMPMessage msg = new SNMPMessage();
 			msg.Version = SNMPMessage.SNMP_Version.Version_1;
 			msg.CommunityString = "canon_admin";
-			msg.Command = ASN_PUD.SNMP_SetRequest;
+			msg.Command = ASN_PDU.SNMP_SetRequest;
 			msg.RequestId = requestid;
 			msg.ErrorStatus = 0;
 			msg.ErrorIndex = 0;
 
 			SNMPValue v = new SNMPValue();
 			v.OID.Value = ASN1Value.String2OID("1.3.6.1.4.1.1602.1.4.3.4.3.1.2.1.1");
-			v.Value = new ASN1Value(ASN_PUD.INTEGER, SetEnable ? 1 : 3);
+			v.Value = new ASN1Value(ASN_PDU.INTEGER, SetEnable ? 1 : 3);
 			msg.Values.Add(v);
 
 			for(int i = 0; i <= 3; i++) {
@@ -595,9 +595,9 @@ namespace RENSALIN {
 				// i = 0..3 gives the arcs 3..6, e.g. the prefix followed by "3.1.1".
 				v2.OID.Value = ASN1Value.String2OID(oid + (i + 3) + ".1.1");
 				if(SetEnable || mes == null || mes.Length < i + 1)
-					v2.Value = new ASN1Value(ASN_PUD.OCTET_STRING, "");
+					v2.Value = new ASN1Value(ASN_PDU.OCTET_STRING, "");
 				else
-					v2.Value = new ASN1Value(ASN_PUD.OCTET_STRING, mes[i]);
+					v2.Value = new ASN1Value(ASN_PDU.OCTET_STRING, mes[i]);
 				msg.Values.Add(v2);
 			}
 			s.SendPacket(ip, msg.Binary);

@@ -300,7 +300,7 @@ namespace RENSALIN
                 }
                 // One GetNext request carries three OIDs: a printer counter that marks printers or
                 // copiers, sysDescr, and a printer-MIB text used for the name.
-                _msnmp = new SNMPMessage(ASN_PUD.SNMP_GetNextRequest, new string[] { "1.3.6.1.2.1.43.10.2.1.4", "1.3.6.1.2.1.1.1", "1.3.6.1.2.1.43.5.1.1.16" }).Binary;
+                _msnmp = new SNMPMessage(ASN_PDU.SNMP_GetNextRequest, new string[] { "1.3.6.1.2.1.43.10.2.1.4", "1.3.6.1.2.1.1.1", "1.3.6.1.2.1.43.5.1.1.16" }).Binary;
                 NetworkAdapterInfo.NetworkAdapterCollection c = NetworkAdapterInfo.GetInterfaces();
                 List<Thread> th = new List<Thread>();
                 dtStart=DateTime.Now;

@@ -11,36 +11,36 @@ namespace RENSALIN
         /// <summary>
         /// Sends OID request
         /// </summary>
-        public static void RequestOID(snmpSocket s, IPAddress ip, string OID, ASN_PUD RequestType)
+        public static void RequestOID(snmpSocket s, IPAddress ip, string OID, ASN_PDU RequestType)
         {
             // The request ID comes from the OID table, so an unlisted OID is sent with ID -1.
             RequestOID(s, ip, OID, RequestType, SNMP_OIDs.IndexOf(OID));
         }
 
-        public static void RequestOID(snmpSocket s, IPAddress ip, string OID, ASN_PUD RequestType, int requestid)
+        public static void RequestOID(snmpSocket s, IPAddress ip, string OID, ASN_PDU RequestType, int requestid)
         {
             RequestOID(s, ip, new string[] { OID }, RequestType, requestid);
         }
 
-        public static void RequestOID(snmpSocket s, IPAddress ip, List<string> OIDlist, ASN_PUD RequestType)
+        public static void RequestOID(snmpSocket s, IPAddress ip, List<string> OIDlist, ASN_PDU RequestType)
         {
             // Only the first OID decides the request ID; an empty list throws here before the
             // empty check further down.
             RequestOID(s, ip, OIDlist, RequestType, SNMP_OIDs.IndexOf(OIDlist[0]));
         }
 
-        public static void RequestOID(snmpSocket s, IPAddress ip, List<string> OIDlist, ASN_PUD RequestType, int requestid)
+        public static void RequestOID(snmpSocket s, IPAddress ip, List<string> OIDlist, ASN_PDU RequestType, int requestid)
         {
             RequestOID(s, ip, OIDlist.ToArray(), RequestType, requestid);
         }
 
 
-        public static void RequestOID(snmpSocket s, IPAddress ip, string[] OIDlist, ASN_PUD RequestType)
+        public static void RequestOID(snmpSocket s, IPAddress ip, string[] OIDlist, ASN_PDU RequestType)
         {
             RequestOID(s, ip, OIDlist, RequestType, SNMP_OIDs.IndexOf(OIDlist[0]));
         }
 
-        public static void RequestOID(snmpSocket s, IPAddress ip, string[] OIDlist, ASN_PUD RequestType, int requestid)
+        public static void RequestOID(snmpSocket s, IPAddress ip, string[] OIDlist, ASN_PDU RequestType, int requestid)
         {
             if (OIDlist == null || OIDlist.Length == 0)
                 return;
@@ -58,7 +58,7 @@ namespace RENSALIN
                 SNMPValue val = new SNMPValue();
                 val.OID.Value = ASN1Value.String2OID(item);
                 // Get-style requests carry NULL as the value placeholder for every varbind.
-                val.Value.Type = ASN_PUD.NULL;
+                val.Value.Type = ASN_PDU.NULL;
                 tmp.Values.Add(val);
             }
 
@@ -80,7 +80,7 @@ namespace RENSALIN
 
         public SNMP_Version Version;
         public string CommunityString = "public";
-        public ASN_PUD Command = ASN_PUD.SNMP_GetRequest;
+        public ASN_PDU Command = ASN_PDU.SNMP_GetRequest;
         public List<SNMPValue> Values = new List<SNMPValue>();
         public int RequestId;
         /// <summary>
@@ -99,7 +99,7 @@ namespace RENSALIN
         /// <summary>
         /// Create SNMP request
         /// </summary>
-        public SNMPMessage(ASN_PUD requesttype, params string[] oids)
+        public SNMPMessage(ASN_PDU requesttype, params string[] oids)
         {
             this.Command = requesttype;
 
@@ -113,20 +113,20 @@ namespace RENSALIN
         {
             ASN1Message asn = new ASN1Message(data);
             //if not a valid sequence => abort
-            if (asn.Type != ASN_PUD.SEQUENCE)
+            if (asn.Type != ASN_PDU.SEQUENCE)
                 return;
             //check if we have to 3 values (version, communitystring, message)
             if (asn.Values.Count != 3)
                 return;
             //Check Integer
             const int id0 = 0;
-            if (asn.Values[id0].Type != ASN_PUD.INTEGER || asn.Values[id0].Value.Length != 1)
+            if (asn.Values[id0].Type != ASN_PDU.INTEGER || asn.Values[id0].Value.Length != 1)
                 return;
             else
                 this.Version = (SNMP_Version)asn.Values[id0].Value[id0];
             //Get community string
             const int id1 = 1;
-            if (asn.Values[id1].Type != ASN_PUD.OCTET_STRING)
+            if (asn.Values[id1].Type != ASN_PDU.OCTET_STRING)
                 return;
             else
                 this.CommunityString = asn.Values[id1].Text;
@@ -136,14 +136,14 @@ namespace RENSALIN
             this.Command = asn.Values[id2].Type;
             switch (Command)
             {
-                case ASN_PUD.SNMP_GetRequest:
-                case ASN_PUD.SNMP_GetNextRequest:
-                case ASN_PUD.SNMP_GetResponse:
-                case ASN_PUD.SNMP_SetRequest:
-                case ASN_PUD.SNMP_Trap:
-                case ASN_PUD.SNMP_GetBulkRequest:
-                case ASN_PUD.SNMP_InformRequest:
-                case ASN_PUD.SNMP_SNMPv2_Trap:
+                case ASN_PDU.SNMP_GetRequest:
+                case ASN_PDU.SNMP_GetNextRequest:
+                case ASN_PDU.SNMP_GetResponse:
+                case ASN_PDU.SNMP_SetRequest:
+                case ASN_PDU.SNMP_Trap:
+                case ASN_PDU.SNMP_GetBulkRequest:
+                case ASN_PDU.SNMP_InformRequest:
+                case ASN_PDU.SNMP_SNMPv2_Trap:
                     //Proceed with message
                     //if no message, return
                     if (asn.Values[id2].Value.Length == 0)
@@ -161,21 +161,21 @@ namespace RENSALIN
 
                     //Integer
                     const int id0m = 0;
-                    if (message.Values[id0m].Type != ASN_PUD.INTEGER)
+                    if (message.Values[id0m].Type != ASN_PDU.INTEGER)
                         return;
                     else
                         RequestId = Convert.ToInt32(message.Values[id0m].Text);
 
                     //Integer
                     const int id1m = 1;
-                    if (message.Values[id1m].Type != ASN_PUD.INTEGER)
+                    if (message.Values[id1m].Type != ASN_PDU.INTEGER)
                         return;
                     else
                         ErrorStatus = Convert.ToInt32(message.Values[id1m].Text.ToString());
 
                     //Integer
                     const int id2m = 2;
-                    if (message.Values[id2m].Type != ASN_PUD.INTEGER)
+                    if (message.Values[id2m].Type != ASN_PDU.INTEGER)
                         return;
                     else
                         ErrorIndex = Convert.ToInt32(message.Values[id2m].Text.ToString());
@@ -183,7 +183,7 @@ namespace RENSALIN
                     //"Sequence" containing the input data
                     const int id3m = 3;
                     // An empty varbind list is valid; the message is then kept with no Values.
-                    if (message.Values[id3m].Type != ASN_PUD.SEQUENCE)
+                    if (message.Values[id3m].Type != ASN_PDU.SEQUENCE)
                         return;
                     //it is possible that the responce doesn't really send ANY data
                     else if (message.Values[id3m].Value.Length == 0)
@@ -191,25 +191,25 @@ namespace RENSALIN
 
                     ASN1Message sequence = new ASN1Message(message.Values[id3m].Binary);
                     //Have to be a sequence
-                    if (sequence.Type != ASN_PUD.SEQUENCE)
+                    if (sequence.Type != ASN_PDU.SEQUENCE)
                         return;
 
                     //Loeping through available options (OIDs)
                     foreach (ASN1Value tmpvalue in sequence.Values)
                     {
                         //Only Sequence
-                        if (tmpvalue.Type == ASN_PUD.SEQUENCE)
+                        if (tmpvalue.Type == ASN_PDU.SEQUENCE)
                         {
                             ASN1Message sequence2 = new ASN1Message(tmpvalue.Binary);
 
                             // Varbinds that are not OID/value pairs are skipped silently, so
                             // Values can hold fewer entries than were received.
-                            if ((sequence2.Values.Count == 2) && (sequence2.Values[0].Type == ASN_PUD.OBJECT_IDENTIFIER))
+                            if ((sequence2.Values.Count == 2) && (sequence2.Values[0].Type == ASN_PDU.OBJECT_IDENTIFIER))
                             {
                                 //ASN1Message = OID; Value
                                 SNMPValue tmpSNMPValue = new SNMPValue();
 
-                                tmpSNMPValue.OID.Type = ASN_PUD.OBJECT_IDENTIFIER;
+                                tmpSNMPValue.OID.Type = ASN_PDU.OBJECT_IDENTIFIER;
                                 tmpSNMPValue.OID.Value = sequence2.Values[0].Value;
 
                                 tmpSNMPValue.Value.Type = sequence2.Values[1].Type;
@@ -222,11 +222,11 @@ namespace RENSALIN
 
                     break;
                     // all others are errors
-                case ASN_PUD.NULL:
-                case ASN_PUD.OBJECT_IDENTIFIER:
-                case ASN_PUD.SEQUENCE:
-                case ASN_PUD.INTEGER:
-                case ASN_PUD.OCTET_STRING:
+                case ASN_PDU.NULL:
+                case ASN_PDU.OBJECT_IDENTIFIER:
+                case ASN_PDU.SEQUENCE:
+                case ASN_PDU.INTEGER:
+                case ASN_PDU.OCTET_STRING:
                 default:
                     return;
             }
@@ -240,23 +240,23 @@ namespace RENSALIN
             {
                 ASN1Message subpacket = new ASN1Message();
 
-                subpacket.Type = ASN_PUD.SEQUENCE;
+                subpacket.Type = ASN_PDU.SEQUENCE;
                 foreach (SNMPValue value in this.Values)
                     subpacket.Values.Add(value.ToASN1Value());
 
                 ASN1Message message = new ASN1Message();
                 message.Type = this.Command;
-                message.Values.Add(new ASN1Value(ASN_PUD.INTEGER, this.RequestId));
-                message.Values.Add(new ASN1Value(ASN_PUD.INTEGER, this.ErrorStatus));
-                message.Values.Add(new ASN1Value(ASN_PUD.INTEGER, this.ErrorIndex));
+                message.Values.Add(new ASN1Value(ASN_PDU.INTEGER, this.RequestId));
+                message.Values.Add(new ASN1Value(ASN_PDU.INTEGER, this.ErrorStatus));
+                message.Values.Add(new ASN1Value(ASN_PDU.INTEGER, this.ErrorIndex));
                 message.Values.Add(subpacket.ToASN1Value());
 
                 ASN1Message pdu = new ASN1Message();
-                pdu.Type = ASN_PUD.SEQUENCE;
+                pdu.Type = ASN_PDU.SEQUENCE;
                 // Layout is SEQUENCE { version, community, PDU { requestId, errorStatus,
                 // errorIndex, SEQUENCE of varbinds } }.
-                pdu.Values.Add(new ASN1Value(ASN_PUD.INTEGER, new byte[] { (byte)this.Version }));
-                pdu.Values.Add(new ASN1Value(ASN_PUD.OCTET_STRING, this.CommunityString));
+                pdu.Values.Add(new ASN1Value(ASN_PDU.INTEGER, new byte[] { (byte)this.Version }));
+                pdu.Values.Add(new ASN1Value(ASN_PDU.OCTET_STRING, this.CommunityString));
                 byte[] dummy = pdu.Binary;
                 pdu.Values.Add(message.ToASN1Value());
 

@@ -18,7 +18,7 @@ namespace RENSALIN
         /// </summary>
         public SNMPValue()
         {
-            this.OID.Type = ASN_PUD.OBJECT_IDENTIFIER;
+            this.OID.Type = ASN_PDU.OBJECT_IDENTIFIER;
         }
 
        public static bool IsHex(char c)
@@ -34,7 +34,7 @@ namespace RENSALIN
         /// </summary>
         public SNMPValue(string oidstring)
         {
-            this.OID.Type = ASN_PUD.OBJECT_IDENTIFIER;
+            this.OID.Type = ASN_PDU.OBJECT_IDENTIFIER;
 
             bool bIsHex = true;
             bool bIsNumeric = true;
@@ -55,8 +55,8 @@ namespace RENSALIN
                 if (data.Length * 2 != oidstring.Trim().Length)
                     return;
 
-                //ASN_PUD String
-                if (data[0] == (byte)ASN_PUD.OBJECT_IDENTIFIER)
+                //ASN_PDU String
+                if (data[0] == (byte)ASN_PDU.OBJECT_IDENTIFIER)
                 {
                     // The wrapper writes the length in one byte, and short-form lengths only go up
                     // to 127.
@@ -68,7 +68,7 @@ namespace RENSALIN
                     // A bare encoded OID is wrapped in a SEQUENCE header so the same parsing path
                     // below handles both forms; e.g. 10 bytes become 30 0A followed by the 10
                     // bytes.
-                    data2[0] = 0x30; //ASN_PUD.SEQUENCE
+                    data2[0] = 0x30; //ASN_PDU.SEQUENCE
                     data2[1] = (byte)(data.Length & 0xFF);
 
                     //concat arrays
@@ -77,7 +77,7 @@ namespace RENSALIN
                 }
 
                 //Standard Entry
-                if (data[0] == (byte)ASN_PUD.SEQUENCE)
+                if (data[0] == (byte)ASN_PDU.SEQUENCE)
                 {
                     // Expects exactly an OID followed by a value in the sequence; fewer elements
                     // would make the index access throw.
@@ -94,7 +94,7 @@ namespace RENSALIN
                 // Substring(5) cuts the first five characters instead.
                 int index = oidstring.IndexOf(stdoid);
                 //this is an OID
-                this.OID = new ASN1Value(ASN_PUD.OBJECT_IDENTIFIER, stdoid + oidstring.Substring(index + stdoid.Length));
+                this.OID = new ASN1Value(ASN_PDU.OBJECT_IDENTIFIER, stdoid + oidstring.Substring(index + stdoid.Length));
                 this.Value = new ASN1Value();
             }
         }
@@ -106,7 +106,7 @@ namespace RENSALIN
         {
             //Create local ASN1Message
             ASN1Message asn = new ASN1Message();
-            asn.Type = ASN_PUD.SEQUENCE;
+            asn.Type = ASN_PDU.SEQUENCE;
             asn.Values.Add(this.OID);   //Add OID
             asn.Values.Add(this.Value); //Add Value
 
