@@ -79,11 +79,11 @@ namespace RENSALIN
             /// Keys must be unique, ignoring case. Entries with a null key, such as array elements,
             /// are always accepted.
             /// </summary>
-            public void Add(JSON_Value json_values)
+            public void Add(JSON_Value json_value)
             {
-                if ((json_values.Key != null) && (this.Contains(json_values.Key)))
+                if ((json_value.Key != null) && (this.Contains(json_value.Key)))
                     throw new Exception("JSON item with double key name");
-                internalList.Add(json_values);
+                internalList.Add(json_value);
             }
 
             public void Clear()
@@ -146,20 +146,20 @@ namespace RENSALIN
         public class JSON_ValueEnum : IEnumerator
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            private JSON_Value[] _l;
+            private JSON_Value[] _values;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             private int position = -1;
 
             public JSON_ValueEnum(JSON_Value[] array)
             {
-                _l = array;
+                _values = array;
             }
             public JSON_ValueEnum(List<JSON_Value> list)
                 : this(list.ToArray()) { }
             public bool MoveNext()
             {
                 position++;
-                return (position < _l.Length);
+                return (position < _values.Length);
             }
             public void Reset()
             {
@@ -171,7 +171,7 @@ namespace RENSALIN
                 {
                     try
                     {
-                        return _l[position];
+                        return _values[position];
                     }
                     catch (IndexOutOfRangeException)
                     {
