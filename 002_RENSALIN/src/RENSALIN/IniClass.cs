@@ -62,13 +62,13 @@ namespace RENSALIN
                 return 0;
             }
 
-            string local = Marshal.PtrToStringAnsi(pReturnedString, bytesReturned).ToString();
+            string sections = Marshal.PtrToStringAnsi(pReturnedString, bytesReturned);
 
             Marshal.FreeCoTaskMem(pReturnedString);
 
             // Drops the trailing NUL before splitting on '\0' (new char[1] is one NUL char), so no
             // empty last entry appears.
-            SectionNames = local.Substring(0, local.Length - 1).Split(new char[1]);
+            SectionNames = sections.Substring(0, sections.Length - 1).Split(new char[1]);
 
             return SectionNames.Length;
         }
