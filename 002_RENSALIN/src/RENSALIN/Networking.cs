@@ -269,9 +269,9 @@ namespace RENSALIN
             udpSocket _us;
             snmpSocket _ss;
             private object lockObject = new Object();
-            List<IP_Info> _l;
-            List<IP_Info> _l2;
-            byte[] _msnmp;
+            List<IP_Info> _found;
+            List<IP_Info> _foundBefore;
+            byte[] _snmpRequest;
             /// <summary>
             /// Each call rescans all local subnets and returns the hosts found, marked against the
             /// previous call. New ones are flagged by NewAddedIP and vanished ones are kept with
@@ -279,7 +279,7 @@ namespace RENSALIN
             /// </summary>
             public IP_Info[] DoSearch()
             {
-                if (_l == null) _l = new List<IP_Info>();
+                if (_found == null) _found = new List<IP_Info>();
                 if (_us == null)
                 {
                     _us = new udpSocket();
@@ -291,16 +291,16 @@ namespace RENSALIN
                     _ss.OnReceive += _ss_OnReceive;
                 }
 
-                // The last result is copied before _l is cleared, so it can be compared with the
+                // The last result is copied before _found is cleared, so it can be compared with the
                 // new scan below.
                 lock (lockObject)
                 {
-                    _l2 = new List<IP_Info>(_l.ToArray());
-                    _l.Clear();
+                    _foundBefore = new List<IP_Info>(_found.ToArray());
+                    _found.Clear();
                 }
                 // One GetNext request carries three OIDs: a printer counter that marks printers or
                 // copiers, sysDescr, and a printer-MIB text used for the name.
-                _msnmp = new SNMPMessage(ASN_PDU.SNMP_GetNextRequest, new string[] { "1.3.6.1.2.1.43.10.2.1.4", "1.3.6.1.2.1.1.1", "1.3.6.1.2.1.43.5.1.1.16" }).Binary;
+                _snmpRequest = new SNMPMessage(ASN_PDU.SNMP_GetNextRequest, new string[] { "1.3.6.1.2.1.43.10.2.1.4", "1.3.6.1.2.1.1.1", "1.3.6.1.2.1.43.5.1.1.16" }).Binary;
                 NetworkAdapterInfo.NetworkAdapterCollection c = NetworkAdapterInfo.GetInterfaces();
                 List<Thread> th = new List<Thread>();
                 dtStart=DateTime.Now;
@@ -333,7 +333,7 @@ namespace RENSALIN
                         IP_Info[] list;
                         lock (lockObject)
                         {
-                            list = _l.ToArray();
+                            list = _found.ToArray();
                         }
                         // Even after every ping thread ends, waiting goes on while any
                         // vendor-protocol device still has no name.
@@ -352,21 +352,21 @@ namespace RENSALIN
                 IP_Info[] il;
                 lock (lockObject)
                 {
-                    il = _l.ToArray();
+                    il = _found.ToArray();
                 }
                 List<IP_Info> li = new List<IP_Info>(il);
                 // Hosts seen again lose the new flag. Hosts missing from this scan are added back
                 // with RemovedIP set.
-                foreach (IP_Info i in _l2)
+                foreach (IP_Info i in _foundBefore)
                 {
                     bool f=false;
                     foreach (IP_Info n in il)
                         if (n.IP.Equals(i.IP)) { n.NewAddedIP = false; f = true; break; }
-                    if (!f) { i.RemovedIP = true; i.NewAddedIP = false; lock (lockObject) { _l.Add(i); } }
+                    if (!f) { i.RemovedIP = true; i.NewAddedIP = false; lock (lockObject) { _found.Add(i); } }
                 }
                 lock (lockObject)
                 {
-                    il = _l.ToArray();
+                    il = _found.ToArray();
                 }
                 Array.Sort<IP_Info>(il, IP_Info.Compare);
                 return il;
@@ -399,7 +399,7 @@ namespace RENSALIN
                                 i.IP = dest;
                                 lock (lockObject)
                                 {
-                                    _l.Add(i);
+                                    _found.Add(i);
                                 }
                                 Int64 MAC = 0;
                                 try { MAC = GetRemoteMAC(dest); } catch { }
@@ -419,7 +419,7 @@ namespace RENSALIN
                                 {
                                     if (_ss != null)
                                     {
-                                        _ss.SendPacket(i.IP, _msnmp);
+                                        _ss.SendPacket(i.IP, _snmpRequest);
                                     }
                                 }
                                 // The first successful reply ends the tries for this host.
@@ -439,9 +439,9 @@ namespace RENSALIN
             /// </summary>
             void _us_OnReceive(object sender, udpEventArgs e)
             {
-                IP_Info[] l3;
-                lock (lockObject) l3 = _l.ToArray();
-                foreach (IP_Info i in l3)
+                IP_Info[] snapshot;
+                lock (lockObject) snapshot = _found.ToArray();
+                foreach (IP_Info i in snapshot)
                 {
                     if (i.IP.Equals(e.packetData.ip))
                     {
@@ -463,9 +463,9 @@ namespace RENSALIN
                 SNMPMessage m = new SNMPMessage(e.Data);
                 if (m.ErrorStatus != ASN_ERROR.noError) return;
                 if (m.ErrorIndex != 0) return;
-                IP_Info[] l3;
-                lock (lockObject) l3 = _l.ToArray();
-                foreach (IP_Info i in l3)
+                IP_Info[] snapshot;
+                lock (lockObject) snapshot = _found.ToArray();
+                foreach (IP_Info i in snapshot)
                 {
                     if (i.IP.Equals(e.ip ))
                     {
