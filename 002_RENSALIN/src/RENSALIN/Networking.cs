@@ -317,9 +317,9 @@ namespace RENSALIN
                     }
                 }
                 // At most 1000 waits of 10 ms, so about 10 seconds in total.
-                int sec = 1000;
+                int tick = 1000;
                
-                while (sec>0)
+                while (tick>0)
                 {
                     bool isready = true;
                     foreach (Thread t in th)
@@ -346,7 +346,7 @@ namespace RENSALIN
                                 }
                     }
                     if (isready) break;
-                    --sec;
+                    --tick;
                     Thread.Sleep(10);
                 }
                 IP_Info[] il;
