@@ -160,8 +160,7 @@ namespace RENSALIN {
 					case ASN_PDU.IpAddress:
 						if(Value == null || Value.Length < 4)
 							return "";
-						IPAddress address = new IPAddress(new byte[] { Value[0], Value[1], Value[2], Value[3] });
-						return address.ToString();
+						return new IPAddress(new byte[] { Value[0], Value[1], Value[2], Value[3] }).ToString();
 					case ASN_PDU.TimeTicks:
 						return "TimeTicks";
 					case ASN_PDU.Opaque:

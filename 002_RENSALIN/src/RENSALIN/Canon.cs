@@ -312,8 +312,7 @@ namespace RENSALIN {
 					foreach(string s in reader.ReadToEnd().Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)) {
 						Regex rx = new Regex(regex_filter, RegexOptions.IgnoreCase);
 						if(rx.IsMatch(s)) {
-							Match m = rx.Match(s);
-							output.Add(m.Value);
+							output.Add(rx.Match(s).Value);
 						}
 					}
 			} catch(Exception) {
@@ -524,8 +523,7 @@ namespace RENSALIN {
 				{
 					// Fetches the start page to renew cookies_lock before the next attempt.
 					DoRequest_Helper(Address, ref cookies_lock, "");
-					DateTime now = DateTime.Now;
-					if(now.Ticks > start.AddSeconds(5).Ticks)
+					if(DateTime.Now.Ticks > start.AddSeconds(5).Ticks)
 						break;
 				}
 				else {

@@ -180,8 +180,7 @@ namespace RENSALIN
                 // Without Clicks.xml, a single "Default" list is built that charges 0.05 for an A4
                 // black-and-white copy.
                 prices = new PriceListsCollection();
-                PriceListObject new_pl = new PriceListObject("Default");
-                prices.PriceLists.Add(new_pl);
+                prices.PriceLists.Add(new PriceListObject("Default"));
                 if (prices["Default"].Prices.Count == 0)
                     prices["Default"].Add(1, new decimal[] { (decimal)0.05 });
                 else

@@ -171,14 +171,14 @@ namespace RENSALIN
                     if (message.Values[id1m].Type != ASN_PDU.INTEGER)
                         return;
                     else
-                        ErrorStatus = Convert.ToInt32(message.Values[id1m].Text.ToString());
+                        ErrorStatus = Convert.ToInt32(message.Values[id1m].Text);
 
                     //Integer
                     const int id2m = 2;
                     if (message.Values[id2m].Type != ASN_PDU.INTEGER)
                         return;
                     else
-                        ErrorIndex = Convert.ToInt32(message.Values[id2m].Text.ToString());
+                        ErrorIndex = Convert.ToInt32(message.Values[id2m].Text);
 
                     //"Sequence" containing the input data
                     const int id3m = 3;
@@ -257,7 +257,6 @@ namespace RENSALIN
                 // errorIndex, SEQUENCE of varbinds } }.
                 pdu.Values.Add(new ASN1Value(ASN_PDU.INTEGER, new byte[] { (byte)this.Version }));
                 pdu.Values.Add(new ASN1Value(ASN_PDU.OCTET_STRING, this.CommunityString));
-                byte[] dummy = pdu.Binary;
                 pdu.Values.Add(message.ToASN1Value());
 
                 return pdu.Binary;
