@@ -201,7 +201,7 @@ namespace RENSALIN
             JSON_Values ret = new JSON_Values();
             Boolean hasbraces = false;
             Boolean inString = false;
-            Boolean InValue = true;
+            Boolean readingKey = true;
 
             String aKey = "";
             String aValue = "";
@@ -224,16 +224,16 @@ namespace RENSALIN
                 // A colon outside quotes ends the key. A second colon in the same pair is rejected.
                 if ((c == ':') && !inString)
                 {
-                    if (!InValue)
+                    if (!readingKey)
                         throw new ArgumentException("Invalid JSON string");
-                    InValue = false;
+                    readingKey = false;
                     continue; // Next char
                 }
                 // Inside an array, bare items arrive as keys with no colon and are stored under
                 // the keys "1", "2", ... from their position. Example: [a,b] gives 1:a, 2:b.
                 if ((c == ',') && !inString)
                 {
-                    if (InValue || (aKey.Length == 0))
+                    if (readingKey || (aKey.Length == 0))
                     {
                         if ((!IsArray) || (aKey.Length == 0))
                             throw new ArgumentException("Invalid JSON string");
@@ -242,7 +242,7 @@ namespace RENSALIN
                     }
                     else
                         ret.Add(new JSON_Value(aKey, aValue));
-                    InValue = true;
+                    readingKey = true;
                     aKey = "";
                     aValue = "";
                     continue; // Next char
@@ -256,13 +256,13 @@ namespace RENSALIN
                         // After a closing quote, a key (or an array's item) must be followed by
                         // : , [ { or ], and a value by a comma, } or ]. A closing quote at the end
                         // of text raises IndexOutOfRangeException.
-                        if ((InValue && !(
+                        if ((readingKey && !(
                               (text[0] == ':') ||
                               (text[0] == ',') ||
                               (text[0] == '[') ||
                               (text[0] == '{') ||
                               (text[0] == ']'))) ||
-                            (!InValue && (text[0] != ',') && (text[0] != '}') && (text[0] != ']')))
+                            (!readingKey && (text[0] != ',') && (text[0] != '}') && (text[0] != ']')))
                             throw new ArgumentException("Invalid JSON string");
                     }
                     continue; // Next char
@@ -298,7 +298,7 @@ namespace RENSALIN
                             ret.Add(new JSON_Value(aKey, l[0].JSON_values.ToArray()));
                         else
                             ret.Add(new JSON_Value(aKey, l.ToArray()));
-                        InValue = true;
+                        readingKey = true;
                         aKey = "";
                         aValue = "";
                         continue; // Next char
@@ -309,7 +309,7 @@ namespace RENSALIN
                             throw new ArgumentException("Invalid JSON string");
                         // Stores a last bare item or key:value pair that was not followed by a
                         // comma, then returns to the caller that handled the '['.
-                        if (InValue && (aKey.Length > 0))
+                        if (readingKey && (aKey.Length > 0))
                             ret.Add(new JSON_Value((ret.Count + 1).ToString(), aKey));
                         else if (aKey.Length > 0)
                             ret.Add(new JSON_Value(aKey, aValue));
@@ -325,12 +325,12 @@ namespace RENSALIN
                             hasbraces = true;
                             continue; // Next char
                         }
-                        if (InValue || (aKey.Length == 0))
+                        if (readingKey || (aKey.Length == 0))
                             throw new ArgumentException("Invalid JSON string");
                         text = c + text;
                         {
                             ret.Add(new JSON_Value(aKey, Parse(ref text)));
-                            InValue = true;
+                            readingKey = true;
                             aKey = "";
                             aValue = "";
                             if (text[0] != ',')
@@ -354,7 +354,7 @@ namespace RENSALIN
                 }
                 #endregion
 
-                if (InValue)
+                if (readingKey)
                     aKey = aKey + c;
                 else
                     aValue = aValue + c;
