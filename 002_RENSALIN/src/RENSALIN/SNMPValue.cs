@@ -68,7 +68,7 @@ namespace RENSALIN
                     // A bare encoded OID is wrapped in a SEQUENCE header so the same parsing path
                     // below handles both forms; e.g. 10 bytes become 30 0A followed by the 10
                     // bytes.
-                    data2[0] = 0x30; //ASN_PDU.SEQUENCE
+                    data2[0] = (byte)ASN_PDU.SEQUENCE;
                     data2[1] = (byte)(data.Length & 0xFF);
 
                     //concat arrays
