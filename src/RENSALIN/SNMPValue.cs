@@ -356,9 +356,9 @@ namespace RENSALIN
                     if (request.Values[j].Type != ASN_PDU.INTEGER) return;
                     RequestId = Convert.ToInt32(request.Values[j].Text);
                     j = 1; if (request.Values[j].Type != ASN_PDU.INTEGER) return;
-                    ErrorStatus = Convert.ToInt32(request.Values[j].Text.ToString());
+                    ErrorStatus = Convert.ToInt32(request.Values[j].Text);
                     j = 2; if (request.Values[j].Type != ASN_PDU.INTEGER) return;
-                    ErrorIndex = Convert.ToInt32(request.Values[j].Text.ToString());
+                    ErrorIndex = Convert.ToInt32(request.Values[j].Text);
 
                     j = 3;
                     if (request.Values[j].Type != ASN_PDU.SEQUENCE ||
